@@ -1,0 +1,6 @@
+namespace nsNorriRix
+{
+    namespace nsAPI
+    {
+    }//nsAPI
+}//nsNorriRix
