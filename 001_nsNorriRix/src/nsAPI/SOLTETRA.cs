@@ -5,7 +5,6 @@ using nsNorriRix.nsHardware.nsAL4108;
 
 namespace nsNorriRix.nsAPI
 {
-	public delegate void ErrorDelegate(object sender, string desc);
 
 	[GuidAttribute("6AE328C0-7394-4164-4108-D4DFEB93F197"),
 		ClassInterfaceAttribute(ClassInterfaceType.AutoDual)]
