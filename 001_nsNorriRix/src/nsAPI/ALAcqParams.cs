@@ -143,6 +143,37 @@ namespace nsNorriRix.nsAPI
 		public bool AlignedAveraging;
 
 		/// <summary>
+		/// Every parameter set holds its own encoder and digital I/O settings.
+		/// </summary>
+		protected AcqParams()
+		{
+			EncTrigger = new EncTrigger();
+		}
+		/// <summary>
+		/// Copies the settings shared by every board. The encoder settings and the FIR filter are
+		/// copied, not shared; each subclass copies its own ChanParams.
+		/// </summary>
+		protected AcqParams(AcqParams ap)
+		{
+			SampleRate = ap.SampleRate;
+			TriggerMode = ap.TriggerMode;
+			AdvancedTriggerValue = ap.AdvancedTriggerValue;
+			TriggerPol = ap.TriggerPol;
+			BNCThreshold = ap.BNCThreshold;
+			EncTrigger = (ap.EncTrigger == null) ? new EncTrigger() : (EncTrigger)ap.EncTrigger.Clone();
+			AcqStart = ap.AcqStart;
+			WaveformStart = ap.WaveformStart;
+			MultiTriggerCount = ap.MultiTriggerCount;
+			MultiTriggerHoldoff = ap.MultiTriggerHoldoff;
+			WaveFormFIRFilter = (ap.WaveFormFIRFilter == null) ? null : (double[])ap.WaveFormFIRFilter.Clone();
+			ApplyWaveFormFIRFilter = ap.ApplyWaveFormFIRFilter;
+			DisableAveraging = ap.DisableAveraging;
+			AcqStart_Samples = ap.AcqStart_Samples;
+			WaveformStart_Samples = ap.WaveformStart_Samples;
+			AlignedAveraging = ap.AlignedAveraging;
+		}
+
+		/// <summary>
 		/// If the channel has no tree yet, or ID is "ABS", a new root replaces the whole tree. Any
 		/// earlier gates are dropped and Follows is ignored. Otherwise the gate is attached to the
 		/// existing tree after Follows. Channel must be below the board's NumberChannels, or the
@@ -734,6 +765,14 @@ namespace nsNorriRix.nsAPI
 			Gated = 1,
 			Gated_Rising = 2,
 			Gated_Falling = 3,
+		}
+		/// <summary>
+		/// TGC off: an empty gain profile in Absolute mode.
+		/// </summary>
+		public TGC()
+		{
+			GainProfile = new Voltage[0];
+			Mode = eTGCMode.Absolute;
 		}
 		/// <summary>
 		/// Deep copy of the gain profile into a new array of the same length, so the copy can be

@@ -27,6 +27,16 @@ namespace nsNorriRix.nsAPI
 		protected ArrayList _children = new ArrayList();		
 
 		/// <summary>
+		/// An empty node with no ID or alias: the blank tree of a new ChanParams, and the
+		/// placeholder that the tree searches fill in.
+		/// </summary>
+		public GateNode()
+		{
+			Threshold = 0;
+			Mode = eEdgeMode.Falling;
+			RectifyPeakData = false;
+		}
+		/// <summary>
 		/// A node with ID "ABS" is treated as the absolute root: tree start/end and peak processing
 		/// measure from its Start instead of following an edge.
 		/// </summary>
