@@ -1,6 +1,8 @@
 // Plain stand-in for the PLX PCI driver and the boards (a simulated board, not the real device).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
 
 namespace nsNorriRix.nsHardware.SupportHW
 {
@@ -31,5 +33,442 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// Adds the chips of this kind of board (stubs/SimChips.cs).
 		/// </summary>
 		partial void AttachChips();
+
+		#region Board values
+		// Values the bridge's configuration EEPROM keeps.
+		public short SubVendorID;
+		public int OEMNumber;
+		public ushort OldCustomerNumber;
+		public int AssemblyRevision;
+		/// <summary>Driver generation that finds the board: 44 or 35.</summary>
+		public int Driver = 44;
+		/// <summary>The FPGA never reports its configuration done.</summary>
+		public bool FpgaFails;
+		/// <summary>
+		/// Whose DMA record layout the board uses: 212, 1G, 4108, 8XG, 8xGT or NanoTrap. From the
+		/// IDs, or the family= option (ALNanoTrap shares its IDs with AL1G).
+		/// </summary>
+		public string Family;
+		/// <summary>Capabilities read at 0x03 (peak detectors) and 0x0F (gates per detector).</summary>
+		public byte NumPeakDetectors = 6;
+		public byte NumGates = 4;
+
+		/// <summary>Register map: A = AL212/AL8200/AL4108, '1' = AL1G family, B = AL82G/AL83G/AL8xGT.</summary>
+		char Profile;
+		#endregion
+
+		#region Board list
+		// The setting SimBoards: boards separated by ';', each "DEVID[/SUBSYS]" then ",key=value"
+		// options: sn, rev, asm, drv (44 or 35), fpga=fail, family.
+		const string DefaultList = "0x102C;0x1028;0x4018;0x10A8;0x1058;0x20A7;0x20F7/0;0x20F7/1";
+		static readonly object listLock = new object();
+		static string listSetting;
+		static List<SimBoard> boards;
+
+		/// <summary>
+		/// The board list of the setting (or the default one). The boards keep their state until
+		/// the setting changes.
+		/// </summary>
+		static List<SimBoard> Boards()
+		{
+			string s = new ReadConfig()["SimBoards"];
+			if (s == "")
+				s = DefaultList;
+			lock (listLock)
+			{
+				if (boards == null || s != listSetting)
+				{
+					List<SimBoard> l = new List<SimBoard>();
+					foreach (string e in s.Split(';'))
+						if (e.Trim() != "")
+							l.Add(Create(e.Trim(), l.Count));
+					boards = l;
+					listSetting = s;
+				}
+				return boards;
+			}
+		}
+
+		static SimBoard Create(string entry, int index)
+		{
+			string[] f = entry.Split(',');
+			string[] ids = f[0].Split('/');
+			SimBoard b = new SimBoard();
+			b.DeviceID = (ushort)Number(ids[0]);
+			b.SubSystemID = (ushort)(ids.Length > 1 ? Number(ids[1]) : 0);
+			b.SerialNumber = 1001 + index;
+			b.Revision = 2;
+			for (int i = 1; i < f.Length; i++)
+			{
+				string[] kv = f[i].Split('=');
+				string k = kv[0].Trim().ToLowerInvariant();
+				string v = kv.Length > 1 ? kv[1].Trim() : "";
+				if (k == "sn") b.SerialNumber = (int)Number(v);
+				else if (k == "rev") b.Revision = (int)Number(v);
+				else if (k == "asm") b.AssemblyRevision = (int)Number(v);
+				else if (k == "drv") b.Driver = (int)Number(v);
+				else if (k == "fpga") b.FpgaFails = (v == "fail");
+				else if (k == "family") b.Family = v;
+			}
+			switch (b.DeviceID)
+			{
+				case 0x102C: case 0x902C: case 0x1028: case 0x9028:
+					b.Profile = 'A'; if (b.Family == null) b.Family = "212"; break;
+				case 0x4018:
+					b.Profile = 'A'; if (b.Family == null) b.Family = "4108"; break;
+				case 0x10A8: case 0x90A8: case 0x1058: case 0x9058:
+					b.Profile = '1'; if (b.Family == null) b.Family = "1G"; break;
+				case 0x20A7: case 0x20F7:
+					b.Profile = 'B'; if (b.Family == null) b.Family = (b.DeviceID == 0x20F7 && b.SubSystemID != 0) ? "8xGT" : "8XG"; break;
+			}
+			b.plx[0xA8] = 0x11;	// DMA channel 0 enabled and done
+			b.AttachChips();
+			return b;
+		}
+
+		static long Number(string s)
+		{
+			s = s.Trim();
+			if (s.StartsWith("0x") || s.StartsWith("0X"))
+				return long.Parse(s.Substring(2), NumberStyles.HexNumber);
+			return long.Parse(s);
+		}
+
+		public static long Count(int driver)
+		{
+			return Boards().FindAll(delegate(SimBoard b) { return b.Driver == driver; }).Count;
+		}
+
+		/// <summary>
+		/// Board BoardNumber of the driver generation in use: 44 if it finds any board, else 35.
+		/// </summary>
+		public static SimBoard Open(long BoardNumber)
+		{
+			int gen = Count(44) > 0 ? 44 : 35;
+			List<SimBoard> l = Boards().FindAll(delegate(SimBoard b) { return b.Driver == gen; });
+			if (BoardNumber < 0 || BoardNumber >= l.Count)
+				throw new exHardware("No board number " + BoardNumber + " on the PCI bus");
+			return l[(int)BoardNumber];
+		}
+		#endregion
+
+		#region Register window
+		/// <summary>The FPGA's 256-byte register window as last written.</summary>
+		public readonly byte[] Window = new byte[256];
+		readonly byte[] plx = new byte[256];
+		readonly Stopwatch clock = Stopwatch.StartNew();
+		int timerLoad, timerNow;
+		long timerStart;
+		uint pllShift;
+		int pllStatus = 1;
+		int fifoWords, fifoPos, fifoLength;
+		/// <summary>Trigger count (TRIGCNT) and records delivered since it was last written.</summary>
+		public int Triggers;
+		int acquired;
+		/// <summary>Records built since the board was created; numbers the synthetic pulses.</summary>
+		public int Records;
+		/// <summary>
+		/// The window at each PDTRANS (0x0F) strobe, i.e. the staged registers of each committed
+		/// gate; PDADDCLR (0x00 bit 0) clears it.
+		/// </summary>
+		public readonly List<byte[]> GateCommits = new List<byte[]>();
+
+		public uint Read(int offset, int size)
+		{
+			lock (this)
+			{
+				if (offset == 0x40 && Profile == 'B' && fifoWords > 0)
+					return FifoPop();
+				timerNow = timerLoad - (int)((clock.ElapsedTicks - timerStart) * 1000000 / Stopwatch.Frequency);
+				uint v = 0;
+				for (int i = 0; i < size; i++)
+				{
+					int a = (offset + i) & 0xFF;
+					byte b = HardwareBits(a, Window[a]);
+					foreach (SimPart p in Parts)
+						b = p.Read(a, b);
+					v |= (uint)b << (8 * i);
+				}
+				return v;
+			}
+		}
+
+		public void Write(int offset, int size, uint v)
+		{
+			lock (this)
+			{
+				for (int i = 0; i < size; i++)
+				{
+					int a = (offset + i) & 0xFF;
+					byte b = (byte)(v >> (8 * i));
+					Window[a] = Written(a, Window[a], b);
+					if (a == 0x0F)
+						GateCommits.Add((byte[])Window.Clone());
+					foreach (SimPart p in Parts)
+						p.Written(a, b);
+				}
+				if (offset <= 0x6B && offset + size > 0x68)
+					Triggers = acquired = (int)Reg32(0x68);
+				if (offset <= 0x6F && offset + size > 0x6C)
+				{
+					timerLoad = (int)Reg32(0x6C);
+					timerStart = clock.ElapsedTicks;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Strobes and serial pins on a write; returns the byte the register keeps.
+		/// </summary>
+		byte Written(int a, byte old, byte b)
+		{
+			if (a == 0x00 && (b & 0x01) != 0)		// PDADDCLR
+			{
+				GateCommits.Clear();
+				return (byte)(b & 0xFE);
+			}
+			if (a == 0x94 && (b & 0x80) != 0)		// SWTRIG
+			{
+				SoftwareTrigger();
+				return (byte)(b & 0x7F);
+			}
+			if (a == 0x83 && Family == "NanoTrap" && b != 0)	// SWTRIG of the NanoTrap firmware
+			{
+				SoftwareTrigger();
+				return 0;
+			}
+			if (a == 0xC4 && Profile == 'A')
+				PllPins(old, b);
+			return b;
+		}
+
+		void SoftwareTrigger()
+		{
+			Triggers++;
+			if (Profile == 'B')
+			{	// the acquisition is read word by word from DATA, MAXDMATFERCNT (0x70) words
+				fifoWords = (int)Reg32(0x70);
+				fifoLength = fifoWords * 4;
+				fifoPos = 0;
+			}
+		}
+
+		/// <summary>
+		/// The PLL's serial port (AL212 rev 0/1, AL4108): bits shift in on SC (b4) rising, a word
+		/// latches on LE (b6) rising. A function or initialisation latch (low bits 1x) selects with
+		/// bits 6:4 what the status pin (b7) shows: 1 and 5 lock detect, 3 high, others low. The
+		/// simulated PLL is always locked.
+		/// </summary>
+		void PllPins(byte old, byte b)
+		{
+			if ((b & 0x10) != 0 && (old & 0x10) == 0)
+				pllShift = ((pllShift << 1) | (uint)((b >> 5) & 1)) & 0xFFFFFF;
+			if ((b & 0x40) != 0 && (old & 0x40) == 0 && (pllShift & 3) >= 2)
+			{
+				uint mux = (pllShift >> 4) & 7;
+				pllStatus = (mux == 1 || mux == 3 || mux == 5) ? 1 : 0;
+			}
+		}
+
+		/// <summary>
+		/// The bits the hardware sets, as a read sees them.
+		/// </summary>
+		byte HardwareBits(int a, byte b)
+		{
+			if (a >= 0x68 && a <= 0x6B)				// TRIGCNT
+				return (byte)((uint)Triggers >> (8 * (a - 0x68)));
+			switch (a)
+			{
+				case 0x03: return NumPeakDetectors;	// NGPR
+				case 0x0F: return NumGates;			// PDGATENUM (writes are PDTRANS strobes)
+				case 0x81:							// ACS = 0xB: pre-trigger buffer full
+					b = (byte)((b & 0xC3) | (0xB << 2));
+					if (Profile == 'B')				// AOFEMPTY
+						b = (byte)(fifoWords == 0 ? b | 0x40 : b & 0xBF);
+					return b;
+				case 0xFC:							// FCC: STATUS follows CONF, then DONE
+					b &= 0xF3;
+					if ((b & 0x01) != 0)
+						b |= (byte)(FpgaFails ? 0x04 : 0x0C);
+					return b;
+			}
+			if ((Profile == 'A' || Profile == 'B') && a >= 0x6C && a <= 0x6F)	// TIMER counts µs down
+				return (byte)((uint)timerNow >> (8 * (a - 0x6C)));
+			if (Profile == 'A')
+			{
+				if (a == 0x96) return (byte)(b & 0x7F);		// DACBUSY
+				if (a == 0xC4) return (byte)((b & 0x7F) | (pllStatus << 7));
+			}
+			else if (Profile == '1')
+			{
+				if (a == 0x97 || a == 0x99 || a == 0x9B) return (byte)(b & 0x7F);	// DAC write flags
+			}
+			else if (Profile == 'B')
+			{
+				switch (a)
+				{
+					case 0xC0: case 0xC1: return (byte)(b & 0x7F);		// gain busy
+					case 0xD0: return (byte)((b & 0x3D) | 0x02);		// IOBUSY, SI2CBUSY 0; PLLSTATUS 1
+					case 0xD1: return (byte)((b & 0x9F) | 0x20);		// DEMUXSTATUS 1: aligned
+					case 0x98: return (byte)(b | 0x40);					// MEMORYREADY
+					case 0xE0: return (byte)(b & 0xED);					// CALCOMMAND, ADBUSY done
+					case 0xF8: return (byte)((b & 0xFD) | 0x01);		// no over-temperature, power on
+				}
+			}
+			return b;
+		}
+
+		uint FifoPop()
+		{
+			uint w = 0;
+			for (int k = 0; k < 4; k++, fifoPos++)	// A and B samples alternate
+				w |= (uint)(byte)(sbyte)PulseSample(fifoPos / 2, fifoLength / 2, Records, 127) << (8 * k);
+			fifoWords--;
+			return w;
+		}
+
+		/// <summary>Window contents as last written, without the read rules.</summary>
+		public uint Reg8(int a) { return Window[a]; }
+		public uint Reg16(int a) { return (uint)(Window[a] | Window[a + 1] << 8); }
+		public uint Reg32(int a) { return Reg16(a) | Reg16(a + 2) << 16; }
+		#endregion
+
+		#region Bridge registers and PCI configuration
+		public byte PlxRead(int offset) { lock (this) return plx[offset & 0xFF]; }
+
+		public uint PlxReadDWord(int offset)
+		{
+			lock (this) return (uint)(plx[offset] | plx[offset + 1] << 8 | plx[offset + 2] << 16 | plx[offset + 3] << 24);
+		}
+
+		public void PlxWrite(int offset, int v)
+		{
+			lock (this)
+				for (int i = 0; i < 4; i++)
+					plx[offset + i] = (byte)(v >> (8 * i));
+		}
+
+		public byte PciConfigByte(int offset)
+		{
+			byte[] c = new byte[64];
+			PutU16(c, 0x00, 0x10B5);
+			PutU16(c, 0x02, DeviceID);
+			c[0x08] = (byte)Revision;
+			c[0x0A] = 0x80;		// other data acquisition controller
+			c[0x0B] = 0x11;
+			PutU16(c, 0x2C, (ushort)SubVendorID);
+			PutU16(c, 0x2E, SubSystemID);
+			return c[offset & 0x3F];
+		}
+		#endregion
+
+		#region DMA
+		// One record builder per board family, each in that family's stubs file. A builder that
+		// fills data[0..size) sets done; otherwise the buffer gets synthetic pulses.
+		partial void FillDMA_212(byte[] data, int size, ref bool done);
+		partial void FillDMA_1G(byte[] data, int size, ref bool done);
+		partial void FillDMA_4108(byte[] data, int size, ref bool done);
+		partial void FillDMA_8XG(byte[] data, int size, ref bool done);
+		partial void FillDMA_8xGT(byte[] data, int size, ref bool done);
+		partial void FillDMA_NanoTrap(byte[] data, int size, ref bool done);
+
+		public void DMA(byte[] data, int size)
+		{
+			lock (this)
+			{
+				if (size < 0 || size > data.Length)
+					throw new exHardware("DMA transfer larger than its buffer");
+				fifoWords = 0;
+				bool done = false;
+				switch (Family)
+				{
+					case "212": FillDMA_212(data, size, ref done); break;
+					case "1G": FillDMA_1G(data, size, ref done); break;
+					case "4108": FillDMA_4108(data, size, ref done); break;
+					case "8XG": FillDMA_8XG(data, size, ref done); break;
+					case "8xGT": FillDMA_8xGT(data, size, ref done); break;
+					case "NanoTrap": FillDMA_NanoTrap(data, size, ref done); break;
+				}
+				if (!done)
+					FillPulses(data, size);
+			}
+		}
+
+		/// <summary>
+		/// Records of 8-bit pulse samples, as long as the waveform length programmed at WDGLEN
+		/// (0x08), or the whole transfer when that is 0.
+		/// </summary>
+		void FillPulses(byte[] data, int size)
+		{
+			int len = (int)Reg32(0x08);
+			if (len <= 0 || len > size)
+				len = size;
+			for (int off = 0; off < size; off += len)
+				PutPulse8(data, off, Math.Min(len, size - off), NextRecord());
+		}
+		#endregion
+
+		#region Helpers for the record builders
+		/// <summary>
+		/// Number of the next record; counts it as acquired, so TRIGCNT covers every record
+		/// delivered even without software triggers.
+		/// </summary>
+		public int NextRecord()
+		{
+			acquired++;
+			if (acquired > Triggers)
+				Triggers = acquired;
+			return Records++;
+		}
+
+		/// <summary>Sample where the pulse of this record peaks: from 1/4 of the length on, moving by 1/16 a record, over 8 records.</summary>
+		public static int PulseCentre(int length, int record)
+		{
+			return length / 4 + (record % 8) * length / 16;
+		}
+
+		/// <summary>Peak height of this record's pulse as a part of full scale: 0.5 to 0.85.</summary>
+		public static double PulseHeight(int record)
+		{
+			return 0.5 + 0.05 * (record % 8);
+		}
+
+		/// <summary>
+		/// Sample index of a Gaussian pulse (width length/20) of a waveform of length samples,
+		/// scaled to fullScale.
+		/// </summary>
+		public static int PulseSample(int index, int length, int record, int fullScale)
+		{
+			double sigma = Math.Max(1.0, length / 20.0);
+			double d = (index - PulseCentre(length, record)) / sigma;
+			return (int)Math.Round(fullScale * PulseHeight(record) * Math.Exp(-0.5 * d * d));
+		}
+
+		/// <summary>length signed 8-bit samples at offset.</summary>
+		public static void PutPulse8(byte[] data, int offset, int length, int record)
+		{
+			for (int i = 0; i < length; i++)
+				data[offset + i] = (byte)(sbyte)PulseSample(i, length, record, 127);
+		}
+
+		/// <summary>length signed 16-bit little-endian samples (2 × length bytes) at offset.</summary>
+		public static void PutPulse16(byte[] data, int offset, int length, int record)
+		{
+			for (int i = 0; i < length; i++)
+				PutU16(data, offset + 2 * i, (ushort)(short)PulseSample(i, length, record, 32767));
+		}
+
+		public static void PutU16(byte[] data, int offset, ushort v)
+		{
+			data[offset] = (byte)v;
+			data[offset + 1] = (byte)(v >> 8);
+		}
+
+		public static void PutU32(byte[] data, int offset, uint v)
+		{
+			PutU16(data, offset, (ushort)v);
+			PutU16(data, offset + 2, (ushort)(v >> 16));
+		}
+		#endregion
 	}
 }

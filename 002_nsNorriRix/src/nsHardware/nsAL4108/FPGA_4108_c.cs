@@ -2,7 +2,6 @@ using System;
 using nsNorriRix.nsDebug;
 
 using nsNorriRix.nsHardware.SupportHW;
-using nsNorriRix.AcqCal;
 
 //
 // 4108_c FPGA class

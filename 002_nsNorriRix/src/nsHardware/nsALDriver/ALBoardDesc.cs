@@ -1,3 +1,5 @@
+using eBoardType = nsNorriRix.nsAPI.eBoardType;
+
 namespace nsNorriRix.nsHardware.nsALDriver
 {
 	/// <summary>

@@ -1,4 +1,5 @@
 using nsNorriRix.nsHardware.SupportHW;
+using eBoardType = nsNorriRix.nsAPI.eBoardType;
 
 namespace nsNorriRix.nsHardware.nsALDriver
 {
