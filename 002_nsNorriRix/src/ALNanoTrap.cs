@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using nsNorriRix.nsHardware.SupportHW.nsALNanoTrap;
 using nsNorriRix.nsHardware.nsALNanoTrap;
 using nsNorriRix.nsHardware;
 using nsNorriRix.nsHardware.SupportHW;

@@ -1,4 +1,3 @@
-using nsNorriRix.nsHardware.SupportHW.nsALSASA;
 using nsNorriRix.nsHardware.nsALSASA;
 using nsNorriRix.nsHardware;
 using nsNorriRix.nsHardware.SupportHW;

@@ -2,7 +2,6 @@ using nsNorriRix.nsHardware;
 using nsNorriRix.nsHardware.nsAL1G;
 using nsNorriRix.nsHardware.nsAL500;
 using nsNorriRix.nsHardware.SupportHW;
-using nsNorriRix.nsShareCode;
 
 namespace nsNorriRix.nsAPI
 {

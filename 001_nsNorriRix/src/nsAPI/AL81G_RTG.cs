@@ -4,8 +4,6 @@ using nsNorriRix.nsHardware;
 using nsNorriRix.nsHardware.nsAL1G;
 using nsNorriRix.nsHardware.nsAL81G_RTG;
 using nsNorriRix.nsHardware.SupportHW;
-using nsNorriRix.nsShareCode;
-using nsNorriRix.nsShareCode.Collections;
 
 namespace nsNorriRix.nsAPI
 {

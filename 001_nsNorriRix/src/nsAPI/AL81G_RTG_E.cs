@@ -3,11 +3,9 @@ using nsNorriRix.nsHardware;
 using nsNorriRix.nsHardware.nsAL1G;
 using nsNorriRix.nsHardware.nsAL81G_RTG;
 using nsNorriRix.nsHardware.SupportHW;
-using nsNorriRix.nsShareCode;
 
 namespace nsNorriRix.nsAPI
 {
-	using nsShareCode.Collections;
 
 	/// <summary>
 	/// Summary description for AL81G.

@@ -2,7 +2,6 @@ using nsNorriRix.nsHardware;
 using nsNorriRix.nsHardware.nsAL8200;
 using nsNorriRix.nsHardware.nsAL212;
 using nsNorriRix.nsHardware.SupportHW;
-using nsNorriRix.nsShareCode;
 
 namespace nsNorriRix.nsAPI
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using nsNorriRix.nsHardware;
-using nsNorriRix.nsHardware.nsHAL;
 using nsNorriRix.nsHardware.nsAL8XG;
 
 namespace nsNorriRix.nsAPI

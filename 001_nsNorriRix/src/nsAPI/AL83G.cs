@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using nsNorriRix.nsHardware;
 using nsNorriRix.nsHardware.nsAL8XG;
-using nsNorriRix.nsHardware.nsHAL;
 
 namespace nsNorriRix.nsAPI
 {

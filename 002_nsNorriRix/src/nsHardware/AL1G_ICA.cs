@@ -1,5 +1,4 @@
 using System;
-using nsNorriRix.nsObjectSupport;
 using nsNorriRix.nsHardware.SupportHW;
 
 

@@ -1,6 +1,5 @@
 using System;
 using m=System.Math;
-using nsNorriRix.nsObjectSupport;
 using nsNorriRix.nsHardware.SupportHW;
 namespace nsNorriRix.nsHardware
 {

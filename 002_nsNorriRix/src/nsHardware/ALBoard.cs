@@ -3,6 +3,7 @@ using nsNorriRix.nsHardware.nsAL212;
 using nsNorriRix.nsHardware.nsAL8200;
 using nsNorriRix.nsHardware.nsAL1G;
 using nsNorriRix.nsHardware.nsALDriver;
+using eBoardType = nsNorriRix.nsAPI.eBoardType;
 
 namespace nsNorriRix.nsHardware
 {

@@ -1,5 +1,7 @@
 using System;
 using nsNorriRix.nsHardware.SupportHW;//ITGC
+using eInputChannel = nsNorriRix.nsAPI.eInputChannel;
+using eClockSource_AL212 = nsNorriRix.nsAPI.eClockSource_AL212;
 namespace nsNorriRix.nsHardware
 {
 	#region ChanParams_Al212

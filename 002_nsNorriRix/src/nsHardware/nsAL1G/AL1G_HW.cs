@@ -1,7 +1,6 @@
 using System;
 using m = System.Math;
 using nsNorriRix.nsHardware.SupportHW;
-using nsNorriRix.nsObjectSupport;
 
 namespace nsNorriRix.nsHardware.nsAL1G
 {

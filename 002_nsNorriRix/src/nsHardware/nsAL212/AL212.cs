@@ -1,4 +1,5 @@
 using System;
+using eInputChannel = nsNorriRix.nsAPI.eInputChannel;
 
 namespace nsNorriRix.nsHardware.nsAL212
 {

@@ -1,5 +1,6 @@
 using System;
 using nsNorriRix.nsHardware.SupportHW;
+using eInputChannel = nsNorriRix.nsAPI.eInputChannel;
 
 namespace nsNorriRix.nsHardware.nsAL8XG
 {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Soap;
+using nsNorriRix.nsHardware.nsAL8XG;
 
 namespace nsNorriRix.nsHardware.nsAL8xGT
 {

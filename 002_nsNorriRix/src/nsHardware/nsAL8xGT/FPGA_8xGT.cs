@@ -1,6 +1,7 @@
 namespace nsNorriRix.nsHardware.nsAL8xGT
 {
     using nsNorriRix.nsHardware.SupportHW;
+    using nsNorriRix.nsHardware.nsAL8XG;
     using System;
     using System.IO;
     using System.Reflection;
@@ -1359,7 +1360,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
             // These are created last, so the register fields they receive are already set by
             // SetupRegisters. i2c_3 bit-bangs the memory bus using the MI2C data and direction
             // bits at offset 244.
-            i2c_1 = new I2C_8xGT(_I2CCMD,_I2CDATA, null);
+            i2c_1 = new I2C_8XG(_I2CCMD,_I2CDATA, null);
             i2c_3 = new I2C_Memory(_MI2C_DATA, _MI2C_CLOCK_DR, _MI2C_DATA_DR);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 
 using nsNorriRix.nsHardware.SupportHW;
+using nsNorriRix.nsHardware.nsAL8XG;
 
 namespace nsNorriRix.nsHardware.nsAL8xGT
 {
