@@ -20,10 +20,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 
 		partial void AttachChips()
 		{
-			switch (DeviceID & 0xFF)
+			switch (Family)
 			{
-				case 0x2C:	// AL212
-				case 0x28:	// AL8200
+				case "212":		// AL212, AL8200
 				{
 					SimI2CBus bus = new SimI2CBus();
 					UserEEPROM = UserEEPROMContents(8192);
@@ -32,7 +31,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					Parts.Add(new SimDACPort(0x98, 0x96, 0xFFFF, -1, new SimMax5306()));
 					break;
 				}
-				case 0x18:	// AL4108
+				case "4108":
 				{
 					SimI2CBus bus = new SimI2CBus();
 					UserEEPROM = UserEEPROMContents(8192);
@@ -43,8 +42,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					Parts.Add(new SimDACPort(0x98, 0x96, 0xFFFF, 0x9D, new SimMax5306(), new SimMax5306(), new SimMax504()));
 					break;
 				}
-				case 0xA8:	// AL1G family
-				case 0x58:	// AL500 family
+				case "1G":		// AL1G, AL500 and their variants
+				case "NanoTrap":
 				{
 					UserEEPROM = UserEEPROMContents(256);
 					Parts.Add(new SimMicrowireEEPROM(0x95, UserEEPROM));
@@ -53,10 +52,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 					Parts.Add(new SimDACPort(0x9A, 0x9B, 0x0FFF, -1, new SimMax504()));
 					break;
 				}
-				case 0xA7:	// AL82G
-				case 0xF7:	// AL83G (subsystem 0) and AL8xGT
+				case "8XG":		// AL82G, AL83G
+				case "8xGT":
 				{
-					bool gt = (DeviceID & 0xFF) == 0xF7 && SubSystemID != 0;
+					bool gt = Family == "8xGT";
 					SimI2CBus bus1 = new SimI2CBus();
 					SimI2CBus memoryBus = new SimI2CBus();
 					UserEEPROM = UserEEPROMContents(8192);
@@ -73,7 +72,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 						bus1.Devices.Add(new SimAD5315(0x1A));
 						bus1.Devices.Add(new SimADM1032(0x98));
 						memoryBus.Devices.Add(new SimADM1032(0x98));
-						Parts.Add(new SimADC08D1500(0xE4, 0xE0));
+						Parts.Add(new SimADC08D1500(0xE4));
 					}
 					else
 					{
@@ -87,6 +86,13 @@ namespace nsNorriRix.nsHardware.SupportHW
 				}
 			}
 		}
+
+		/// <summary>
+		/// The calibration words of the AL82G/AL83G and the AL8xGT, in the layout their
+		/// Calibration_Data reads (the family's stubs file); left erased otherwise.
+		/// </summary>
+		partial void FillUserEEPROM_8XG(byte[] eeprom);
+		partial void FillUserEEPROM_8xGT(byte[] eeprom);
 
 		/// <summary>
 		/// An erased part (0xFF) holding the serial number at 5..8 (little-endian), the PCB
@@ -104,10 +110,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 				m[5 + i] = (byte)(SerialNumber >> (8 * i));
 			m[9] = (byte)Revision;
 			PutWord(m, 12, CustomerNumber);
-			switch (DeviceID & 0xFF)
+			switch (Family)
 			{
-				case 0x2C:
-				case 0x28:
+				case "212":
 					// 16..23: A/D offset (two words) and channel A/B input offset corrections;
 					// 24..279: the fast-offset tables of channels A and B (64 words each);
 					// 280..535: the input-range gain DAC tables (64 words each), one code step
@@ -120,7 +125,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 						PutWord(m, 408 + 2 * i, i * 65);
 					}
 					break;
-				case 0x18:
+				case "4108":
 					// 16..19 and 84..87: input and A/D offset corrections of channels 0 and 1.
 					// Per converter A..D, 18 bytes from 288 (two-channel mode) and from 360 (one-
 					// channel mode): four fine gain words (one per input range), four A/D offset
@@ -139,6 +144,12 @@ namespace nsNorriRix.nsHardware.SupportHW
 						}
 						PutWord(m, block + 16, 0x800);
 					}
+					break;
+				case "8XG":
+					FillUserEEPROM_8XG(m);
+					break;
+				case "8xGT":
+					FillUserEEPROM_8xGT(m);
 					break;
 			}
 			m[size - 8 + 5] = 0x0F;
@@ -261,7 +272,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 	public class SimI2CEngine : SimPart
 	{
 		private readonly int cmdReg, dataReg;
-		private readonly SimI2CBus bus;
+		public readonly SimI2CBus Bus;
 		private byte tx, rx, status;
 		private bool received;
 
@@ -269,7 +280,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		{
 			this.cmdReg = cmdReg;
 			this.dataReg = dataReg;
-			this.bus = bus;
+			Bus = bus;
 		}
 
 		public override void Written(int offset, byte value)
@@ -283,17 +294,17 @@ namespace nsNorriRix.nsHardware.SupportHW
 			{
 				bool ack;
 				if ((value & I2C_CMD.START) != 0)
-					bus.Start();
+					Bus.Start();
 				if ((value & I2C_CMD.READ) != 0)
 				{
-					rx = bus.Read();
+					rx = Bus.Read();
 					received = true;
 					ack = (value & I2C_CMD.SEND_ACK) != 0;
 				}
 				else
-					ack = bus.Write(tx);
+					ack = Bus.Write(tx);
 				if ((value & I2C_CMD.STOP) != 0)
-					bus.Stop();
+					Bus.Stop();
 				status = (byte)((value & 0x0F) | (ack ? I2C_CMD.WAS_ACK : 0));
 			}
 		}
@@ -320,7 +331,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		private enum eState { Idle, Receive, AckOut, Send, AckIn }
 
 		private readonly int reg;
-		private readonly SimI2CBus bus;
+		public readonly SimI2CBus Bus;
 		private bool scl = true, masterSda = true, slaveSda = true;
 		private eState state = eState.Idle;
 		private int bits;
@@ -330,7 +341,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		public SimBitBangI2C(int reg, SimI2CBus bus)
 		{
 			this.reg = reg;
-			this.bus = bus;
+			Bus = bus;
 		}
 
 		private bool Sda { get { return masterSda && slaveSda; } }
@@ -346,12 +357,12 @@ namespace nsNorriRix.nsHardware.SupportHW
 			{
 				if (Sda)
 				{
-					bus.Stop();
+					Bus.Stop();
 					state = eState.Idle;
 				}
 				else
 				{
-					bus.Start();
+					Bus.Start();
 					state = eState.Receive;
 					bits = 0;
 				}
@@ -380,7 +391,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			{
 				shift = (byte)((shift << 1) | (Sda ? 1 : 0));
 				if (++bits == 8)
-					ack = bus.Write(shift);
+					ack = Bus.Write(shift);
 			}
 			else if (state == eState.AckIn)
 				ack = !Sda;
@@ -401,7 +412,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					slaveSda = true;
 					if (!ack)
 						state = eState.Idle;
-					else if (bus.Reading)
+					else if (Bus.Reading)
 						NextByte();
 					else
 					{
@@ -429,7 +440,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 
 		private void NextByte()
 		{
-			shift = bus.Read();
+			shift = Bus.Read();
 			bits = 8;
 			slaveSda = (shift & 0x80) != 0;
 			state = eState.Send;
@@ -670,15 +681,16 @@ namespace nsNorriRix.nsHardware.SupportHW
 	}
 
 	/// <summary>
-	/// An FPGA DAC port: a data word and a busy bit (bit 7) that starts the shift when written 1
-	/// and reads 0 because the shift is done at once. With several DACs on the port, bit 6 of
-	/// the busy byte and bit 6 of selectReg choose the DAC (DAC number bits 0 and 1).
+	/// An FPGA DAC port: a data word and a busy bit (bit 7) that starts the shift when written 1;
+	/// the shift is done at once (the board's register rules show busy clear). With several
+	/// DACs on the port, bit 6 of the busy byte and bit 6 of selectReg choose the DAC (DAC number
+	/// bits 0 and 1).
 	/// </summary>
 	public class SimDACPort : SimPart
 	{
 		private readonly int dataReg, busyReg, selectReg;
 		private readonly ushort dataMask;
-		private readonly SimDAC[] dacs;
+		public readonly SimDAC[] Dacs;
 		private byte low, high, select;
 
 		public SimDACPort(int dataReg, int busyReg, ushort dataMask, int selectReg, params SimDAC[] dacs)
@@ -687,7 +699,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			this.busyReg = busyReg;
 			this.dataMask = dataMask;
 			this.selectReg = selectReg;
-			this.dacs = dacs;
+			Dacs = dacs;
 		}
 
 		public override void Written(int offset, byte value)
@@ -700,15 +712,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 				select = (byte)((value >> 6) & 1);
 			if (offset == busyReg && (value & 0x80) != 0)
 			{
-				int n = (dacs.Length == 1) ? 0 : ((value >> 6) & 1) | (select << 1);
-				if (n < dacs.Length)
-					dacs[n].Shift((ushort)(((high << 8) | low) & dataMask));
+				int n = (Dacs.Length == 1) ? 0 : ((value >> 6) & 1) | (select << 1);
+				if (n < Dacs.Length)
+					Dacs[n].Shift((ushort)(((high << 8) | low) & dataMask));
 			}
-		}
-
-		public override byte Read(int offset, byte stored)
-		{
-			return (offset == busyReg) ? (byte)(stored & 0x7F) : stored;
 		}
 	}
 	#endregion
@@ -797,19 +804,18 @@ namespace nsNorriRix.nsHardware.SupportHW
 	/// <summary>
 	/// The ADC08D1500's serial port: the FPGA shifts the 32-bit frame written at serialReg
 	/// (header 0x001 in bits 31..20, register address in 19..16, data in 15..0) into the
-	/// converter's register when the frame's top byte is written; the busy bit (bit 4 of
-	/// busyReg) reads 0 because the shift is done at once.
+	/// converter's register when the frame's top byte is written, at once (the board's register
+	/// rules show its busy bit clear).
 	/// </summary>
 	public class SimADC08D1500 : SimPart
 	{
 		public readonly ushort[] Registers = new ushort[16];
-		private readonly int serialReg, busyReg;
+		private readonly int serialReg;
 		private readonly byte[] frame = new byte[4];
 
-		public SimADC08D1500(int serialReg, int busyReg)
+		public SimADC08D1500(int serialReg)
 		{
 			this.serialReg = serialReg;
-			this.busyReg = busyReg;
 		}
 
 		public override void Written(int offset, byte value)
@@ -820,11 +826,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 			uint f = BitConverter.ToUInt32(frame, 0);
 			if (offset == serialReg + 3 && (f >> 20) == 0x001)
 				Registers[(f >> 16) & 0xF] = (ushort)f;
-		}
-
-		public override byte Read(int offset, byte stored)
-		{
-			return (offset == busyReg) ? (byte)(stored & ~0x10) : stored;
 		}
 	}
 	#endregion
