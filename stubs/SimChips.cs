@@ -559,6 +559,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 	#region DACs
 	/// <summary>
 	/// A DAC chip of the stand-in; Output holds each channel's code as the part resolves it.
+	/// The I2C DACs take their words as a slave; the DACs behind an FPGA DAC port (address 0)
+	/// take them through Shift.
 	/// </summary>
 	public abstract class SimDAC : SimI2CDevice
 	{
@@ -784,7 +786,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					{
 						address = instruction & 0x7F;
 						state = ((instruction >> 8) == 2) ? eState.Output : eState.Ignore;
-						dataOut = 0;
+						dataOut = (state == eState.Output) ? 0 : 1;
 						bits = 0;
 					}
 					break;
