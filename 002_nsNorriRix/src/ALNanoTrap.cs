@@ -135,7 +135,7 @@ namespace nsNorriRix
 
 					// The first software trigger starts the acquisition; each later one follows
 					// after a 1 ms pause (10000 ticks of 100 ns).
-					if(ValidAP.TriggerMode == TriggerModes.TMode_Software)
+					if(ValidAP.TriggerMode == eTriggerMode.Software)
 					{
 						hardware.FPGA.SWTRIG = 1;	// generate one Software trigger to start the data acquisition
 						for(int i=0; i<numTriggers-1; i++){

@@ -151,7 +151,7 @@ namespace nsNorriRix.nsRALBETRA
 			AcqParams.eTriggerMode mode = new nsAPI.AcqParams.eTriggerMode();
 			// The incoming eTriggerSource is assigned straight to the driver's trigger-mode type,
 			// so the two must stay convertible.
-			mode = src;
+			mode = (AcqParams.eTriggerMode)src;
 			ap.TriggerMode = mode;
 		}
 
@@ -160,7 +160,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// </summary>
 		public eTriggerSource GetTriggerSource()
 		{
-			return ap.TriggerMode;
+			return (eTriggerSource)ap.TriggerMode;
 		}
 
 		/// <summary>
@@ -579,7 +579,7 @@ namespace nsNorriRix.nsRALBETRA
 				// the threshold is negative; in all other cases the default edge mode is used.
 				if(!board.RisingEdgeMode & threshold < 0)
 				{
-					mode = eEdgeMode.FallingEdge;
+					mode = eEdgeMode.Falling;
 				}
 				ap.ChanParams[chan].GateTree.Add( 
 					 ID, //recordname
@@ -932,8 +932,8 @@ namespace nsNorriRix.nsRALBETRA
 		/// <param name="emode">The mode.</param>
 		public eEncoderMode EncTriggerMode
 		{
-			get{return ap.EncTrigger.Mode;}
-			set{ap.EncTrigger.Mode = value;}
+			get{return (eEncoderMode)ap.EncTrigger.Mode;}
+			set{ap.EncTrigger.Mode = (nsAPI.EncTrigger.eEncoderMode)value;}
 		}
 
 		/// <summary>

@@ -505,7 +505,7 @@ namespace nsNorriRix.nsRALBETRA
 			    // not in rising-edge mode. In every other case the default edge mode is used.
 			    if ((!board.RisingEdgeMode) & (threshold < 0.0))
 			    {
-			        em = nsAPI.eEdgeMode.FalingEdge;
+			        em = nsAPI.eEdgeMode.Falling;
 			    }
 				ap.ChanParams[chan].GateTree.Add(ID, ID, st, len, threshold, em, follows, chan);
 			}
@@ -900,11 +900,11 @@ namespace nsNorriRix.nsRALBETRA
 		{
 			get
 			{
-				return this.ap.EncTrigger.Mode;
+				return (eEncoderMode)this.ap.EncTrigger.Mode;
 			}
 			set
 			{
-				this.ap.EncTrigger.Mode = value;
+				this.ap.EncTrigger.Mode = (nsAPI.EncTrigger.eEncoderMode)value;
 			}
 		}
 
@@ -1047,9 +1047,9 @@ namespace nsNorriRix.nsRALBETRA
                     break;
             }//end switch
             if (RisingEdge)
-                ap.ChanParams[chan].TGC.Mode = nsAPI.TGC.eTGCMode.gatedRise;
+                ap.ChanParams[chan].TGC.Mode = nsAPI.TGC.eTGCMode.Gated_Rising;
             else
-                ap.ChanParams[chan].TGC.Mode = nsAPI.TGC.eTGCMode.gatedFall;
+                ap.ChanParams[chan].TGC.Mode = nsAPI.TGC.eTGCMode.Gated_Falling;
         }
 
 		public void SetTGCGated(eTimeUnits tUnit, double gateStart, double gateHoldoff, int chan)

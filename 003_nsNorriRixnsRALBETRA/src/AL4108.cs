@@ -781,11 +781,11 @@ namespace nsNorriRix.nsRALBETRA
 		{
 			get
 			{
-				return ap.EncTrigger.Mode;
+				return (eEncoderMode)ap.EncTrigger.Mode;
 			}
 			set
 			{
-				ap.EncTrigger.Mode=value;
+				ap.EncTrigger.Mode=(nsAPI.EncTrigger.eEncoderMode)value;
 			}
 		}
 
@@ -939,11 +939,11 @@ namespace nsNorriRix.nsRALBETRA
 			}
 			if(RisingEdge==true)
 			{
-				ap.ChanParams[chan].TGC.Mode=nsAPI.TGC.eTGCMode.GatedRising;
+				ap.ChanParams[chan].TGC.Mode=nsAPI.TGC.eTGCMode.Gated_Rising;
 			}
 			else
 			{
-				ap.ChanParams[chan].TGC.Mode=nsAPI.TGC.eTGCMode.GatedFalling;
+				ap.ChanParams[chan].TGC.Mode=nsAPI.TGC.eTGCMode.Gated_Falling;
 			}
 		}
 
@@ -1104,7 +1104,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <param name="src">Selection to trigger on CH1, CH2 or both CH1 and CH2.</param>
 		public void SetThresholdTriggerSource(eThresholdTriggerSource src)
 		{
-			ap.ThresholdTrigger.Source=src;
+			ap.ThresholdTrigger.Source=(nsAPI.AcqParams_AL4108.eThresholdTriggerSource)src;
 		}
 
 

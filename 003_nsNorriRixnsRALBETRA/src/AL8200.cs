@@ -630,16 +630,16 @@ namespace nsNorriRix.nsRALBETRA
       }
     }
     
-    public nsAPI.eEncoderMode EncTriggerMode
+    public eEncoderMode EncTriggerMode
     {      
       get          
       {
-        return ap.EncTrigger.Mode;
+        return (eEncoderMode)ap.EncTrigger.Mode;
       }
       
       set
       {
-        ap.EncTrigger.Mode = value;
+        ap.EncTrigger.Mode = (nsAPI.EncTrigger.eEncoderMode)value;
       }
     }
     
@@ -769,9 +769,9 @@ namespace nsNorriRix.nsRALBETRA
 					break;
 			}
 			if (RisingEdge)
-				ap.ChanParams[chan].TGC.Mode = nsAPI.TGC.eTGCMode.GatedRising ;
+				ap.ChanParams[chan].TGC.Mode = nsAPI.TGC.eTGCMode.Gated_Rising ;
 			else
-				ap.ChanParams[chan].TGC.Mode = nsAPI.TGC.eTGCMode.GatedFalling ;
+				ap.ChanParams[chan].TGC.Mode = nsAPI.TGC.eTGCMode.Gated_Falling ;
 		}
 
 		public void SetTGCOff(int chan)
@@ -978,10 +978,10 @@ namespace nsNorriRix.nsRALBETRA
 				// Only channel 0's input is switched, to Main for 0 or Diag for 1. Other values
 				// change nothing.
 				case 0:
-					((nsAPI.ChanParams_AL212)ap.ChanParams[0]).InputChannel = nsAPI.eInputChannel.Main;
+					((nsAPI.ChanParams_AL212)ap.ChanParams[0]).InputChannel = nsAPI.eInputChannel.A;
 					break;
 				case 1:
-					((nsAPI.ChanParams_AL212)ap.ChanParams[0]).InputChannel = nsAPI.eInputChannel.Diag;
+					((nsAPI.ChanParams_AL212)ap.ChanParams[0]).InputChannel = nsAPI.eInputChannel.B;
 					break;
 			}
 		}

@@ -65,7 +65,7 @@ namespace nsNorriRix.nsRALBETRA
 		{
 			//check that the interface data types match up
 			AcqParams.eTriggerMode coerceVar = 0;
-			coerceVar = src;
+			coerceVar = (AcqParams.eTriggerMode)src;
 			ap.TriggerMode = coerceVar;
 		}
 		public eTriggerSource GetTriggerSource()
@@ -346,7 +346,7 @@ namespace nsNorriRix.nsRALBETRA
 				if (!board.RisingEdgeMode)
 				{
 					if (threshold < 0)
-						mode = nsNorriRix.nsAPI.eEdgeMode.FallingEdgeMode;
+						mode = nsNorriRix.nsAPI.eEdgeMode.Falling;
 				}
 
 				ap.ChanParams[chan].GateTree.Add(ID, ID, start_t, length_t, threshold, mode, follows, chan);
@@ -634,8 +634,8 @@ namespace nsNorriRix.nsRALBETRA
 		}
 		public eEncoderMode EncTriggerMode
 		{
-			get { return ap.EncTrigger.Mode; }
-			set { ap.EncTrigger.Mode = value; }
+			get { return (eEncoderMode)ap.EncTrigger.Mode; }
+			set { ap.EncTrigger.Mode = (nsAPI.EncTrigger.eEncoderMode)value; }
 		}
 		public short EncTriggerIncrement
 		{

@@ -246,9 +246,9 @@ namespace nsNorriRix.nsAPI
 			// Trigger polarity
 			hwp.TriggerPol = ap.TriggerPol;
 			// Trigger & Advanced Trigger Mode
-			hwp.TriggerMode = ap.TriggerMode;
+			hwp.TriggerMode = (nsHW.eTriggerMode)ap.TriggerMode;
 			// Encoder trigger parameters
-			hwp.EncTrigger.Mode=ap.EncTrigger.Mode;
+			hwp.EncTrigger.Mode=(nsHW.eEncoderMode)ap.EncTrigger.Mode;
 			hwp.AdvancedTriggerValue=ap.AdvancedTriggerValue;
 			hwp.EncTrigger.DigitalIO=ap.EncTrigger.DigitalIO;
 			hwp.EncTrigger.DigitalIO_Dir0=ap.EncTrigger.DigitalIO_Dir0;

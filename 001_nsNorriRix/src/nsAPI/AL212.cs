@@ -207,10 +207,10 @@ namespace nsNorriRix.nsAPI
 			// 100.
 			apHW.MultiTriggerHoldoff = (int)(ap.MultiTriggerHoldoff.us * 50);
 			apHW.TriggerPol = ap.TriggerPol;
-			apHW.TriggerMode = ap.TriggerMode;
+			apHW.TriggerMode = (nsHardware.eTriggerMode)ap.TriggerMode;
 			apHW.AdvancedTriggerValue = ap.AdvancedTriggerValue;
 
-			apHW.EncTrigger.Mode = ap.EncTrigger.Mode;
+			apHW.EncTrigger.Mode = (nsHardware.eEncoderMode)ap.EncTrigger.Mode;
 			apHW.EncTrigger.DigitalIO = ap.EncTrigger.DigitalIO;
 			apHW.EncTrigger.DigitalIO_Dir0 = ap.EncTrigger.DigitalIO_Dir0;
 			apHW.EncTrigger.DigitalIO_Dir1 = ap.EncTrigger.DigitalIO_Dir1;
@@ -250,7 +250,7 @@ namespace nsNorriRix.nsAPI
 				cHW.TGC.GateStart = (int)(c.TGC.GateStart.us * wfSampRateMult);
 				cHW.TGC.Holdoff = (int)(c.TGC.Holdoff.us * wfSampRateMult);
 				cHW.TGC.ApplyFilter = c.TGC.ApplyFilter;
-				cHW.TGC.Mode = c.TGC.Mode;
+				cHW.TGC.Mode = (nsHardware.eTGCMode)c.TGC.Mode;
 				// Holdoffs of 5 counts or fewer are left as they are; larger ones are shortened by
 				// 5 counts. For example, 100 becomes 95.
 				if (cHW.TGC.Holdoff > 5)

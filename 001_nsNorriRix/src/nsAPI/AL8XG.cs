@@ -859,9 +859,9 @@ namespace nsNorriRix.nsAPI
             ophw.TriggerPol =
                 ap.TriggerPol;
             ophw.TriggerMode =
-                ap.TriggerMode;
+                (nsHardware.eTriggerMode)ap.TriggerMode;
             ophw.EncTrigger.Mode =
-                ap.EncTrigger.Mode;
+                (nsHardware.eEncoderMode)ap.EncTrigger.Mode;
             ophw.AdvancedTriggerValue =
                 ap.AdvancedTriggerValue;
             ophw.EncTrigger.DigitalIO =

@@ -685,10 +685,10 @@ namespace nsNorriRix.nsAPI
                 aphw.MultiTriggerHoldoff = (int)(ap.MultiTriggerHoldoff.us * 125.0);
             }
             aphw.TriggerPol = ap.TriggerPol;
-            aphw.TriggerMode = ap.TriggerMode;
-            aphw.EncTrigger.Mode = ap.EncTrigger.Mode;
+            aphw.TriggerMode = (nsHardware.eTriggerMode)ap.TriggerMode;
+            aphw.EncTrigger.Mode = (nsHardware.eEncoderMode)ap.EncTrigger.Mode;
             aphw.AdvancedTriggerValue = ap.AdvancedTriggerValue;
-            aphw.triggerWidth = ap.triggerWidth;
+            aphw.triggerWidth = (nsHardware.AcqParams_AL8xGT.eTriggerWidth)ap.triggerWidth;
             aphw.UseArmTrigger = ap.UseArmTrigger;
             aphw.EncTrigger.DigitalIO = ap.EncTrigger.DigitalIO;
             aphw.EncTrigger.DigitalIO_Dir0 = ap.EncTrigger.DigitalIO_Dir0;
@@ -739,9 +739,9 @@ namespace nsNorriRix.nsAPI
                 {
                     case 0: r = nsNorriRix.nsHardware.eReference.Absolute; break;
                     case 1: r = nsNorriRix.nsHardware.eReference.Follower0; break;
-                    case 2: r = nsNorriRix.nsHardware.eReference.Follower1; break;
+                    case 2: r = nsNorriRix.nsHardware.eReference.FSF2; break;
                     case 3: r = nsNorriRix.nsHardware.eReference.Follower2; break;
-                    case 4: r = nsNorriRix.nsHardware.eReference.Follower3; break;
+                    case 4: r = nsNorriRix.nsHardware.eReference.FSF4; break;
                     default: r = nsNorriRix.nsHardware.eReference.Absolute; break;
                 }
                 // An empty detector is claimed for this reference without any change to start.
@@ -976,9 +976,9 @@ namespace nsNorriRix.nsAPI
                 switch (pds[i].Reference)
                 {
                     case nsNorriRix.nsHardware.eReference.Follower0: ref_follower = 0; break;
-                    case nsNorriRix.nsHardware.eReference.Follower1: ref_follower = 1; break;
+                    case nsNorriRix.nsHardware.eReference.FSF2: ref_follower = 1; break;
                     case nsNorriRix.nsHardware.eReference.Follower2: ref_follower = 2; break;
-                    case nsNorriRix.nsHardware.eReference.Follower3: ref_follower = 3; break;
+                    case nsNorriRix.nsHardware.eReference.FSF4: ref_follower = 3; break;
                 }
 
                 for (int j = 0; j < pds[i].NumberOfEnabledGates; j++)

@@ -692,7 +692,7 @@ namespace nsNorriRix.nsAPI
 			this.SetParamsFromGateTree(rVal, ap);
 
 			rVal.Processing.Enable = true;
-			rVal.ClockSource = ap.ClockSource;		
+			rVal.ClockSource = (nsHardware.eClockSource_AL4108)ap.ClockSource;		
 			rVal.BNCThreshold = board.CalcBNCTriggerRange((int)ap.BNCThreshold.mV);
 			rVal.SampleRateDivisor		=		this.GetSampRateDivisor(ap.SampleRate.MHz);			
 			rVal.InterpolationFactor	=		this.GetInterpolationRate(ap.SampleRate.MHz);
@@ -701,7 +701,7 @@ namespace nsNorriRix.nsAPI
 			// counts. The TGC timing below uses the same clockDiv of 50.
 			rVal.MultiTriggerHoldoff	=		(int) (ap.MultiTriggerHoldoff.us*50);
 			
-			rVal.ThresholdTriggerSettings.Source			= ap.ThresholdTrigger.Source;
+			rVal.ThresholdTriggerSettings.Source			= (nsHardware.eThresholdTriggerSource_AL4108)ap.ThresholdTrigger.Source;
 			rVal.ThresholdTriggerSettings.EdgePol			= ap.ThresholdTrigger.EdgePol;
 			rVal.ThresholdTriggerSettings.LogicExp1.Mask_A	= ap.ThresholdTrigger.LogicExp1.Mask_A;
 			rVal.ThresholdTriggerSettings.LogicExp1.Mask_B	= ap.ThresholdTrigger.LogicExp1.Mask_B;
@@ -724,8 +724,8 @@ namespace nsNorriRix.nsAPI
 
 
 			rVal.TriggerPol				=		ap.TriggerPol;			
-			rVal.TriggerMode			=		ap.TriggerMode;
-			rVal.EncTrigger.Mode		=		ap.EncTrigger.Mode;
+			rVal.TriggerMode			=		(nsHardware.eTriggerMode)ap.TriggerMode;
+			rVal.EncTrigger.Mode		=		(nsHardware.eEncoderMode)ap.EncTrigger.Mode;
 			rVal.AdvancedTriggerValue	=		ap.AdvancedTriggerValue;			
 			rVal.EncTrigger.DigitalIO   =		ap.EncTrigger.DigitalIO;
 			rVal.EncTrigger.DigitalIO_Dir0 = ap.EncTrigger.DigitalIO_Dir0;
@@ -769,7 +769,7 @@ namespace nsNorriRix.nsAPI
 				{
 					doIt.TGC.Holdoff		-=		5;
 				}
-				doIt.TGC.Mode				=		chanSW.TGC.Mode;
+				doIt.TGC.Mode				=		(nsHardware.eTGCMode)chanSW.TGC.Mode;
 				doIt.TGC.GainProfile		=		new short[chanSW.TGC.GainProfile.Length];
 				doIt.TGC.ApplyFilter		=		chanSW.TGC.ApplyFilter;
 				for (int gainIndex=0;gainIndex<chanSW.TGC.GainProfile.Length;gainIndex++)
@@ -814,7 +814,7 @@ namespace nsNorriRix.nsAPI
 				result = m_APHW.Processing.PeakDetectors[i];
 				numUsed = result.NumberOfEnabledGates;
 				eReference pdRef;
-				// Reference codes map in this order: 0 ABSData, 1 Follower1, 2 Follower4, 3
+				// Reference codes map in this order: 0 ABSData, 1 Follower1, 2 FSF2, 3
 				// Follower2, 4 Follower5. ValidatePeakDetectors must use the same order to find
 				// the follower index.
 				switch (reference)
@@ -826,7 +826,7 @@ namespace nsNorriRix.nsAPI
 						pdRef = eReference.Follower1;
 						break;
 					case 2:
-						pdRef = eReference.Follower4;
+						pdRef = eReference.FSF2;
 						break;
 					case 3:
 						pdRef = eReference.Follower2;
@@ -1124,7 +1124,7 @@ namespace nsNorriRix.nsAPI
 					case eReference.Follower1:
 						followerOffset = 0;
 						break;
-					case eReference.Follower4:
+					case eReference.FSF2:
 						followerOffset = 1;
 						break;
 					case eReference.Follower2:
