@@ -1,0 +1,39 @@
+using System;
+using nsNorriRix.nsAPI;
+
+namespace nsNorriRix.Example
+{
+	/// <summary>
+	/// Plays the caller of the library, as a COM or .NET program would: lists the boards, then each
+	/// board family opens its board and collects from it.
+	/// </summary>
+	class Program
+	{
+		static int Main(string[] args)
+		{
+			ALBoardDesc[] boards = ListBoards();
+			// Each board family adds one call here, e.g. AL212(BoardNumber(boards, eBoardType.AL212)).
+			return 0;
+		}
+
+		/// <summary>
+		/// Prints the type and serial number of every board the driver finds.
+		/// </summary>
+		static ALBoardDesc[] ListBoards()
+		{
+			ALBoardDesc[] boards = new ALDriver().boards;
+			Console.WriteLine("{0} board(s) found", boards.Length);
+			for (int i = 0; i < boards.Length; i++)
+				Console.WriteLine("  board {0}: {1}, serial number {2}", i, boards[i].BoardType, boards[i].SerialNumber);
+			return boards;
+		}
+
+		/// <summary>
+		/// Number of the first board of a type, or -1.
+		/// </summary>
+		static int BoardNumber(ALBoardDesc[] boards, eBoardType type)
+		{
+			return Array.FindIndex(boards, b => b.BoardType == type);
+		}
+	}
+}
