@@ -27,11 +27,14 @@ namespace nsNorriRix.nsAPI
 		protected ArrayList _children = new ArrayList();		
 
 		/// <summary>
-		/// An empty node with no ID or alias: the blank tree of a new ChanParams, and the
-		/// placeholder that the tree searches fill in.
+		/// An empty "ABS" root at time 0, like the blank GateResultNode: the blank tree of a new
+		/// ChanParams, the master tree that channel trees merge into, and the placeholder that the
+		/// tree searches fill in.
 		/// </summary>
 		public GateNode()
 		{
+			ID = "ABS";
+			Alias = ID;
 			Threshold = 0;
 			Mode = eEdgeMode.Falling;
 			RectifyPeakData = false;
@@ -226,8 +229,8 @@ namespace nsNorriRix.nsAPI
 			}
 			// normal case
 			GateNode gn = new GateNode( );
-			// GetNode writes the found node into gn; the new dummy node is only a placeholder that
-			// never matches a real alias.
+			// GetNode writes the found node into gn; the new dummy node is only a placeholder whose
+			// alias is "ABS", which no gate below the root carries.
 			if ( this.GetNode ( parent, ref gn ) )
 			{
 				gn.AddChild ( child );
