@@ -344,6 +344,7 @@ namespace nsNorriRix.nsAPI
 			// locks the same instance while editing it.
 			lock (ap)
 			{
+				ClockSource = ap.ClockSource;
 				ChanParams = new ChanParams_AL212[NumberChannels];
 				for (int c = 0; c < NumberChannels; c++)
 				{
@@ -508,6 +509,7 @@ namespace nsNorriRix.nsAPI
 			// ThresholdTrigger must be non-null on the source. The default constructor always sets
 			// it.
 			ThresholdTrigger = (ThresholdTriggerSettings) ap.ThresholdTrigger.Clone();
+			ClockSource = ap.ClockSource;
 		}
 		public virtual object Clone()
 		{
@@ -673,6 +675,7 @@ namespace nsNorriRix.nsAPI
 		}
 		public AcqParams_AL8XG(AcqParams_AL8XG ap) : base(ap)
 		{
+			ClockSource = ap.ClockSource;
 			ChanParams = new ChanParams_AL8XG[NumberChannels];
 			for (int c = 0; c < NumberChannels; c++)
 			{
@@ -738,8 +741,8 @@ namespace nsNorriRix.nsAPI
 		}
 		public AcqParams_AL8xGT(AcqParams_AL8xGT ap) : base(ap)
 		{
-			// InputChannel, triggerWidth and UseArmTrigger are copied here. Clock source is not
-			// assigned in this constructor.
+			// ClockSource, InputChannel, triggerWidth and UseArmTrigger are copied here.
+			ClockSource = ap.ClockSource;
 			InputChannel = ap.InputChannel;
 			ChanParams = new ChanParams_AL8xGT[NumberChannels];
 			for (int c = 0; c < NumberChannels; c++)
@@ -810,14 +813,15 @@ namespace nsNorriRix.nsAPI
 		public EncTrigger()
 		{}
 		/// <summary>
-		/// Field-by-field copy. DirectionControl and DirectionPol are not among the copied fields,
-		/// so a copy has their defaults.
+		/// Field-by-field copy of every setting.
 		/// </summary>
 		public EncTrigger(EncTrigger e)
 		{
 			Increment = e.Increment;
 			LowerLimitPosition = e.LowerLimitPosition;
 			UpperLimitPosition = e.UpperLimitPosition;
+			DirectionControl = e.DirectionControl;
+			DirectionPol = e.DirectionPol;
 			Mode = e.Mode;
 			Select = e.Select;
 			DigitalIO_Dir0 = e.DigitalIO_Dir0;
