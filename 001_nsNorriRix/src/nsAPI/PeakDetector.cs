@@ -11,7 +11,7 @@ namespace nsNorriRix.nsAPI
 		/// </summary>
 		public PeakDetector8()
 		{
-
+			maxValue = 128;
 		}
 		/// <summary>
 		/// Set GateTree Construcotr
@@ -37,6 +37,14 @@ namespace nsNorriRix.nsAPI
 			// Processing runs inside the constructor, so Results is ready on return.
 			this.ProcessGates ( gateTree );
 		}
+
+		/// <summary>
+		/// Measures one gate on the signed 8-bit samples (see PeakDetectorBase.MeasureGate).
+		/// </summary>
+		protected override void ProcessWF ( GateNode gn, double refTime, bool valid )
+		{
+			MeasureGate ( gn, refTime, valid );
+		}
 	}
 	#endregion PeakDetector 8
 
@@ -55,6 +63,14 @@ namespace nsNorriRix.nsAPI
 			gateTree = gtree;
 			wf = wvfrm;
 			this.ProcessGates ( gateTree );
+		}
+
+		/// <summary>
+		/// Measures one gate on the signed 16-bit samples (see PeakDetectorBase.MeasureGate).
+		/// </summary>
+		protected override void ProcessWF ( GateNode gn, double refTime, bool valid )
+		{
+			MeasureGate ( gn, refTime, valid );
 		}
 	}
 	#endregion PeakDetector16
