@@ -58,8 +58,12 @@ namespace nsNorriRix.nsHardware.SupportHW
 		#endregion
 
 		#region Board list
-		// The setting SimBoards: boards separated by ';', each "DEVID[/SUBSYS]" then ",key=value"
-		// options: sn, rev, asm, drv (44 or 35), fpga=fail, family.
+		// The setting SimBoards (ALN_Hardware section of AL.NET.config) replaces the default list:
+		// boards separated by ';', each "DEVID[/SUBSYS]" (hex with 0x, or decimal) then ",key=value"
+		// options: sn (serial number, default 1001 + position), rev (PCI revision = BoardRevision,
+		// default 2), asm (AssemblyRevision), drv (driver generation 44 or 35, default 44),
+		// fpga=fail (never reports configured), family (DMA records: 212, 1G, 4108, 8XG, 8xGT,
+		// NanoTrap). Example: "0x102C,sn=5;0x10A8,family=NanoTrap;0x20F7/0x1002;0x1234,drv=35".
 		const string DefaultList = "0x102C;0x1028;0x4018;0x10A8;0x1058;0x20A7;0x20F7/0;0x20F7/1";
 		static readonly object listLock = new object();
 		static string listSetting;
