@@ -18,13 +18,14 @@ namespace nsNorriRix.Tests
 	public class HardwareBaseTests
 	{
 		/// <summary>
-		/// Runs with the SimBoards setting of AL.NET.config set to list, then restores the file.
+		/// Runs with the SimBoards setting of AL.NET.config set to list (and the more settings),
+		/// then restores the file.
 		/// </summary>
-		internal static void WithBoards(string list, Action run)
+		internal static void WithBoards(string list, Action run, string more = "")
 		{
 			string path = Path.GetFullPath("AL.NET.config");
 			string saved = File.Exists(path) ? File.ReadAllText(path) : null;
-			File.WriteAllText(path, "<configuration><ALN_Hardware><add key=\"SimBoards\" value=\"" + list + "\"/></ALN_Hardware></configuration>");
+			File.WriteAllText(path, "<configuration><ALN_Hardware><add key=\"SimBoards\" value=\"" + list + "\"/>" + more + "</ALN_Hardware></configuration>");
 			try { run(); }
 			finally
 			{
@@ -84,13 +85,15 @@ namespace nsNorriRix.Tests
 		}
 
 		[Fact]
-		public void FPGAThatNeverReportsDoneFailsToLoad()
+		public void FPGALoadFailsWhenTheChipNeverReportsDoneOrTheNamedImageIsMissing()
 		{
 			WithBoards("0x102C,fpga=fail", () =>
 			{
 				exFPGALoadFailed e = Assert.Throws<exFPGALoadFailed>(() => new FPGA_212(0, true));
 				Assert.Contains("Finish", e.Message);
 			});
+			WithBoards("0x102C", () => Assert.Throws<exRBFFile>(() => new FPGA_212(0, true)),
+				"<add key=\"AL212_RBFFileName\" value=\"missing.rbf\"/>");
 		}
 	}
 }
