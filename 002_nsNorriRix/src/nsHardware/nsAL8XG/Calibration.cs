@@ -1,4 +1,5 @@
 using System;
+using nsNorriRix.nsHardware.SupportHW;
 namespace nsNorriRix.nsHardware.nsAL8XG
 {
 	public struct Calibration
@@ -26,6 +27,54 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 		public Calibration[] InterleaveChanB;
 
 		public bool DefaultedCalibration;
+
+		/// <summary>
+		/// Address of the calibration table in the user EEPROM: a word with the number of input
+		/// ranges, then one record per range of 17 little-endian words: the input range, then the
+		/// Gain, StepGain, In_Offset and AD_Offset of ChanA, ChanB, InterleaveChanA and
+		/// InterleaveChanB.
+		/// </summary>
+		private const int CAL_TABLE = 16;
+		private const int CAL_RECORD = 34;
+
+		/// <summary>
+		/// Reads the calibration table from the user EEPROM. A never written location gives a
+		/// table without input ranges and sets DefaultedCalibration.
+		/// </summary>
+		public Calibration_Data(EEPROM_24xx64 eeprom)
+		{
+			byte[] data = eeprom.Data;
+			try
+			{
+				int count = GetRomUShort(CAL_TABLE, data);
+				InputRanges = new int[count];
+				ChanA = new Calibration[count];
+				ChanB = new Calibration[count];
+				InterleaveChanA = new Calibration[count];
+				InterleaveChanB = new Calibration[count];
+				for (int i = 0; i < count; i++)
+				{
+					int address = CAL_TABLE + 2 + i * CAL_RECORD;
+					InputRanges[i] = GetRomUShort(address, data);
+					ChanA[i] = GetRomCalibration(address + 2, data);
+					ChanB[i] = GetRomCalibration(address + 10, data);
+					InterleaveChanA[i] = GetRomCalibration(address + 18, data);
+					InterleaveChanB[i] = GetRomCalibration(address + 26, data);
+				}
+			}
+			catch (ApplicationException)
+			{
+				InputRanges = new int[0];
+				DefaultedCalibration = true;
+			}
+		}
+
+		private Calibration GetRomCalibration(int address, byte[] data)
+		{
+			return new Calibration(GetRomUShort(address, data), GetRomUShort(address + 2, data),
+				GetRomUShort(address + 4, data), GetRomUShort(address + 6, data));
+		}
+
 		public Calibration GetChanA(int InputRange)
 		{
 			for (int i = 0; i < InputRanges.Length; i++)
