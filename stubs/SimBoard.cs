@@ -176,6 +176,11 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// gate; PDADDCLR (0x00 bit 0) clears it.
 		/// </summary>
 		public readonly List<byte[]> GateCommits = new List<byte[]>();
+		/// <summary>
+		/// Profile B: the follower register banks at 0x14..0x1F, one per RSSEL value (0x10 bits
+		/// 2:0); writes and reads there reach the selected bank.
+		/// </summary>
+		public readonly byte[,] FolBanks = new byte[8, 12];
 
 		public uint Read(int offset, int size)
 		{
@@ -188,7 +193,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 				for (int i = 0; i < size; i++)
 				{
 					int a = (offset + i) & 0xFF;
-					byte b = HardwareBits(a, Window[a]);
+					byte b = HardwareBits(a, Banked(a) ? FolBanks[Window[0x10] & 7, a - 0x14] : Window[a]);
 					foreach (SimPart p in Parts)
 						b = p.Read(a, b);
 					v |= (uint)b << (8 * i);
@@ -206,6 +211,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int a = (offset + i) & 0xFF;
 					byte b = (byte)(v >> (8 * i));
 					Window[a] = Written(a, Window[a], b);
+					if (Banked(a))
+						FolBanks[Window[0x10] & 7, a - 0x14] = Window[a];
 					if (a == 0x0F)
 						GateCommits.Add((byte[])Window.Clone());
 					foreach (SimPart p in Parts)
@@ -219,6 +226,11 @@ namespace nsNorriRix.nsHardware.SupportHW
 					timerStart = clock.ElapsedTicks;
 				}
 			}
+		}
+
+		bool Banked(int a)
+		{
+			return Profile == 'B' && a >= 0x14 && a < 0x20;
 		}
 
 		/// <summary>

@@ -64,14 +64,15 @@ namespace nsNorriRix.nsRALBETRA
 		public void SetTriggerSource(eTriggerSource src)
 		{
 			//check that the interface data types match up
+			// The two enums number ManualSoftware differently, so the value goes by its name.
 			AcqParams.eTriggerMode coerceVar = 0;
-			coerceVar = (AcqParams.eTriggerMode)src;
+			coerceVar = (AcqParams.eTriggerMode)Enum.Parse(typeof(AcqParams.eTriggerMode), src.ToString());
 			ap.TriggerMode = coerceVar;
 		}
 		public eTriggerSource GetTriggerSource()
 		{
 			//check that the interface data types match up
-			return (eTriggerSource)ap.TriggerMode;
+			return (eTriggerSource)Enum.Parse(typeof(eTriggerSource), ap.TriggerMode.ToString());
 		}
 		public void SetTriggerPolarity(byte polarity)
 		{
@@ -236,17 +237,17 @@ namespace nsNorriRix.nsRALBETRA
 				// NPF, 5 NP, 6 TNP, 7 TFE, 8 REF, 9 FEF, 10 start in us.
 				r.Add(mResults.Channel[chan].PPF(GateID));
 				r.Add(mResults.Channel[chan].PP_Byte(GateID));
-				r.Add(mResults.Channel[chan].TPP_Time(GateID, ResultBase.eTimeReference.TriggerInput).us);
-				r.Add(mResults.Channel[chan].TRE_Time(GateID, ResultBase.eTimeReference.TriggerInput).us);
+				r.Add(mResults.Channel[chan].TPP_Time(GateID, ResultBase.eTimeReference.Absolute).us);
+				r.Add(mResults.Channel[chan].TRE_Time(GateID, ResultBase.eTimeReference.Absolute).us);
 				r.Add(mResults.Channel[chan].NPF(GateID));
 				r.Add(mResults.Channel[chan].NP_Byte(GateID));
-				r.Add(mResults.Channel[chan].TNP_Time(GateID, ResultBase.eTimeReference.TriggerInput).us);
-				r.Add(mResults.Channel[chan].TFE_Time(GateID, ResultBase.eTimeReference.TriggerInput).us);
+				r.Add(mResults.Channel[chan].TNP_Time(GateID, ResultBase.eTimeReference.Absolute).us);
+				r.Add(mResults.Channel[chan].TFE_Time(GateID, ResultBase.eTimeReference.Absolute).us);
 				r.Add(mResults.Channel[chan].REF(GateID));
 				r.Add(mResults.Channel[chan].FEF(GateID));
 				// Dividing a sample count by the rate in MHz gives microseconds. For example, 500
 				// samples at 100 MHz is 5 us.
-				r.Add(mResults.Channel[chan].Start_Samples(GateID, ResultBase.eTimeReference.TriggerInput) / mResults.Channel[chan].ap.SampleRate.MHz);
+				r.Add(mResults.Channel[chan].Start_Samples(GateID, ResultBase.eTimeReference.Absolute) / mResults.Channel[chan].ap.SampleRate.MHz);
 				// For gate IDs that contain "SF", slot 0 takes the REF flag and slot 2 takes the
 				// TRE time, in place of PPF and TPP.
 				if (GateID.IndexOf("SF") >= 0)
@@ -268,8 +269,7 @@ namespace nsNorriRix.nsRALBETRA
 				GateResults r = new GateResults();
 				r.PPF = mResults.Channel[chan].PPF(GateID);
 				r.PP = mResults.Channel[chan].PP_Byte(GateID);
-				// Unlike GetGateResults, these times are relative to the absolute reference, while
-				// AbsStart is still relative to the trigger input.
+				// As in GetGateResults, the times and AbsStart are measured from the trigger.
 				r.TPP = mResults.Channel[chan].TPP_Time(GateID, ResultBase.eTimeReference.Absolute).us;
 				r.TRE = mResults.Channel[chan].TRE_Time(GateID, ResultBase.eTimeReference.Absolute).us;
 				r.NPF = mResults.Channel[chan].NPF(GateID);
@@ -278,7 +278,7 @@ namespace nsNorriRix.nsRALBETRA
 				r.TFE = mResults.Channel[chan].TFE_Time(GateID, ResultBase.eTimeReference.Absolute).us;
 				r.REF = mResults.Channel[chan].REF(GateID);
 				r.FEF = mResults.Channel[chan].FEF(GateID);
-				r.AbsStart = mResults.Channel[chan].Start_Samples(GateID, ResultBase.eTimeReference.TriggerInput) / mResults.Channel[chan].ap.SampleRate.MHz;
+				r.AbsStart = mResults.Channel[chan].Start_Samples(GateID, ResultBase.eTimeReference.Absolute) / mResults.Channel[chan].ap.SampleRate.MHz;
 				return r;
 			}
 			catch
@@ -378,13 +378,13 @@ namespace nsNorriRix.nsRALBETRA
 					Result8 r = mc.Channel[chan];
 					// A type that is not a time type leaves the entries at 0.
 					if (type == eResultType.TPP)
-						FRResults[i] = r.TPP_Time(gateID, ResultBase.eTimeReference.WFInput).us;
+						FRResults[i] = r.TPP_Time(gateID, ResultBase.eTimeReference.FromWFStart).us;
 					else if (type == eResultType.TRE)
-						FRResults[i] = r.TRE_Time(gateID, ResultBase.eTimeReference.WFInput).us;
+						FRResults[i] = r.TRE_Time(gateID, ResultBase.eTimeReference.FromWFStart).us;
 					if (type == eResultType.TNP)
-						FRResults[i] = r.TNP_Time(gateID, ResultBase.eTimeReference.WFInput).us;
+						FRResults[i] = r.TNP_Time(gateID, ResultBase.eTimeReference.FromWFStart).us;
 					else if (type == eResultType.TFE)
-						FRResults[i] = r.TFE_Time(gateID, ResultBase.eTimeReference.WFInput).us;
+						FRResults[i] = r.TFE_Time(gateID, ResultBase.eTimeReference.FromWFStart).us;
 				}
 				return FRResults;
 			}
@@ -565,11 +565,11 @@ namespace nsNorriRix.nsRALBETRA
 					// when this method is called.
 					if (RisingEdgeMode == true)
 					{
-						WF_Start_Sample = r.TRE_Samples(WaveFormParent, ResultBase.eTimeReference.WFInput);
+						WF_Start_Sample = r.TRE_Samples(WaveFormParent, ResultBase.eTimeReference.FromWFStart);
 					}
 					else
 					{
-						WF_Start_Sample = r.TFE_Samples(WaveFormParent, ResultBase.eTimeReference.WFInput);
+						WF_Start_Sample = r.TFE_Samples(WaveFormParent, ResultBase.eTimeReference.FromWFStart);
 					}
 					StartOffset = (int)(
 						(ap.ChanParams[chan].GateTree.Gate("WF").Start.us
@@ -868,6 +868,10 @@ namespace nsNorriRix.nsRALBETRA
 
 			// Truncated toward zero. For example, 0.015 us at 100 MHz gives 1 sample.
 			return (int)(AdjustTime * ap.SampleRate.MHz);
+		}
+		private void SetupWFGate(GateNode gn)
+		{
+			WFGate.SetupWFGate(gn);
 		}
 		//Waveform gate adjustment for free running.
 		private void AdjustGatesForFreeRunning(GateNode gn)

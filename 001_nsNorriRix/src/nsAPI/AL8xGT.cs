@@ -178,6 +178,50 @@ namespace nsNorriRix.nsAPI
             }
         }
 
+        /// <summary>
+        /// Rates of one channel: the interleaved and interpolated rates up to 8 x BaseRate, then
+        /// BaseRate divided by 1, 2, 4 ... 256 (the 8-bit divisor register).
+        /// </summary>
+        private Capabilities MakeCaps_1C()
+        {
+            return this.MakeCaps(1, 8);
+        }
+
+        /// <summary>
+        /// Rates of two channels: interpolated up to 4 x BaseRate, then BaseRate divided by 1, 2,
+        /// 4 ... 256.
+        /// </summary>
+        private Capabilities MakeCaps_2C()
+        {
+            return this.MakeCaps(2, 4);
+        }
+
+        /// <summary>
+        /// Every channel shares the board's followers and peak detector gates, and has one DC input
+        /// mode without TGC.
+        /// </summary>
+        private Capabilities MakeCaps(int numChannels, int maxFactor)
+        {
+            Capabilities caps = new Capabilities();
+            System.Collections.ArrayList rates = new System.Collections.ArrayList();
+            for (int f = maxFactor; f > 1; f /= 2)
+                rates.Add(new Frequency((double)(BaseRate * f)));
+            for (int d = 1; d <= 256; d *= 2)
+                rates.Add(new Frequency((double)BaseRate / d));
+            caps.SampleRates = (Frequency[])rates.ToArray(typeof(Frequency));
+            caps.Channels = new ChanCaps[numChannels];
+            for (int c = 0; c < numChannels; c++)
+            {
+                ChanModes mode = new ChanModes();
+                mode.Name = "DC";
+                caps.Channels[c].Mode = new ChanModes[] { mode };
+                caps.Channels[c].GateCaps = new GateCapabilities[] {
+                    new GateCapabilities("Follower", this.board.NumFollowers, new string[] { "ABS", "Follower" }),
+                    new GateCapabilities("Gate", this.board.NumPeakDetectors * this.board.NumGatesPerPeakDetector, new string[] { "ABS", "Follower" }) };
+            }
+            return caps;
+        }
+
         protected virtual bool IsSpecialGate(GateNode gate)
         {
             return false;
@@ -651,6 +695,34 @@ namespace nsNorriRix.nsAPI
             return new nsNorriRix.nsHardware.AcqParams_AL8xGT(board);
         }
 
+        /// <summary>
+        /// The root gate of channel 0's tree is the waveform window: WaveformStart becomes its
+        /// start. The acquisition starts at AcqStart, or earlier where the root or a gate of any
+        /// channel starts earlier (AcqStart is set to that), and ends where the last of them ends;
+        /// the hardware counts its waveform start and both lengths in samples from there.
+        /// </summary>
+        protected virtual void SetParamsFromGateTree(nsNorriRix.nsHardware.AcqParams_AL8xGT aphw, AcqParams_AL8xGT ap)
+        {
+            GateNode root = ap.ChanParams[0].GateTree;
+            double mhz = ap.SampleRate.MHz;
+            double start = Math.Min(ap.AcqStart.us, root.Start.us);
+            double end = root.Start.us + root.Length.us;
+            for (int i = 0; i < ap.ChanParams.Length; i++)
+            {
+                // A tree without gates has no start (TreeStart is then meaningless).
+                if (ap.ChanParams[i].GateTree.Children.Length == 0)
+                    continue;
+                start = Math.Min(start, ap.ChanParams[i].GateTree.TreeStart.us);
+                end = Math.Max(end, ap.ChanParams[i].GateTree.TreeEnd.us);
+            }
+            ap.AcqStart = new Time(start);
+            ap.WaveformStart = root.Start;
+            aphw.AcqStart = (int)(start * mhz);
+            aphw.AcqLength = (int)((end - start) * mhz);
+            aphw.WaveformStart = (int)((root.Start.us - start) * mhz);
+            aphw.WaveformLength = (int)(root.Length.us * mhz);
+        }
+
         protected virtual nsNorriRix.nsHardware.AcqParams_AL8xGT AP_To_HW(AcqParams_AL8xGT ap)
         {
             nsNorriRix.nsHardware.AcqParams_AL8xGT aphw = this.BuildHWParam();
@@ -1051,6 +1123,59 @@ namespace nsNorriRix.nsAPI
             else
                 z = (sbyte)y;
             return z;
+        }
+
+        /// <summary>
+        /// Averages every count records into one: sample by sample per channel, rounded and
+        /// saturated. Aligned averaging first shifts each record so that its first follower's
+        /// crossing falls where the group's first record has it. The followers and gates of the
+        /// group's first record are kept. With one record per group, or averaging disabled, the
+        /// first record of each group is returned as it is.
+        /// </summary>
+        private nsNorriRix.nsHardware.Result8MultiChannel[] AverageResult(nsNorriRix.nsHardware.Result8MultiChannel[] r, bool aligned, int count)
+        {
+            nsNorriRix.nsHardware.Result8MultiChannel[] avg = new nsNorriRix.nsHardware.Result8MultiChannel[r.Length / count];
+            for (int g = 0; g < avg.Length; g++)
+            {
+                nsNorriRix.nsHardware.Result8MultiChannel first = r[g * count];
+                if (count == 1 || this.m_AP.DisableAveraging)
+                {
+                    avg[g] = first;
+                    continue;
+                }
+                int[] gates = new int[first.Channel.Length];
+                for (int c = 0; c < gates.Length; c++)
+                    gates[c] = first.Channel[c].Gates.Length;
+                avg[g] = new nsNorriRix.nsHardware.Result8MultiChannel(first.Channel.Length, first.Channel[0].ap, first.Channel[0].Waveform8.Length, first.Channel[0].Followers.Length, gates);
+                for (int c = 0; c < gates.Length; c++)
+                {
+                    nsNorriRix.nsHardware.Result8 a = avg[g].Channel[c];
+                    a.Followers = first.Channel[c].Followers;
+                    a.Gates = first.Channel[c].Gates;
+                    a.Status = first.Channel[c].Status;
+                    a.FullWaveform = first.Channel[c].FullWaveform;
+                    double[] sum = new double[a.Waveform8.Length];
+                    int[] n = new int[sum.Length];
+                    for (int k = 0; k < count; k++)
+                    {
+                        nsNorriRix.nsHardware.Result8 rk = r[g * count + k].Channel[c];
+                        int shift = 0;
+                        if (aligned && rk.Followers[0].Found && first.Channel[c].Followers[0].Found)
+                            shift = rk.Followers[0].TOF - first.Channel[c].Followers[0].TOF;
+                        for (int i = 0; i < sum.Length; i++)
+                        {
+                            if (i + shift >= 0 && i + shift < rk.Waveform8.Length)
+                            {
+                                sum[i] += rk.Waveform8[i + shift];
+                                n[i]++;
+                            }
+                        }
+                    }
+                    for (int i = 0; i < sum.Length; i++)
+                        a.Waveform8[i] = n[i] > 0 ? this.RoundAndSaturateByte(sum[i] / n[i]) : (sbyte)0;
+                }
+            }
+            return avg;
         }
 
         /// <summary>

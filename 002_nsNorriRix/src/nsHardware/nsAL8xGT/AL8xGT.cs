@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Soap;
 using nsNorriRix.nsHardware.nsAL8XG;
+using eInputChannel = nsNorriRix.nsAPI.eInputChannel;
 
 namespace nsNorriRix.nsHardware.nsAL8xGT
 {
@@ -957,7 +958,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				{					
 					for(int i=0;i<proc.PeakDetectors[trans].Gates.Length;i++)					
 					{
-						GateParameters Gate = proc.PeakDetectors[trans].Gates[i];
+						GateSetup Gate = proc.PeakDetectors[trans].Gates[i];
 
 						// A null gate ends that detector's gate list.
 						if(Gate == null)
@@ -1036,7 +1037,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 			}
 
 			//Set the eTriggerMode Channel
-			if(ap.InputChannel == eTriggerSource.SignalChannelA)
+			if(ap.InputChannel == eInputChannel.A)
 			{
 				hardware.FPGA.CHANNEL_B = 0;
 				hardware.ADChip.IS = 0;
@@ -1060,7 +1061,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				hardware.dacs["B_FINEGAIN"] = (ushort)chanb.Gain;
 				hardware.dacs["B_FINEOFFSET"] = (ushort)(chanb.AD_Offset + ChBADOffset);
 			}
-			else if(ap.InputChannel == eTriggerSource.SignalChannelA)
+			else if(ap.InputChannel == eInputChannel.A)
 			{
 				hardware.FPGA.AGAIN = (byte)chana.StepGain;
 				hardware.dacs["A_INPUTOFFSET"] = (ushort)(chana.In_Offset + ChAInputOffset);				
@@ -1210,6 +1211,113 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				return new Result8MultiChannel(1, ap, WaveformLength, 4, NumGates);
 			else
 				return new Result8MultiChannel(2, ap, WaveformLength, 4, NumGates);
+		}
+
+		private static uint GetDWord(byte[] data, int Offset)
+		{
+			return (uint)data[Offset] | (uint)data[Offset+1] << 8 | (uint)data[Offset+2] << 16 | (uint)data[Offset+3] << 24;
+		}
+
+		/// <summary>
+		/// Parses one trigger's record: the waveform (isDMAWaveformLength bytes; on every
+		/// FullWaveFormDownloads-th trigger the whole acquisition, isDMAFullWaveformLength bytes,
+		/// whose first isExtraStartSamples_SR samples lie before the requested start), the status
+		/// dword (0x004467xx, the 8X record marker), then with processing the four follower dwords
+		/// and five dwords per enabled gate, detector by detector. Every channel gets the follower
+		/// words; each gate goes to the channel it measured. The hardware counts times from its
+		/// own start, isExtraStartSamples_SR samples early. A new result is built each time, so
+		/// results handed out earlier keep their data.
+		/// </summary>
+		protected virtual void ParseReturnData(byte[] data, int Offset, AcqParams_AL8xGT ap, out int SizeOfResult, ref Result8MultiChannel r)
+		{
+			int exsamples = ap.isExtraStartSamples_SR;
+			bool fullwaveform = ap.FullWaveFormDownloads > 0 && (ap.ProcessedTriggers % ap.FullWaveFormDownloads) == 0;
+			int wavelength = fullwaveform ? ap.AcqLength : ap.WaveformLength;
+			int dmawavelength = fullwaveform ? ap.isDMAFullWaveformLength : ap.isDMAWaveformLength;
+
+			r = BuildNewResult(ap, wavelength, ap.Processing.Enable ? NumGatesCache : new int[2]);
+			ParseWaveformData(data, Offset, wavelength, fullwaveform ? exsamples * ap.numChannels : 0, r, ap);
+
+			int offset = Offset + dmawavelength;
+			uint marker = GetDWord(data, offset);
+			if((marker & 0x00FFFF00) != 0x00446700)
+			{
+				string sError = marker.ToString("X8") + " at " + (offset - Offset).ToString();
+				if(tsDataTrace.TraceInfo)
+					LogDataBlock(data, Offset, offset - Offset + 4);
+				throw new exInvalidMarkerDWord(sError);
+			}
+			offset += 4;
+			foreach(Result8 c in r.Channel)
+			{
+				c.Status = (int)marker;
+				c.FullWaveform = fullwaveform;
+			}
+
+			if(ap.Processing.Enable)
+			{
+				ProcessingSetup ps = ap.Processing;
+				HWFollowerResult[] fol = r.Channel[0].Followers;
+				for(int j=0; j<4; j++)
+				{
+					foreach(Result8 c in r.Channel)
+					{
+						c.Followers[j].SetData(GetDWord(data, offset));
+						if(c.Followers[j].TOF > exsamples)
+							c.Followers[j].TOF -= exsamples;
+					}
+					offset += 4;
+				}
+
+				// The next free gate slot of each channel.
+				WhichGateCache = new int[r.Channel.Length];
+				for(int i=0; i<ps.PeakDetectors.Length; i++)
+				{
+					HWGateResult last = null;
+					for(int k=0; k<ps.PeakDetectors[i].NumberOfEnabledGates; k++)
+					{
+						GateSetup g = ps.PeakDetectors[i].Gates[k];
+						for(int w=0; w<5; w++)
+							GateDataCache[w] = GetDWord(data, offset + 4*w);
+						offset += 20;
+						HWGateResult hwgr = new HWGateResult(GateDataCache);
+						hwgr.Enabled = true;
+						hwgr.Name = g.GateName;
+						hwgr.Length = g.Length;
+						hwgr.Threshold = g.Threshold;
+						if(k == 0)
+						{
+							// The first gate follows its detector's reference: the trigger, or a
+							// follower's crossing (its programmed start when none was found; the
+							// second and fourth followers may follow the first and third).
+							int lastStart = 0;
+							int f = (int)ps.PeakDetectors[i].Reference - 1;
+							if(f >= 0 && f < 4)
+							{
+								if(fol[f].Found)
+									lastStart = fol[f].TOF;
+								else if((f == 1 || f == 3) && ps.Followers[f].Reference == 0)
+									lastStart = (fol[f-1].Found ? fol[f-1].TOF : ps.Followers[f-1].Offset) + ps.Followers[f].Offset;
+								else
+									lastStart = ps.Followers[f].Offset;
+							}
+							hwgr.Start = g.Offset + lastStart - ps.NegativeOffsetDelay;
+						}
+						else
+							hwgr.Start = g.Offset + last.Start + last.Length;
+
+						if(hwgr.TOFPP > exsamples) hwgr.TOFPP -= exsamples;
+						if(hwgr.TOFNP > exsamples) hwgr.TOFNP -= exsamples;
+						if(hwgr.TOFRE > exsamples) hwgr.TOFRE -= exsamples;
+						if(hwgr.TOFFE > exsamples) hwgr.TOFFE -= exsamples;
+
+						int ch = r.Channel.Length == 1 ? 0 : g.Channel;
+						r.Channel[ch].Gates[WhichGateCache[ch]++] = hwgr;
+						last = hwgr;
+					}
+				}
+			}
+			SizeOfResult = offset - Offset;
 		}
 
 		public virtual AcqParams_AL8xGT StartCollection(AcqParams_AL8xGT ap)

@@ -1,0 +1,187 @@
+// Plain stand-in: the DMA records and calibration words of the simulated AL8xGT boards (a
+// simulated board, not the real device).
+using System;
+
+namespace nsNorriRix.nsHardware.SupportHW
+{
+	public partial class SimBoard
+	{
+		#region User EEPROM
+		/// <summary>
+		/// The input ranges (mV) the simulated AL8xGT is calibrated for.
+		/// </summary>
+		public static readonly int[] InputRanges_8xGT = { 50, 100, 200, 250, 500, 1000 };
+
+		/// <summary>
+		/// The calibration table that Calibration_Data reads (at 16 the number of ranges, then
+		/// per range 17 words: the range, then Gain, StepGain, In_Offset and AD_Offset of channel
+		/// A, B, interleaved A and B). The range is the code the API programs for it,
+		/// (7200 / V) / 3.3; Gain is the A/D's full-scale word (mid-scale 255), StepGain the front
+		/// end's gain in dB over 1000 mV, In_Offset the input offset DAC (mid-scale 2048) and
+		/// AD_Offset the A/D's offset word (zero at 255), a little apart per board and channel.
+		/// </summary>
+		partial void FillUserEEPROM_8xGT(byte[] eeprom)
+		{
+			PutU16(eeprom, 16, (ushort)InputRanges_8xGT.Length);
+			for (int i = 0; i < InputRanges_8xGT.Length; i++)
+			{
+				int at = 18 + 34 * i;
+				int range = InputRanges_8xGT[i];
+				PutU16(eeprom, at, (ushort)(int)((7200.0 / (range / 1000.0)) / 3.3));
+				for (int c = 0; c < 4; c++)
+				{
+					int trim = (SerialNumber % 7) + 3 * c;
+					PutU16(eeprom, at + 2 + 8 * c, (ushort)(255 + trim));
+					PutU16(eeprom, at + 4 + 8 * c, (ushort)Math.Round(20 * Math.Log10(1000.0 / range)));
+					PutU16(eeprom, at + 6 + 8 * c, (ushort)(2048 - trim));
+					PutU16(eeprom, at + 8 + 8 * c, (ushort)(255 - trim));
+				}
+			}
+		}
+		#endregion
+
+		#region DMA records
+		/// <summary>
+		/// Sample h (from the programmed acquisition start) of input c of this record: a pulse on
+		/// A over the acquisition length, the same pulse inverted on B.
+		/// </summary>
+		int Sample8xGT(int c, int h, int length, int record)
+		{
+			int s = PulseSample(h, length, record, 127);
+			return c == 0 ? s : -s;
+		}
+
+		/// <summary>
+		/// First crossing of thr (16-bit scale) in [start, start+len) on input c, rising or
+		/// falling; -1 when there is none.
+		/// </summary>
+		int Crossing8xGT(int c, int start, int len, int thr, bool rising, bool rectify, int length, int record)
+		{
+			int prev = 0;
+			for (int h = start; h < start + len; h++)
+			{
+				int s = Sample8xGT(c, h, length, record) << 8;
+				if (rectify) s = Math.Abs(s);
+				if (h > start && (rising ? prev < thr && s >= thr : prev > thr && s <= thr))
+					return h;
+				prev = s;
+			}
+			return -1;
+		}
+
+		static uint Found(int tof)
+		{
+			return tof < 0 ? 0 : 0x80000000u | (uint)tof;
+		}
+
+		/// <summary>
+		/// The AL8xGT's records, one per trigger, from what the code programmed: the waveform
+		/// (WDGLEN samples from WDGOFF; on every WDGNA-th record since TRIGCNT was cleared the
+		/// whole acquisition, its length from ACQLEN, SAMPLERATE and INTPMODE), 2 channels as
+		/// alternate A/B bytes unless SINGLE_CHAN or INTERLEAVEW select one (CHANNEL_B says
+		/// which input), rounded up to 2 (4 for one channel) samples; the marker 0x004467nn
+		/// (nn = record number); with PDENABLE the four followers (RSSEL banks 0..3: start
+		/// FOLOFF - 1, or after the previous follower's crossing when FOLREF of bank 1/3 is 0) and
+		/// the gates committed to each peak detector by the PDTRANS strobes, measured on the pulse:
+		/// the first gate of a detector starts PDOFF + 1 - FOLNEGOFF after its reference (+2 from
+		/// the trigger), each further gate PDOFF + 1 after the previous gate's end.
+		/// </summary>
+		partial void FillDMA_8xGT(byte[] data, int size, ref bool done)
+		{
+			int nch = ((Reg8(0x9D) & 0x08) != 0 || (Reg8(0xD8) & 0x08) != 0) ? 1 : 2;
+			int input = (int)(Reg8(0x9D) >> 4) & 1;
+			int per = nch == 1 ? 4 : 2;
+			int srd = (int)Reg8(0x97) + 1;
+			int intp = new int[] { 1, 2, 4, 1 }[Reg8(0x00) >> 6];
+			int length = (((int)Reg32(0x8C) - 1) / srd + 1) * intp - (intp == 2 ? 27 : intp == 4 ? 63 : 0);
+			int wdgoff = (int)Reg32(0x04), wdglen = (int)Reg32(0x08), every = (int)Reg8(0x0C);
+			bool processing = (Reg8(0x00) & 0x02) != 0;
+			int nod = FolBanks[6, 0] | FolBanks[6, 1] << 8;
+
+			for (int off = 0; off < size; )
+			{
+				int record = NextRecord();
+				bool full = every > 0 && acquired % every == 0;
+				int samples = Math.Max(4 / nch, ((full ? length : wdglen) + per - 1) / per * per);
+				int first = full ? 0 : wdgoff;
+				byte[] rec = new byte[samples * nch + 4 + (processing ? 16 + 20 * GateCommits.Count : 0)];
+				for (int i = 0; i < samples; i++)
+					for (int c = 0; c < nch; c++)
+						rec[i * nch + c] = (byte)(sbyte)Sample8xGT(nch == 1 ? input : c, first + i, length, record);
+				int at = samples * nch;
+				PutU32(rec, at, 0x00446700u | (uint)(record & 0xFF));
+				at += 4;
+				if (processing)
+				{
+					int[] tof = new int[4];
+					for (int f = 0; f < 4; f++)
+					{
+						int start = (int)(FolBanks[f, 0] | FolBanks[f, 1] << 8 | FolBanks[f, 2] << 16 | FolBanks[f, 3] << 24) - 1;
+						int len = FolBanks[f, 4] | FolBanks[f, 5] << 8 | FolBanks[f, 6] << 16 | FolBanks[f, 7] << 24;
+						byte mode = FolBanks[f, 10];
+						bool relative = (f == 1 || f == 3) && (mode & 0x01) == 0;
+						tof[f] = (relative && tof[f - 1] < 0) ? -1 : Crossing8xGT(nch == 1 ? input : (mode >> 4) & 1,
+							relative ? tof[f - 1] + start : start, len, (short)(FolBanks[f, 8] | FolBanks[f, 9] << 8),
+							(mode & 0x40) != 0, (mode & 0x80) != 0, length, record);
+						PutU32(rec, at, Found(tof[f]));
+						at += 4;
+					}
+					for (int pd = 0; pd < NumPeakDetectors; pd++)
+					{
+						int reference = (int)(Reg8(0x11 + pd / 2) >> (4 * (pd % 2))) & 7;
+						int gateStart = 0, gateEnd = 0;
+						bool first1 = true;
+						foreach (byte[] g in GateCommits)
+						{
+							if (g[0x0F] != pd)
+								continue;
+							if ((g[0x0E] & 0x02) == 0)
+								break;
+							int len = g[0x08] | g[0x09] << 8 | g[0x0A] << 16 | g[0x0B] << 24;
+							int pdoff = (g[0x04] | g[0x05] << 8 | g[0x06] << 16 | g[0x07] << 24) + 1;
+							bool valid = reference == 0 || (reference <= 4 && tof[reference - 1] >= 0);
+							gateStart = first1 ? (reference == 0 ? 2 : (valid ? tof[reference - 1] : 0)) + pdoff - nod : gateEnd + pdoff;
+							gateEnd = gateStart + len;
+							first1 = false;
+							MeasureGate8xGT(rec, at, valid, nch == 1 ? input : (g[0x0E] >> 4) & 1, gateStart, len,
+								(short)(g[0x0C] | g[0x0D] << 8), (g[0x0E] & 0x01) != 0, length, record);
+							at += 20;
+						}
+					}
+				}
+				int n = Math.Min(at, size - off);
+				Array.Copy(rec, 0, data, off, n);
+				off += n;
+			}
+			done = true;
+		}
+
+		/// <summary>
+		/// The five gate words: PPA high / NPA low (16-bit scale), then found bit 31 and time of
+		/// the positive peak, negative peak, rising and falling crossing of thr.
+		/// </summary>
+		void MeasureGate8xGT(byte[] rec, int at, bool valid, int c, int start, int len, int thr, bool rectify, int length, int record)
+		{
+			int pos = int.MinValue, neg = int.MaxValue, tpp = 0, tnp = 0;
+			for (int h = start; valid && h < start + len; h++)
+			{
+				int s = Sample8xGT(c, h, length, record) << 8;
+				if (rectify) s = Math.Abs(s);
+				if (s > pos) { pos = s; tpp = h; }
+				if (s < neg) { neg = s; tnp = h; }
+			}
+			if (pos == int.MinValue)
+			{
+				for (int w = 0; w < 5; w++)
+					PutU32(rec, at + 4 * w, 0);
+				return;
+			}
+			PutU32(rec, at, (uint)(ushort)Math.Min(pos, short.MaxValue) << 16 | (ushort)Math.Max(neg, short.MinValue));
+			PutU32(rec, at + 4, pos >= Math.Abs(thr) ? 0x80000000u | (uint)tpp : (uint)tpp);
+			PutU32(rec, at + 8, neg <= -Math.Abs(thr) ? 0x80000000u | (uint)tnp : (uint)tnp);
+			PutU32(rec, at + 12, Found(Crossing8xGT(c, start, len, thr, true, rectify, length, record)));
+			PutU32(rec, at + 16, Found(Crossing8xGT(c, start, len, thr, false, rectify, length, record)));
+		}
+		#endregion
+	}
+}
