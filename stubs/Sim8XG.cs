@@ -1,6 +1,7 @@
 // Plain stand-in: the records and calibration words of the simulated AL82G/AL83G boards, not the
 // real devices.
 using System;
+using System.Collections.Generic;
 
 namespace nsNorriRix.nsHardware.SupportHW
 {
@@ -36,6 +37,158 @@ namespace nsNorriRix.nsHardware.SupportHW
 					PutU16(eeprom, at + 8 + 8 * c, (ushort)(2040 + trim));
 				}
 			}
+		}
+		#endregion
+
+		#region DMA records
+		/// <summary>
+		/// One record per trigger, as AL8XG.ParseReturnData reads them: the waveform window
+		/// (WDGOFF, WDGLEN) of the acquisition, or every WDGNA-th record the whole acquisition,
+		/// rounded up to whole dwords (two channels: A and B bytes interleaved, 2 samples a dword;
+		/// interleaved single channel: 4 samples a dword), the marker dword 0x004467nn (nn = trigger
+		/// number), then with processing enabled the 4 follower words and 5 words per committed
+		/// gate. Each record's acquisition holds one pulse (channel A positive, channel B
+		/// negative) whose place and height move from record to record, scaled by the front end's
+		/// step gain (AGAIN/BGAIN, dB); followers and gates report what they find in that pulse.
+		/// </summary>
+		partial void FillDMA_8XG(byte[] data, int size, ref bool done)
+		{
+			int channels = (Reg8(0xD8) & 0x08) != 0 ? 1 : 2;		// INTERLEAVEW
+			int perDWord = 4 / channels;
+			int sr = (int)Reg8(0x97) + 1;							// SAMPLERATE
+			int mode = (int)(Reg8(0x00) >> 6);						// INTPMODE
+			int ipf = mode == 1 ? 2 : mode == 2 ? 4 : 1;
+			int acqLength = (int)Reg32(0x8C) / sr * ipf - (ipf == 2 ? 27 : ipf == 4 ? 63 : 0);
+			int wfOffset = (int)Reg32(0x04), wfLength = (int)Reg32(0x08), fullEvery = (int)Reg8(0x0C);
+			bool processing = (Reg8(0x00) & 0x02) != 0;				// PDENABLE
+			List<byte[]> gates = GateCommits.FindAll(g => (g[0x0E] & 0x02) != 0);
+			for (int off = 0; off < size; )
+			{
+				int record = NextRecord();
+				bool full = fullEvery > 0 && acquired % fullEvery == 0;
+				int start = full ? 0 : wfOffset;
+				int length = full ? acqLength : wfLength;
+				int bytes = (length + perDWord - 1) / perDWord * perDWord * channels;
+				int recordSize = bytes + 4 + (processing ? 16 + 20 * gates.Count : 0);
+				if (off + recordSize > size)
+					break;
+				for (int i = 0; i < bytes; i++)
+					data[off + i] = (byte)Sample8XG(i % channels, start + i / channels, acqLength, record);
+				off += bytes;
+				PutU32(data, off, 0x00446700u | (uint)(acquired & 0xFF));
+				off += 4;
+				if (!processing)
+					continue;
+				uint[] followers = new uint[4];
+				int[] tofs = new int[4];
+				for (int f = 0; f < 4; f++, off += 4)
+				{
+					int from = (int)BankU32(f, 0) - 1;
+					if ((f % 2) == 1 && (Banks[f, 10] & 0x01) == 0)	// follows the follower before it
+						from = (followers[f - 1] & 0x80000000u) != 0 ? tofs[f - 1] + from : int.MinValue;
+					bool rising = (Banks[f, 10] & 0x40) != 0;
+					tofs[f] = from == int.MinValue ? -1 : Crossing8XG((Banks[f, 10] >> 4) & 1, (Banks[f, 10] & 0x80) != 0,
+						from, (int)BankU32(f, 4), (short)(Banks[f, 8] | Banks[f, 9] << 8), rising, acqLength, record);
+					followers[f] = tofs[f] < 0 ? 0 : 0x80000000u | (uint)tofs[f];
+					PutU32(data, off, followers[f]);
+				}
+				int negative = (short)(Banks[6, 0] | Banks[6, 1] << 8);
+				int gateStart = 0, gateEnd = 0, detector = -1;
+				foreach (byte[] g in gates)
+				{
+					int offset = BitConverter.ToInt32(g, 0x04) + 1, glen = BitConverter.ToInt32(g, 0x08);
+					int reference = (int)(Reg8(0x11 + g[0x0F] / 2) >> (4 * (g[0x0F] % 2))) & 7;	// GPRSn
+					bool valid = true;
+					if (g[0x0F] != detector)
+					{	// the first gate of a detector: from the trigger (2 samples of pipeline
+						// delay, which the API adds back to trigger gates) or a follower's crossing
+						detector = g[0x0F];
+						if (reference == 0)
+							gateStart = offset - negative + 2;
+						else
+						{
+							valid = tofs[reference - 1] >= 0;
+							gateStart = tofs[reference - 1] + offset - negative;
+						}
+					}
+					else
+						gateStart = gateEnd + offset;
+					gateEnd = gateStart + glen;
+					MeasureGate8XG(data, off, (g[0x0E] >> 4) & 1, (g[0x0E] & 0x01) != 0, gateStart, glen,
+						BitConverter.ToInt16(g, 0x0C), valid, acqLength, record);
+					off += 20;
+				}
+			}
+			done = true;
+		}
+
+		/// <summary>The banked follower word at offset at of bank.</summary>
+		uint BankU32(int bank, int at)
+		{
+			return (uint)(Banks[bank, at] | Banks[bank, at + 1] << 8 | Banks[bank, at + 2] << 16 | Banks[bank, at + 3] << 24);
+		}
+
+		/// <summary>
+		/// Acquisition sample index of a channel (of length samples) in this record: the pulse
+		/// (A positive, B negative) of 0.4 full scale times the record's height at the 1000 mV
+		/// range, raised by the channel's step gain and clipped to 8 bits.
+		/// </summary>
+		int Sample8XG(int channel, int index, int length, int record)
+		{
+			int gain = (int)Reg8(channel == 0 ? 0xC0 : 0xC1) & 0x1F;
+			int v = PulseSample(index, length, record, (int)Math.Round(127 * 0.4 * Math.Pow(10, gain / 20.0)));
+			return Math.Max(-128, Math.Min(127, channel == 0 ? v : -v));
+		}
+
+		/// <summary>A sample on the 16-bit scale of the results, rectified if asked.</summary>
+		int Sample16(int channel, bool rectify, int index, int length, int record)
+		{
+			int v = Sample8XG(channel, index, length, record) << 8;
+			return rectify ? Math.Abs(v) : v;
+		}
+
+		/// <summary>The first crossing of threshold in the window, or -1.</summary>
+		int Crossing8XG(int channel, bool rectify, int from, int length, int threshold, bool rising, int acqLength, int record)
+		{
+			for (int i = from + 1; i < from + length; i++)
+			{
+				int prev = Sample16(channel, rectify, i - 1, acqLength, record), v = Sample16(channel, rectify, i, acqLength, record);
+				if (rising ? (prev < threshold && v >= threshold) : (prev > threshold && v <= threshold))
+					return i;
+			}
+			return -1;
+		}
+
+		/// <summary>
+		/// The 5 result words of a gate: peaks (PPA high, NPA low half), then found bit 31 and the
+		/// sample of the positive and negative peak and of the first rising and falling crossing.
+		/// A gate whose follower found no crossing finds nothing.
+		/// </summary>
+		void MeasureGate8XG(byte[] data, int off, int channel, bool rectify, int start, int length, int threshold, bool valid, int acqLength, int record)
+		{
+			int pos = 0, neg = 0, tpp = 0, tnp = 0;
+			bool ppf = false, npf = false;
+			int tre = Crossing8XG(channel, rectify, start, length, threshold, true, acqLength, record);
+			int tfe = Crossing8XG(channel, rectify, start, length, threshold, false, acqLength, record);
+			if (valid && length > 0)
+			{
+				pos = int.MinValue; neg = int.MaxValue;
+				for (int i = start; i < start + length; i++)
+				{
+					int v = Sample16(channel, rectify, i, acqLength, record);
+					if (v > pos) { pos = v; tpp = i; }
+					if (v < neg) { neg = v; tnp = i; }
+				}
+				ppf = pos >= Math.Abs(threshold);
+				npf = neg <= -Math.Abs(threshold);
+			}
+			else
+				tre = tfe = -1;
+			PutU32(data, off, (uint)(pos << 16) | (ushort)neg);
+			PutU32(data, off + 4, (ppf ? 0x80000000u : 0) | ((uint)tpp & 0x7FFFFFFF));
+			PutU32(data, off + 8, (npf ? 0x80000000u : 0) | ((uint)tnp & 0x7FFFFFFF));
+			PutU32(data, off + 12, tre < 0 ? 0 : 0x80000000u | (uint)tre);
+			PutU32(data, off + 16, tfe < 0 ? 0 : 0x80000000u | (uint)tfe);
 		}
 		#endregion
 	}

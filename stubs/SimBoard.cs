@@ -176,6 +176,11 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// gate; PDADDCLR (0x00 bit 0) clears it.
 		/// </summary>
 		public readonly List<byte[]> GateCommits = new List<byte[]>();
+		/// <summary>
+		/// The banked follower block 0x14..0x1F as written under each bank select (RSSEL, 0x10
+		/// bits 2..0): banks 0..3 the followers, 6 the negative offset delay.
+		/// </summary>
+		public readonly byte[,] Banks = new byte[8, 12];
 
 		public uint Read(int offset, int size)
 		{
@@ -206,6 +211,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int a = (offset + i) & 0xFF;
 					byte b = (byte)(v >> (8 * i));
 					Window[a] = Written(a, Window[a], b);
+					if (a >= 0x14 && a < 0x20)
+						Banks[Window[0x10] & 7, a - 0x14] = b;
 					if (a == 0x0F)
 						GateCommits.Add((byte[])Window.Clone());
 					foreach (SimPart p in Parts)

@@ -31,7 +31,7 @@ namespace nsNorriRix.nsAPI
                 case 2:
                     // Reuses the current driver if it is already the two-channel type, so repeat
                     // calls do not recreate the hardware object.
-                    if (!(board is nsHardware.nsAL8XG.AL82G))
+                    if (!(board is nsHardware.nsAL8XG.AL82G) || board is nsHardware.nsAL8XG.AL82G_1C)
                         board = new nsHardware.nsAL8XG.AL82G(BoardNumber, LoadRBF);
                     break;
                 case 1:

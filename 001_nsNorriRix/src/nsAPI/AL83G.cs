@@ -29,7 +29,7 @@ namespace nsNorriRix.nsAPI
                 case 2:
                     // Keeps the existing driver when it already matches two-channel mode; a new
                     // one is built only on a type change.
-                    if (!(board is nsHardware.nsAL8XG.AL83G))
+                    if (!(board is nsHardware.nsAL8XG.AL83G) || board is nsHardware.nsAL8XG.AL83G_1C)
                         board = new nsHardware.nsAL8XG.AL83G( this.BoardNumber,LoadRBF);
                     break;
                 case 1:

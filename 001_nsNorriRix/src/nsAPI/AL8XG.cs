@@ -197,6 +197,41 @@ namespace nsNorriRix.nsAPI
         }
 
         /// <summary>
+        /// Two channels sampled at the board's base rate divided by 1, 2, 4 ... 256 (the sample
+        /// rate divisor register holds 0 to 255). Each channel has one input mode, with no TGC,
+        /// coupling or termination choice, and the board's followers and peak detector gates; a
+        /// follower or gate follows the trigger or a follower.
+        /// </summary>
+        private Capabilities MakeCaps_2C()
+        {
+            Capabilities caps = new Capabilities();
+            caps.SampleRates = new Frequency[9];
+            for (int i = 0; i < caps.SampleRates.Length; i++)
+                caps.SampleRates[i] = new Frequency((double)this.BaseRate / (1 << i));
+            ChanModes mode = new ChanModes();
+            mode.Name = "Normal";
+            string[] follows = new string[] { "ABS", "Follower" };
+            ChanCaps chan = new ChanCaps();
+            chan.Mode = new ChanModes[] { mode };
+            chan.GateCaps = new GateCapabilities[] {
+                new GateCapabilities("Follower", this.board.NumFollowers, follows),
+                new GateCapabilities("Gate", this.board.NumPeakDetectors * this.board.NumGatesPerPeakDetector, follows) };
+            caps.Channels = new ChanCaps[] { chan, chan };
+            return caps;
+        }
+
+        /// <summary>
+        /// The interleaved board: the capabilities of one channel of the two-channel table, at the
+        /// interleaved base rate.
+        /// </summary>
+        private Capabilities MakeCaps_1C()
+        {
+            Capabilities caps = MakeCaps_2C();
+            caps.Channels = new ChanCaps[] { caps.Channels[0] };
+            return caps;
+        }
+
+        /// <summary>
         /// A derived class can return true here to keep a gate out of hardware peak-detector
         /// assignment.
         /// </summary>
@@ -830,6 +865,27 @@ namespace nsNorriRix.nsAPI
             return r;
         }
 
+        /// <summary>
+        /// Turns the acquisition start, the waveform start (times from the trigger) and the end of
+        /// the channels' gate trees into the hardware windows in samples: AcqStart counted from the
+        /// trigger, WaveformStart from AcqStart, and both lengths running to the latest gate end,
+        /// never below the hardware parameters' defaults.
+        /// </summary>
+        private void SetParamsFromGateTree(nsNorriRix.nsHardware.AcqParams_AL8XG aphw, AcqParams_AL8XG ap)
+        {
+            double mhz = ap.SampleRate.MHz;
+            double end = 0;
+            foreach (ChanParams c in ap.ChanParams)
+                end = Math.Max(end, c.GateTree.TreeEnd.us);
+            int acqStart = (int)(ap.AcqStart.us * mhz);
+            int wfStart = (int)(ap.WaveformStart.us * mhz);
+            int last = (int)Math.Ceiling(end * mhz);
+            aphw.AcqStart = acqStart;
+            aphw.WaveformStart = wfStart - acqStart;
+            aphw.AcqLength = Math.Max(aphw.AcqLength, last - acqStart);
+            aphw.WaveformLength = Math.Max(aphw.WaveformLength, last - wfStart);
+        }
+
         // converts the AP to hw form
         protected virtual nsNorriRix.nsHardware.AcqParams_AL8XG
             BuildHWParam()
@@ -1073,7 +1129,7 @@ namespace nsNorriRix.nsAPI
                         f.Enable =
                             true;
                         f.PosThresCross =
-                            (gn.Mode == GateNode.GateModes.Positive) ?
+                            (gn.Mode == eEdgeMode.Rising) ?
                             true : false;
                     }
                     catch
@@ -1366,6 +1422,44 @@ namespace nsNorriRix.nsAPI
         }
 
         /// <summary>
+        /// Averages each channel's waveform over the multi-trigger group that starts at record
+        /// start: MultiTriggerCount records, at least one. The group's first record takes the
+        /// averaged waveforms and keeps its own marker, follower and gate results.
+        /// </summary>
+        private nsNorriRix.nsHardware.Result8MultiChannel AverageResult(
+            nsNorriRix.nsHardware.Result8MultiChannel[] r, int start)
+        {
+            int count = Math.Max(1, this.m_APHW.MultiTriggerCount);
+            nsNorriRix.nsHardware.Result8MultiChannel ret = r[start];
+            if (count == 1)
+                return ret;
+            for (int c = 0; c < ret.Channel.Length; c++)
+            {
+                nsNorriRix.nsHardware.Result8 ch = ret.Channel[c];
+                sbyte[] avg = new sbyte[ch.Waveform8.Length];
+                for (int i = 0; i < avg.Length; i++)
+                {
+                    double sum = 0;
+                    for (int k = start; k < start + count; k++)
+                        sum += r[k].Channel[c].Waveform8[i];
+                    avg[i] = RoundAndSaturateByte(sum / count);
+                }
+                ch.Waveform8 = avg;
+                ch.Waveform = avg;
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// The one averaged result of a synchronous collection's records.
+        /// </summary>
+        private nsNorriRix.nsHardware.Result8MultiChannel[] AverageResult(
+            nsNorriRix.nsHardware.Result8MultiChannel[] r)
+        {
+            return new nsNorriRix.nsHardware.Result8MultiChannel[] { AverageResult(r, 0) };
+        }
+
+        /// <summary>
         /// This is a causal FIR filter. Output k sums wf[k - M + 1 .. k], with h[M - 1] applied to
         /// the current sample. Samples before the waveform starts count as zero. For example, with
         /// M = 3, output 0 is h[2] * wf[0]. The output has the same length as the input.
@@ -1449,7 +1543,7 @@ namespace nsNorriRix.nsAPI
                 // are reported. Which edge is used follows the gate mode.
                 if (sgn.Children.Length > 0)
                 {
-                    if (sgn.Mode == GateNode.GateModes.Positive)
+                    if (sgn.Mode == eEdgeMode.Rising)
                     {
                         gn.TRE = res[i].Start + res[i].TRE;
                         gn.REF = res[i].PosEdgeFound;
