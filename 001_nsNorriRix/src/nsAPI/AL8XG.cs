@@ -1311,9 +1311,9 @@ namespace nsNorriRix.nsAPI
             for (int i = 0; i < pds.Length; i++)
             {
                 int fn =
-                    0;
+                    -1;
                 // fn maps FOLLOWER1 to FOLLOWER4 onto follower slots 0 to 3. Any other reference
-                // leaves fn at 0.
+                // leaves fn at -1, so no follower span is added.
                 switch (pds[i].Reference)
                 {
                     case
@@ -1704,11 +1704,11 @@ namespace nsNorriRix.nsAPI
                 int tGates = 0;
                 for (int j = 0; j < ps.Followers.Length; j++)
                 {
-                    if (ps.Followers[j].Enable)
+                    if (ps.Followers[j].Enable && ps.Followers[j].Channel == i)
                         ++tGates;
                 }
                 tGates += rHW.Channel[i].Gates.Length;
-                // The array is sized for every enabled follower plus this channel's hardware
+                // The array is sized for this channel's enabled followers plus its hardware
                 // gates. Entries are then filled in the same order as Multi8FromHW: followers
                 // first, then gates.
                 r.Channel[i].GateResults = new GateResult[tGates];

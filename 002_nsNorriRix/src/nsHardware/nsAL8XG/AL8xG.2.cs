@@ -872,7 +872,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 		}
 		private int GetADCNumber(byte chan)
 		{
-			if(chan > NUM_CHANNELS)
+			if(chan >= NUM_CHANNELS)
 				throw new exInvalidChannel(chan);
 			byte ret = 0;
 			// Channels 0-7, 8-15 and 16-23 map to converters 0x90, 0x92 and 0x94; chan % 8 picks
