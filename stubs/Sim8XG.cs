@@ -84,15 +84,15 @@ namespace nsNorriRix.nsHardware.SupportHW
 				for (int f = 0; f < 4; f++, off += 4)
 				{
 					int from = (int)BankU32(f, 0) - 1;
-					if ((f % 2) == 1 && (Banks[f, 10] & 0x01) == 0)	// follows the follower before it
+					if ((f % 2) == 1 && (FolBanks[f, 10] & 0x01) == 0)	// follows the follower before it
 						from = (followers[f - 1] & 0x80000000u) != 0 ? tofs[f - 1] + from : int.MinValue;
-					bool rising = (Banks[f, 10] & 0x40) != 0;
-					tofs[f] = from == int.MinValue ? -1 : Crossing8XG((Banks[f, 10] >> 4) & 1, (Banks[f, 10] & 0x80) != 0,
-						from, (int)BankU32(f, 4), (short)(Banks[f, 8] | Banks[f, 9] << 8), rising, acqLength, record);
+					bool rising = (FolBanks[f, 10] & 0x40) != 0;
+					tofs[f] = from == int.MinValue ? -1 : Crossing8XG((FolBanks[f, 10] >> 4) & 1, (FolBanks[f, 10] & 0x80) != 0,
+						from, (int)BankU32(f, 4), (short)(FolBanks[f, 8] | FolBanks[f, 9] << 8), rising, acqLength, record);
 					followers[f] = tofs[f] < 0 ? 0 : 0x80000000u | (uint)tofs[f];
 					PutU32(data, off, followers[f]);
 				}
-				int negative = (short)(Banks[6, 0] | Banks[6, 1] << 8);
+				int negative = (short)(FolBanks[6, 0] | FolBanks[6, 1] << 8);
 				int gateStart = 0, gateEnd = 0, detector = -1;
 				foreach (byte[] g in gates)
 				{
@@ -125,7 +125,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// <summary>The banked follower word at offset at of bank.</summary>
 		uint BankU32(int bank, int at)
 		{
-			return (uint)(Banks[bank, at] | Banks[bank, at + 1] << 8 | Banks[bank, at + 2] << 16 | Banks[bank, at + 3] << 24);
+			return (uint)(FolBanks[bank, at] | FolBanks[bank, at + 1] << 8 | FolBanks[bank, at + 2] << 16 | FolBanks[bank, at + 3] << 24);
 		}
 
 		/// <summary>

@@ -177,10 +177,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// </summary>
 		public readonly List<byte[]> GateCommits = new List<byte[]>();
 		/// <summary>
-		/// The banked follower block 0x14..0x1F as written under each bank select (RSSEL, 0x10
-		/// bits 2..0): banks 0..3 the followers, 6 the negative offset delay.
+		/// Profile B: the follower register banks at 0x14..0x1F, one per RSSEL value (0x10 bits
+		/// 2:0); writes and reads there reach the selected bank.
 		/// </summary>
-		public readonly byte[,] Banks = new byte[8, 12];
+		public readonly byte[,] FolBanks = new byte[8, 12];
 
 		public uint Read(int offset, int size)
 		{
@@ -193,7 +193,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 				for (int i = 0; i < size; i++)
 				{
 					int a = (offset + i) & 0xFF;
-					byte b = HardwareBits(a, Window[a]);
+					byte b = HardwareBits(a, Banked(a) ? FolBanks[Window[0x10] & 7, a - 0x14] : Window[a]);
 					foreach (SimPart p in Parts)
 						b = p.Read(a, b);
 					v |= (uint)b << (8 * i);
@@ -211,8 +211,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int a = (offset + i) & 0xFF;
 					byte b = (byte)(v >> (8 * i));
 					Window[a] = Written(a, Window[a], b);
-					if (a >= 0x14 && a < 0x20)
-						Banks[Window[0x10] & 7, a - 0x14] = b;
+					if (Banked(a))
+						FolBanks[Window[0x10] & 7, a - 0x14] = Window[a];
 					if (a == 0x0F)
 						GateCommits.Add((byte[])Window.Clone());
 					foreach (SimPart p in Parts)
@@ -226,6 +226,11 @@ namespace nsNorriRix.nsHardware.SupportHW
 					timerStart = clock.ElapsedTicks;
 				}
 			}
+		}
+
+		bool Banked(int a)
+		{
+			return Profile == 'B' && a >= 0x14 && a < 0x20;
 		}
 
 		/// <summary>
