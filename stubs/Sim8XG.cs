@@ -79,18 +79,16 @@ namespace nsNorriRix.nsHardware.SupportHW
 				off += 4;
 				if (!processing)
 					continue;
-				uint[] followers = new uint[4];
 				int[] tofs = new int[4];
 				for (int f = 0; f < 4; f++, off += 4)
 				{
 					int from = (int)BankU32(f, 0) - 1;
 					if ((f % 2) == 1 && (FolBanks[f, 10] & 0x01) == 0)	// follows the follower before it
-						from = (followers[f - 1] & 0x80000000u) != 0 ? tofs[f - 1] + from : int.MinValue;
+						from = tofs[f - 1] >= 0 ? tofs[f - 1] + from : int.MinValue;
 					bool rising = (FolBanks[f, 10] & 0x40) != 0;
 					tofs[f] = from == int.MinValue ? -1 : Crossing8XG((FolBanks[f, 10] >> 4) & 1, (FolBanks[f, 10] & 0x80) != 0,
 						from, (int)BankU32(f, 4), (short)(FolBanks[f, 8] | FolBanks[f, 9] << 8), rising, acqLength, record);
-					followers[f] = tofs[f] < 0 ? 0 : 0x80000000u | (uint)tofs[f];
-					PutU32(data, off, followers[f]);
+					PutU32(data, off, tofs[f] < 0 ? 0 : 0x80000000u | (uint)tofs[f]);
 				}
 				int negative = (short)(FolBanks[6, 0] | FolBanks[6, 1] << 8);
 				int gateStart = 0, gateEnd = 0, detector = -1;
