@@ -127,6 +127,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			}
 			b.plx[0xA8] = 0x11;	// DMA channel 0 enabled and done
 			b.AttachChips();
+			if (b.Family == "1G") b.AttachParts_1G();
 			return b;
 		}
 
@@ -375,6 +376,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 		partial void FillDMA_8XG(byte[] data, int size, ref bool done);
 		partial void FillDMA_8xGT(byte[] data, int size, ref bool done);
 		partial void FillDMA_NanoTrap(byte[] data, int size, ref bool done);
+		/// <summary>Parts that the 1G family's record builder reads (stubs/Sim1G.cs).</summary>
+		partial void AttachParts_1G();
 
 		public void DMA(byte[] data, int size)
 		{

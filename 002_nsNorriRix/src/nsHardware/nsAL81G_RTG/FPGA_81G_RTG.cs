@@ -113,4 +113,24 @@ namespace nsNorriRix.nsHardware.nsAL81G_RTG
             FPGA = AL81G_RTG_FPGA;
         }
    }
+
+    /// <summary>
+    /// The hardware of the AL81G_RTG_E: builds the E variant of the RTG FPGA, kept in all three
+    /// FPGA fields.
+    /// </summary>
+    public class HW_81G_RTG_E : HW_81G_RTG
+    {
+        public FPGA_81G_RTG_E AL81G_RTG_E_FPGA;
+
+        public HW_81G_RTG_E(long BoardNumber, bool LoadRBF) : base(BoardNumber, LoadRBF)
+        {
+        }
+
+        protected override void CreateFPGA(long BoardNumber, bool LoadRBF)
+        {
+            AL81G_RTG_E_FPGA = new FPGA_81G_RTG_E(BoardNumber, LoadRBF);
+            AL81G_RTG_FPGA = AL81G_RTG_E_FPGA;
+            FPGA = AL81G_RTG_E_FPGA;
+        }
+    }
 }
