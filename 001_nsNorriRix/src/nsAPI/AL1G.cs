@@ -797,6 +797,30 @@ namespace nsNorriRix.nsAPI
 			}
 		}
 		/// <summary>
+		/// Collects one trigger asynchronously: the result comes through ResultsReturnedEvent, a
+		/// failure through ErrorEvent. A call while collecting, or a setup failure, returns without
+		/// notice.
+		/// </summary>
+		public void Collect_Async(AcqParams_AL1G ap)
+		{
+			try
+			{
+				if(Collecting)
+					return;
+				m_AP = ap;
+				Collecting = true;
+				SWGateTree = m_AP.ChanParams[0].GateTree;
+				m_APHW = AP_To_HW(m_AP);
+				SetupPeakDetectors();
+				CollectDataDelegate del = new CollectDataDelegate(board.CollectData);
+				del.BeginInvoke(m_APHW, new AsyncCallback(CallbackMethod), del);
+			}
+			catch
+			{
+				Collecting = false;
+			}
+		}
+		/// <summary>
 		/// Same as above, just wont perform averaging
 		/// </summary>
 		/// <param name="ap">API Params of this board</param>
@@ -1046,6 +1070,91 @@ namespace nsNorriRix.nsAPI
 			// The board must be collecting asynchronously for this trigger to return data.
 			board.IssueSoftwareTrigger();
 		}
+
+		#region Capabilities, gate tree windows and averaging
+		/// <summary>
+		/// The sample rates of the divisors 0 to 9 (from 1000 MHz down; the AL500 from 500 MHz),
+		/// the one channel with its input ranges, and the followers and peak detector gates the
+		/// board can run.
+		/// </summary>
+		private Capabilities MakeCaps()
+		{
+			Capabilities caps = new Capabilities();
+			int first = (board is nsHW.nsAL500.AL500) ? 1 : 0;
+			caps.SampleRates = new Frequency[10 - first];
+			for(int d=first; d<10; d++)
+				caps.SampleRates[d - first] = new Frequency(GetSampRate(d));
+			string[] ranges = { "1000 mV", "500 mV", "250 mV", "125 mV" };
+			ChanCaps cc = new ChanCaps();
+			cc.Mode = new ChanModes[ranges.Length];
+			for(int i=0; i<ranges.Length; i++)
+				cc.Mode[i].Name = ranges[i];
+			cc.GateCaps = new GateCapabilities[] {
+				new GateCapabilities("Follower", board.NumFollowers, new string[] {"ABS", "Follower"}),
+				new GateCapabilities("Gate", board.NumPeakDetectors * board.NumGatesPerPeakDetector, new string[] {"ABS", "Follower"}) };
+			caps.Channels = new ChanCaps[] { cc };
+			return caps;
+		}
+
+		/// <summary>
+		/// The hardware windows in samples: the acquisition from AcqStart, the waveform that the
+		/// root of channel 0's gate tree spans (which becomes the waveform start of ap, the time the
+		/// software peak detector and the results count from), and an acquisition long enough for
+		/// the waveform and every gate of the tree.
+		/// </summary>
+		protected void SetParamsFromGateTree(nsHW.AcqParams_AL1G hwp, AcqParams_AL1G ap)
+		{
+			GateNode tree = ap.ChanParams[0].GateTree;
+			double mhz = ap.SampleRate.MHz;
+			ap.WaveformStart = tree.Start;
+			hwp.AcqStart = (int)(ap.AcqStart.us * mhz);
+			hwp.WaveformStart = (int)(tree.Start.us * mhz) - hwp.AcqStart;
+			hwp.WaveformLength = (int)(tree.Length.us * mhz);
+			hwp.AcqLength = Math.Max(hwp.WaveformStart + hwp.WaveformLength, (int)(tree.TreeEnd.us * mhz) - hwp.AcqStart);
+		}
+
+		/// <summary>
+		/// Averages each group of n consecutive records into one, sample by sample, rounded and
+		/// saturated to 8 bits; aligned, each record is first shifted so that its first follower's
+		/// crossing falls where the group's first record has it (records whose follower found
+		/// none are not shifted). The averaged record keeps the first record's results.
+		/// </summary>
+		private nsHW.ResultBase[] AverageResult(nsHW.ResultBase[] results, bool aligned, int n)
+		{
+			if(n <= 1)
+				return results;
+			nsHW.ResultBase[] ret = new nsHW.ResultBase[results.Length / n];
+			for(int i=0; i<ret.Length; i++)
+			{
+				nsHW.Result8 first = (nsHW.Result8)results[i*n];
+				nsHW.Result8 avg = new nsHW.Result8(first.ap, first.Waveform8.Length, first.Followers.Length, 0);
+				avg.Status = first.Status;
+				avg.FullWaveform = first.FullWaveform;
+				avg.Followers = first.Followers;
+				avg.Gates = first.Gates;
+				for(int j=0; j<avg.Waveform8.Length; j++)
+				{
+					double sum = 0;
+					int count = 0;
+					for(int k=0; k<n; k++)
+					{
+						nsHW.Result8 r = (nsHW.Result8)results[i*n + k];
+						int shift = 0;
+						if(aligned && r.Followers[0].Found && first.Followers[0].Found)
+							shift = r.Followers[0].TOF - first.Followers[0].TOF;
+						if(j + shift >= 0 && j + shift < r.Waveform8.Length)
+						{
+							sum += r.Waveform8[j + shift];
+							count++;
+						}
+					}
+					avg.Waveform8[j] = RoundAndSaturateByte(count > 0 ? sum / count : 0);
+				}
+				ret[i] = avg;
+			}
+			return ret;
+		}
+		#endregion
 	}
 
 	/// <summary>
