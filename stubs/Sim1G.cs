@@ -7,15 +7,14 @@ namespace nsNorriRix.nsHardware.SupportHW
 	public partial class SimBoard
 	{
 		/// <summary>
-		/// The follower registers, banked by RSSEL (0x10 bits 2:0): 0..3 = FOL1..FOL4, 6 = the
-		/// negative offset delay.
+		/// A follower register bank (FolBanks): 0..3 = FOL1..FOL4, 6 = the negative offset delay.
 		/// </summary>
-		SimBankedRegisters folBanks;
-
-		partial void AttachParts_1G()
+		byte[] FolBank(int n)
 		{
-			folBanks = new SimBankedRegisters();
-			Parts.Add(folBanks);
+			byte[] b = new byte[12];
+			for (int i = 0; i < 12; i++)
+				b[i] = FolBanks[n, i];
+			return b;
 		}
 
 		/// <summary>
@@ -31,7 +30,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			int y = 1 << (int)(Reg8(0x00) >> 6);
 			int bufLen = (((int)Reg32(0x8C) - 1) / x + 1) * y;
 			int wfOff = (int)Reg32(0x04), wfLen = (int)Reg32(0x08), fullEvery = (int)Reg16(0x0C);
-			int nod = (short)U16(folBanks.Bank[6], 0);
+			int nod = (short)U16(FolBank(6), 0);
 			for (int pos = 0; pos < size; )
 			{
 				int rec = NextRecord();
@@ -48,7 +47,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 				bool[] found = new bool[4];
 				for (int f = 0; f < 4; f++)
 				{
-					byte[] b = folBanks.Bank[f];
+					byte[] b = FolBank(f);
 					int off = (int)U32(b, 0);
 					bool chained = (f == 1 || f == 3) && (b[10] & 0x01) == 0;
 					if (!chained || found[f - 1])
@@ -80,7 +79,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					{
 						int r = pd < 6 ? (c[0x11 + pd / 2] >> (4 * (pd % 2))) & 7 : (pd == 6 ? c[0x15] & 7 : c[0x14] >> 4 & 7);
 						if (r >= 1 && r <= 4)
-							start += found[r - 1] ? tof[r - 1] : (int)U32(folBanks.Bank[r - 1], 0);
+							start += found[r - 1] ? tof[r - 1] : (int)U32(FolBank(r - 1), 0);
 						start -= nod;
 					}
 					else
@@ -196,28 +195,5 @@ namespace nsNorriRix.nsHardware.SupportHW
 
 		static uint U16(byte[] b, int a) { return (uint)(b[a] | b[a + 1] << 8); }
 		static uint U32(byte[] b, int a) { return U16(b, a) | U16(b, a + 2) << 16; }
-	}
-
-	/// <summary>
-	/// Registers at 0x14..0x1F that RSSEL (0x10 bits 2:0) switches between eight banks.
-	/// </summary>
-	public class SimBankedRegisters : SimPart
-	{
-		public readonly byte[][] Bank = new byte[8][];
-		int selected;
-
-		public SimBankedRegisters()
-		{
-			for (int i = 0; i < 8; i++)
-				Bank[i] = new byte[12];
-		}
-
-		public override void Written(int offset, byte value)
-		{
-			if (offset == 0x10)
-				selected = value & 7;
-			else if (offset >= 0x14 && offset < 0x20)
-				Bank[selected][offset - 0x14] = value;
-		}
 	}
 }

@@ -127,7 +127,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 			}
 			b.plx[0xA8] = 0x11;	// DMA channel 0 enabled and done
 			b.AttachChips();
-			if (b.Family == "1G") b.AttachParts_1G();
 			return b;
 		}
 
@@ -178,8 +177,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// </summary>
 		public readonly List<byte[]> GateCommits = new List<byte[]>();
 		/// <summary>
-		/// Profile B: the follower register banks at 0x14..0x1F, one per RSSEL value (0x10 bits
-		/// 2:0); writes and reads there reach the selected bank.
+		/// Profiles B and 1: the follower register banks at 0x14..0x1F, one per RSSEL value (0x10
+		/// bits 2:0); writes and reads there reach the selected bank.
 		/// </summary>
 		public readonly byte[,] FolBanks = new byte[8, 12];
 
@@ -231,7 +230,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 
 		bool Banked(int a)
 		{
-			return Profile == 'B' && a >= 0x14 && a < 0x20;
+			return (Profile == 'B' || Profile == '1') && a >= 0x14 && a < 0x20;
 		}
 
 		/// <summary>
@@ -388,8 +387,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 		partial void FillDMA_8XG(byte[] data, int size, ref bool done);
 		partial void FillDMA_8xGT(byte[] data, int size, ref bool done);
 		partial void FillDMA_NanoTrap(byte[] data, int size, ref bool done);
-		/// <summary>Parts that the 1G family's record builder reads (stubs/Sim1G.cs).</summary>
-		partial void AttachParts_1G();
 
 		public void DMA(byte[] data, int size)
 		{
