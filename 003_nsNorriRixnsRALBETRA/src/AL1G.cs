@@ -149,9 +149,8 @@ namespace nsNorriRix.nsRALBETRA
 		public void SetTriggerSource( eTriggerSource src)
 		{
 			AcqParams.eTriggerMode mode = new nsAPI.AcqParams.eTriggerMode();
-			// The incoming eTriggerSource is assigned straight to the driver's trigger-mode type,
-			// so the two must stay convertible.
-			mode = (AcqParams.eTriggerMode)src;
+			// The two enums number ManualSoftware differently, so the value goes by its name.
+			mode = (AcqParams.eTriggerMode)Enum.Parse(typeof(AcqParams.eTriggerMode), src.ToString());
 			ap.TriggerMode = mode;
 		}
 
@@ -160,7 +159,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// </summary>
 		public eTriggerSource GetTriggerSource()
 		{
-			return (eTriggerSource)ap.TriggerMode;
+			return (eTriggerSource)Enum.Parse(typeof(eTriggerSource), ap.TriggerMode.ToString());
 		}
 
 		/// <summary>
@@ -410,18 +409,18 @@ namespace nsNorriRix.nsRALBETRA
 				results.Add(mResults.PPF(GateID));                // 0
 				results.Add(mResults.PP_Byte(GateID));            // 1
 				results.Add(mResults.TPP_Time(
-					GateID, ResultBase.eTimeReference.WaveAcqStart).us
+					GateID, ResultBase.eTimeReference.Absolute).us
 					);                                            // 2
 				results.Add(mResults.TRE_Time(
-					GateID,ResultBase.eTimeReference.WaveAcqStart).us
+					GateID,ResultBase.eTimeReference.Absolute).us
 					);                                            // 3
 				results.Add(mResults.NPF(GateID));                // 4
 				results.Add(mResults.NP_Byte(GateID));            // 5
 				results.Add(mResults.TNP_Time(
-					GateID, ResultBase.eTimeReference.WaveAcqStart).us
+					GateID, ResultBase.eTimeReference.Absolute).us
 					);				                               // 6
 				results.Add(mResults.TFE_Time(
-					GateID, ResultBase.eTimeReference.WaveAcqStart).us
+					GateID, ResultBase.eTimeReference.Absolute).us
 					);      		                               // 7
 				results.Add(mResults.REF(GateID));                // 8
 				results.Add(mResults.FEF(GateID));                // 9
@@ -429,7 +428,7 @@ namespace nsNorriRix.nsRALBETRA
 				// Sample count divided by the rate in MHz gives microseconds.
 				results.Add(
 					mResults.Start_Samples(GateID,
-					ResultBase.eTimeReference.WaveAcqStart)/
+					ResultBase.eTimeReference.Absolute)/
 					mResults.ap.SampleRate.MHz
 					);                                            // 10
 
@@ -466,25 +465,25 @@ namespace nsNorriRix.nsRALBETRA
 
 				results.PPF = mResults.PPF(GateID);
 				results.PP = mResults.PP_Byte(GateID);
-				// These times use the SWStart reference, while GetGateResults uses WaveAcqStart,
-				// so the two methods give different times for one gate; AbsStart stays on
-				// WaveAcqStart.
+				// These times are measured from the gate start, while GetGateResults measures
+				// from the trigger, so the two methods give different times for one gate;
+				// AbsStart is measured from the trigger.
 				results.TPP = mResults.TPP_Time(
-					GateID, ResultBase.eTimeReference.SWStart).us;
+					GateID, ResultBase.eTimeReference.FromGateStart).us;
 				results.TRE = mResults.TRE_Time(
-					GateID,ResultBase.eTimeReference.SWStart).us;
+					GateID,ResultBase.eTimeReference.FromGateStart).us;
 				results.NPF = mResults.NPF(GateID);
 				results.NP = mResults.NP_Byte(GateID);
 				results.TNP = mResults.TNP_Time(
-					GateID, ResultBase.eTimeReference.SWStart).us;
+					GateID, ResultBase.eTimeReference.FromGateStart).us;
 				results.TFE = mResults.TFE_Time(
-					GateID, ResultBase.eTimeReference.SWStart).us;
+					GateID, ResultBase.eTimeReference.FromGateStart).us;
 				results.REF = mResults.REF(GateID);
 				results.FEF = mResults.FEF(GateID);
 
 				results.AbsStart = 
 					mResults.Start_Samples(GateID,
-					ResultBase.eTimeReference.WaveAcqStart)/
+					ResultBase.eTimeReference.Absolute)/
 					mResults.ap.SampleRate.MHz;
 
 				return results;
@@ -621,12 +620,12 @@ namespace nsNorriRix.nsRALBETRA
 					if(type == eResultType.TPP)
 					{
 						results[i] = res.TPP_Time(gateID, 
-							ResultBase.eTimeReference.ABS).us;
+							ResultBase.eTimeReference.Absolute).us;
 					}
 					else if(type == eResultType.TRE)
 					{
 						results[i] = res.TRE_Time(gateID, 
-							ResultBase.eTimeReference.ABS).us;
+							ResultBase.eTimeReference.Absolute).us;
 					}
 					
 					// This is a separate if rather than else-if, but the four types are matched
@@ -634,12 +633,12 @@ namespace nsNorriRix.nsRALBETRA
 					if(type == eResultType.TNP)
 					{
 						results[i] = res.TNP_Time(gateID, 
-							ResultBase.eTimeReference.ABS).us;
+							ResultBase.eTimeReference.Absolute).us;
 					}
 					else if(type == eResultType.TFE)
 					{
 						results[i] = res.TFE_Time(gateID, 
-							ResultBase.eTimeReference.ABS).us;
+							ResultBase.eTimeReference.Absolute).us;
 					}
 				}
 			}
@@ -848,14 +847,14 @@ namespace nsNorriRix.nsRALBETRA
 						HWSamples = 
 							res.TRE_Samples(
 							parent, 
-							ResultBase.eTimeReference.ABS);
+							ResultBase.eTimeReference.Absolute);
 					}
 					else
 					{
 						HWSamples = 
 							res.TFE_Samples(
 							parent,
-							ResultBase.eTimeReference.ABS);
+							ResultBase.eTimeReference.Absolute);
 					}
 					xOffset = (int)(
 						ap.ChanParams[chan].GateTree.Gate("WF").Start.us *
@@ -1047,6 +1046,11 @@ namespace nsNorriRix.nsRALBETRA
 				default:
 					return 0;
 			}
+		}
+
+		private void SetupWFGate(GateNode gn)
+		{
+			WFGate.SetupWFGate(gn);
 		}
 
 		private void AdjustGatesForFreeRunning(GateNode gn)
