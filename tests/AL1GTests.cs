@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Threading;
 using nsNorriRix.nsAPI;
+using nsNorriRix.nsHardware.SupportHW;
 using Xunit;
+using COM = nsNorriRix.nsRALBETRA;
 using HW = nsNorriRix.nsHardware;
 
 namespace nsNorriRix.Tests
@@ -23,6 +26,150 @@ namespace nsNorriRix.Tests
 			ap.AddGate("ABS", T(0), T(1), 0, "", 0);
 			ap.AddGate("A", T(0), T(0.9), 0.1, "ABS", 0);
 			return ap;
+		}
+
+		/// <summary>
+		/// Opens board n through a COM wrapper at 1000 MHz, 1 V, with a 1 us window from the
+		/// trigger holding leaf gate A and, when asked, follower F (rising at 1/4 full scale) with
+		/// gate C 0.01 us behind its crossing.
+		/// </summary>
+		static W Open<W>(int n, bool follower = true) where W : COM.AL1G, new()
+		{
+			W w = new W();
+			Assert.Equal(1, w.InitializewBrdNum(n));
+			w.SetSamplingRate(COM.eFrequencyUnits.MHz, 1000);
+			w.SetInputRange(0, COM.eVoltageUnits.mV, 1000);
+			w.AddGate("ABS", 0, 1, 0, "", 0);
+			w.AddGate("A", 0, 0.9, 0.1, "ABS", 0);
+			if (follower)
+			{
+				w.AddGate("F", 0, 0.7, 0.25, "ABS", 0);
+				w.AddGate("C", 0.01, 0.2, 0.1, "F", 0);
+			}
+			return w;
+		}
+
+		/// <summary>
+		/// The gate results (times in us from the trigger, which is where the waveform starts)
+		/// report the pulse of the waveform wf.
+		/// </summary>
+		static void AssertResultsReport(COM.AL1G w, short[] wf)
+		{
+			ArrayList a = w.GetGateResults("A", 0), f = w.GetGateResults("F", 0), c = w.GetGateResults("C", 0);
+			int peak = wf.Max(), at = Array.IndexOf(wf, (short)peak);
+			Assert.True((bool)a[0]);
+			Assert.Equal(peak, (int)(sbyte)a[1]);
+			Assert.Equal(at / 1000.0, (double)a[2], 6);
+			int tre = (int)Math.Round((double)f[3] * 1000);
+			Assert.True((bool)f[8] && wf[tre - 1] * 4 < 127 && wf[tre] * 4 >= 127);
+			Assert.Equal(tre + 10, (int)Math.Round((double)c[10] * 1000));
+			Assert.Equal(wf.Skip(tre + 10).Take(200).Max(), (int)(sbyte)c[1]);
+		}
+
+		[Fact]
+		public void BoardsOpenWithIdentityTemperatureDiagnosticsAndCapabilities()
+		{
+			COM.AL1G w = Open<COM.AL1G>(3);
+			Assert.Equal("AL1G", w.BoardType);
+			Assert.Equal("1004", w.SerialNumber);
+			Assert.Contains("Serial Number : 1004", w.Diagnostics);
+			Assert.Equal("1004", Open<COM.AL1G_D>(3).SerialNumber);
+			COM.AL500 v = Open<COM.AL500>(4);
+			Assert.Equal("AL500", v.BoardType);
+			Assert.Equal("1005", v.SerialNumber);
+			v.SetSamplingRate(COM.eFrequencyUnits.MHz, 2000);
+			Assert.Equal("SampleRate is Invalid", Assert.Throws<SystemException>(() => v.CollectWaveformBuffer(0)).Message);
+
+			AL1G b = new AL1G(3);
+			Assert.Equal(27.0, b.Temperature, 3);
+			Capabilities caps = b.GetCapabilities;
+			Assert.Equal(1000.0, caps.SampleRates[0].MHz, 3);
+			Assert.Equal(24, caps.Channels.Single().GateCaps.Single(g => g.Name == "Gate").Count);
+			Assert.Equal(500.0, new AL500(4).GetCapabilities.SampleRates[0].MHz, 3);
+		}
+
+		[Fact]
+		public void RateTriggerRangeAndOffsetReachTheBoard()
+		{
+			COM.AL1G w = Open<COM.AL1G>(3, false);
+			w.SetSamplingRate(COM.eFrequencyUnits.MHz, 500);
+			w.SetTriggerSource(COM.eTriggerSource.BNC);
+			w.SetTriggerPolarity(0);
+			w.SetInputRange(0, COM.eVoltageUnits.mV, 250);
+			w.SetOffset(0, 100);
+			w.SetSignalThreshold(0, COM.eVoltageUnits.mV, 125);
+			Assert.Equal(500, ((short[])w.CollectWaveformBuffer(0)).Length);
+			HW.nsAL1G.FPGA_1G fpga = new HW.nsAL1G.FPGA_1G(3, false);
+			Assert.Equal(new byte[] { 1, 2, 0 }, new[] { fpga.SAMPLERATE, fpga.TRIGSRC, fpga.TRIGPOL });
+			// Offset, gain and threshold DACs (10-bit parts taking the top of a 12-bit code).
+			Assert.Equal(new[] { 2148 >> 2, 2730 >> 2, 3071 >> 2 },
+				SimBoard.Open(3).Parts.OfType<SimDACPort>().Select(p => (int)p.Dacs[0].Output[0]));
+			w.SetTriggerSource(COM.eTriggerSource.ManualSoftware);
+			w.CollectWaveformBuffer(0);
+			Assert.Equal(COM.eTriggerSource.ManualSoftware, w.GetTriggerSource());
+			Assert.Equal(0, fpga.TRIGSRC);
+		}
+
+		[Fact]
+		public void SingleShotGateResultsReportThePulse()
+		{
+			COM.AL1G w = Open<COM.AL1G>(3);
+			short[] wf = (short[])w.CollectWaveformBuffer(0);
+			Assert.Equal(1000, wf.Length);
+			AssertResultsReport(w, wf);
+		}
+
+		[Fact]
+		public void SoftwarePeakDetectionReportsThePulse()
+		{
+			COM.AL1G w = Open<COM.AL1G>(3);
+			w.SetDisableAveraging(true);
+			AssertResultsReport(w, (short[])w.CollectWaveformBuffer(0));
+		}
+
+		[Fact]
+		public void AveragingAndTheFIRFilterWorkOnTheTriggersWaveforms()
+		{
+			// The simulated pulse repeats every 8 triggers.
+			COM.AL1G w = Open<COM.AL1G>(3, false);
+			short[][] single = Enumerable.Range(0, 8).Select(i => (short[])w.CollectWaveformBuffer(0)).ToArray();
+			w.SetMultiTriggerCount(4);
+			short[] avg = (short[])w.CollectWaveformBuffer(0);
+			for (int j = 0; j < avg.Length; j++)
+				Assert.Equal(Math.Round(single.Take(4).Average(s => (double)s[j])), avg[j]);
+			Assert.Equal(avg.Max(), (int)(sbyte)w.GetGateResults("A", 0)[1]);
+
+			w.SetMultiTriggerCount(0);
+			double[] h = { 0.5, 0.5 };
+			w.SetFIRFilter(ref h);
+			short[] fir = (short[])w.CollectWaveformBuffer(0);
+			for (int j = 1; j < fir.Length; j++)
+				Assert.Equal(Math.Round((single[4][j - 1] + single[4][j]) / 2.0), fir[j]);
+		}
+
+		[Fact]
+		public void FreeRunningCollectsGateResultsAndFullWaveforms()
+		{
+			COM.AL1G w = Open<COM.AL1G>(3);
+			w.AddGate("WF", 0.1, 0.5, 0, "ABS", 0);
+			w.AddGate("B", 0.9, 0.3, 0.1, "ABS", 0);
+			w.StartCollection(2);
+			Assert.Equal(4, w.CollectFreeRunning(4, 0));
+			w.StopCollection();
+			Assert.Equal(4, w.ResultCount);
+			Assert.Equal(4, w.TriggerCount);
+			short[] pp = (short[])w.GetPeakResults("A", COM.eResultType.PP, 0);
+			double[] tpp = (double[])w.GetTimeResults("A", COM.eResultType.TPP, 0);
+			for (int i = 0; i < 4; i++)
+			{
+				short[] wf = (short[])w.GetFreeRunningWaveform(i, 0);
+				Assert.Equal(1000, wf.Length);
+				Assert.Equal(wf.Max(), pp[i]);
+				Assert.Equal(Array.IndexOf(wf, wf.Max()) / 1000.0, tpp[i], 6);
+			}
+			short[] full = (short[])w.GetLastWaveform(0);
+			Assert.Equal(1200, full.Length);
+			Assert.Equal((short[])w.GetFreeRunningWaveform(3, 0), full.Take(1000));
 		}
 
 		[Fact]
