@@ -13,6 +13,7 @@ namespace nsNorriRix.Example
 		{
 			ALBoardDesc[] boards = ListBoards();
 			// Each board family adds one call here, e.g. AL212(BoardNumber(boards, eBoardType.AL212)).
+			AL1G.Run(BoardNumber(boards, eBoardType.AL1G), BoardNumber(boards, eBoardType.AL500));
 			return 0;
 		}
 
