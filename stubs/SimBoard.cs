@@ -33,6 +33,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// Adds the chips of this kind of board (stubs/SimChips.cs).
 		/// </summary>
 		partial void AttachChips();
+		/// <summary>
+		/// Adds the AL212 family's own register parts (stubs/Sim212.cs).
+		/// </summary>
+		partial void Attach212();
 
 		#region Board values
 		// Values the bridge's configuration EEPROM keeps.
@@ -127,6 +131,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			}
 			b.plx[0xA8] = 0x11;	// DMA channel 0 enabled and done
 			b.AttachChips();
+			b.Attach212();
 			return b;
 		}
 

@@ -403,9 +403,9 @@ namespace nsNorriRix.nsAPI
 						f.PosThresCross = true;
 						f.AbsValue = g.RectifyPeakData;
 						f.Enable = true;
-						// This overrides the unconditional true set above. Only Rising_Edge mode
+						// This overrides the unconditional true set above. Only Rising mode
 						// produces a positive threshold crossing.
-						f.PosThresCross = (g.Mode == eGateMode.Rising_Edge) ? true : false;
+						f.PosThresCross = (g.Mode == eEdgeMode.Rising) ? true : false;
 					}
 					catch{}
 				}
@@ -687,6 +687,30 @@ namespace nsNorriRix.nsAPI
 				this.Error_Fire(e.Message);
 			}
 		}
+		/// <summary>
+		/// Collects one trigger asynchronously; the result comes back through
+		/// ResultsReturnedEvent, a failure through ErrorEvent. Returns at once when a collection
+		/// runs, and setup errors only clear the collecting flag.
+		/// </summary>
+		public void Collect_Async(AcqParams_AL212 ap)
+		{
+			try
+			{
+				if (Collecting)
+					return;
+				m_AP = ap;
+				Collecting = true;
+				SWGateTree = m_AP.ChanParams[0].GateTree;
+				m_APHW = AP_To_HW(m_AP);
+				SetupPeakDetectors();
+				CollectDataDelegate d = new CollectDataDelegate(board.CollectData);
+				d.BeginInvoke(m_APHW, new System.AsyncCallback(CallbackMethod), d);
+			}
+			catch
+			{
+				Collecting = false;
+			}
+		}
 		public ResultBase[] Collect_Sync(AcqParams_AL212 ap, int triggers)
 		{
 			try
@@ -921,7 +945,7 @@ namespace nsNorriRix.nsAPI
 					// for their mode are reported. Leaf gates report peaks and both edges.
 					if (gn.Children.Length > 0)
 					{
-						if (gn.Mode == eGateMode.Rising_Edge)
+						if (gn.Mode == eEdgeMode.Rising)
 						{
 							// The detector reports times relative to the gate start, so the gate
 							// start is added to make them absolute.
@@ -990,7 +1014,7 @@ namespace nsNorriRix.nsAPI
 					GateNode gn = m_AP.ChanParams[0].GateTree.Gate(Results[i].GateID);
 					if (gn.Children.Length > 0)
 					{
-						if (gn.Mode == eGateMode.Rising_Edge)
+						if (gn.Mode == eEdgeMode.Rising)
 						{
 							gr.TRE = Results[i].Start + Results[i].TRE;
 							gr.REF = Results[i].PosEdgeFound;
@@ -1081,6 +1105,114 @@ namespace nsNorriRix.nsAPI
 		{
 			this.board.IssueSoftwareTrigger();
 		}
+
+		#region capabilities, gate tree windows and averaging
+		/// <summary>
+		/// The sample rates of the divisors 0 to 4 of the base rate, the interpolated 400, 800 and
+		/// 1600 MHz where the board's constants take the interpolation factor, and the one
+		/// channel's input modes and gates.
+		/// </summary>
+		protected virtual Capabilities MakeCaps()
+		{
+			Capabilities caps = new Capabilities();
+			System.Collections.ArrayList rates = new System.Collections.ArrayList();
+			for (int d = 0; d < 5; d++)
+				rates.Add(new Frequency(GetSampRate(d)));
+			for (int y = 2; y <= 8; y *= 2)
+			{
+				try
+				{
+					board.Constants.IntOffset_AR(y);
+					rates.Add(new Frequency((double)(BaseRate * y)));
+				}
+				catch (exHardware) {}
+			}
+			caps.SampleRates = (Frequency[])rates.ToArray(typeof(Frequency));
+			ChanCaps c = new ChanCaps();
+			c.Mode = new ChanModes[2];
+			for (int i = 0; i < c.Mode.Length; i++)
+			{
+				c.Mode[i].Name = ((eInputChannel)i).ToString();
+				c.Mode[i].TGC = true;
+				c.Mode[i].ACCoupled = true;
+				c.Mode[i].Term50Ohm = true;
+			}
+			string[] follows = new string[] {"ABS", "Follower"};
+			c.GateCaps = new GateCapabilities[] {
+				new GateCapabilities("Gate", board.NumPeakDetectors * board.NumGatesPerPeakDetector, follows),
+				new GateCapabilities("Follower", board.NumFollowers, follows)};
+			caps.Channels = new ChanCaps[] {c};
+			return caps;
+		}
+
+		/// <summary>
+		/// Sets the windows of apHW in samples: the acquisition starts AcqStart after the
+		/// trigger; the waveform starts at WaveformStart and runs to the end of channel 0's gate
+		/// tree (its root gate or its furthest gate, whichever is later); the acquisition is as
+		/// long as the waveform's end (the peak detector setup lengthens it to the furthest gate).
+		/// </summary>
+		protected virtual void SetParamsFromGateTree(AcqParams_AL212HW apHW, AcqParams_AL212 ap)
+		{
+			double mhz = ap.SampleRate.MHz;
+			GateNode tree = ap.ChanParams[0].GateTree;
+			double end = Math.Max(tree.Start.us + tree.Length.us, tree.TreeEnd.us);
+			apHW.AcqStart = (int)(ap.AcqStart.us * mhz);
+			apHW.WaveformStart = (int)((ap.WaveformStart.us - ap.AcqStart.us) * mhz);
+			apHW.WaveformLength = (int)((end - ap.WaveformStart.us) * mhz);
+			apHW.AcqLength = apHW.WaveformStart + apHW.WaveformLength;
+		}
+
+		/// <summary>
+		/// Averages each run of multi results into one (an incomplete last run is dropped). The
+		/// average takes the first result's length, followers, gates and words. Aligned, each
+		/// waveform is first shifted so that its first follower's crossing falls on the first
+		/// result's (results whose follower found none are not shifted); a sample is averaged
+		/// over the waveforms that reach it.
+		/// </summary>
+		private nsHardware.ResultBase[] AverageResult(nsHardware.ResultBase[] results, bool aligned, int multi)
+		{
+			nsHardware.ResultBase[] averaged = new nsHardware.ResultBase[results.Length / multi];
+			for (int n = 0; n < averaged.Length; n++)
+			{
+				nsHardware.ResultBase first = results[n * multi];
+				int length = first.Waveform.Length;
+				nsHardware.ResultBase r = (first is nsHardware.Result8) ?
+					(nsHardware.ResultBase)new nsHardware.Result8(first.ap, length, first.Followers.Length, 0) :
+					new nsHardware.Result16(first.ap, length, first.Followers.Length, 0);
+				r.Followers = first.Followers;
+				r.Gates = first.Gates;
+				r.FullWaveform = first.FullWaveform;
+				r.Status = first.Status;
+				r.SampleRate = first.SampleRate;
+				r.EncoderValue = first.EncoderValue;
+				r.HighTime = first.HighTime;
+				r.LowTime = first.LowTime;
+				double[] sum = new double[length];
+				int[] count = new int[length];
+				for (int k = n * multi; k < (n + 1) * multi; k++)
+				{
+					nsHardware.ResultBase rk = results[k];
+					int shift = 0;
+					if (aligned && first.Followers[0].Found && rk.Followers[0].Found)
+						shift = first.Followers[0].TOF - rk.Followers[0].TOF;
+					for (int i = 0; i < length; i++)
+					{
+						int j = i - shift;
+						if (j >= 0 && j < rk.Waveform.Length)
+						{
+							sum[i] += rk[j];
+							count[i]++;
+						}
+					}
+				}
+				int scale = (first is nsHardware.Result8) ? 256 : 1;	// round 8-bit samples on their own scale
+				for (int i = 0; i < length; i++)
+					r[i] = (short)(count[i] == 0 ? 0 : scale * Math.Round(sum[i] / count[i] / scale));
+				averaged[n] = r;
+			}
+			return averaged;
+		}
+		#endregion
 	}
 	#endregion
 	}

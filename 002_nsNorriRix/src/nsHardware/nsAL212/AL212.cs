@@ -1073,7 +1073,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 					HWGateResult hwgr = new HWGateResult(gr);
 					hwgr.Enabled = true;
 					hwgr.Name = ps.PeakDetectors[i].Gates[k].GateName;
-					eChannel gateChan  = ps.PeakDetectors[i].Gates[k].Channel;
+					byte gateChan  = ps.PeakDetectors[i].Gates[k].Channel;
 					lastStart = 0;
 					if(k == 0)
 					{

@@ -1,0 +1,195 @@
+// Plain stand-in for the AL212 and AL8200 boards' acquisition (a simulated board, not the real device).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace nsNorriRix.nsHardware.SupportHW
+{
+	/// <summary>
+	/// The registers of the AL212 family that are more than memory: the four follower banks
+	/// and the negative offset bank behind 0x14..0x1F (RSSEL, 0x10 bits 0..2, picks the bank),
+	/// and the encoder, whose position (ENCCP, 0x2C) the clear and scan-line strobes of ENCMODE
+	/// (0x20 bits 6 and 7) reset. The strobes read back as 0.
+	/// </summary>
+	public class Sim212Registers : SimPart
+	{
+		readonly SimBoard board;
+		/// <summary>Bytes 0x14..0x1F of each bank.</summary>
+		public readonly byte[][] Banks = new byte[8][];
+		/// <summary>Encoder position, and the encoder triggers since the last clear or scan-line start.</summary>
+		public int Position, EncoderTriggers;
+
+		public Sim212Registers(SimBoard board)
+		{
+			this.board = board;
+			for (int i = 0; i < Banks.Length; i++)
+				Banks[i] = new byte[12];
+		}
+
+		public override void Written(int offset, byte value)
+		{
+			if (offset >= 0x14 && offset <= 0x1F)
+				Banks[board.Window[0x10] & 7][offset - 0x14] = value;
+			else if (offset == 0x20 && (value & 0xC0) != 0)
+			{
+				EncoderTriggers = 0;
+				if ((value & 0x40) != 0)
+					Position = 0;
+			}
+			else if (offset >= 0x2C && offset <= 0x2F)
+			{
+				int shift = 8 * (offset - 0x2C);
+				Position = (int)(((uint)Position & ~(0xFFu << shift)) | (uint)value << shift);
+			}
+		}
+
+		public override byte Read(int offset, byte stored)
+		{
+			if (offset == 0x20)
+				return (byte)(stored & 0x3F);
+			if (offset >= 0x2C && offset <= 0x2F)
+				return (byte)((uint)Position >> (8 * (offset - 0x2C)));
+			return stored;
+		}
+
+		public int Bank32(int bank, int at)
+		{
+			byte[] b = Banks[bank];
+			return b[at] | b[at + 1] << 8 | b[at + 2] << 16 | b[at + 3] << 24;
+		}
+	}
+
+	public partial class SimBoard
+	{
+		Sim212Registers regs212;
+
+		partial void Attach212()
+		{
+			if (Family == "212")
+				Parts.Add(regs212 = new Sim212Registers(this));
+		}
+
+		/// <summary>
+		/// The records of the AL212 (16-bit samples) and AL8200 (8-bit): per trigger the waveform
+		/// (WDGLEN samples from WDGOFF; every WDGNA-th record since TRIGCNT was cleared the whole
+		/// acquisition memory), the marker dword 0x004411xx, with EXTFORMAT the encoder position and
+		/// the trigger time (high and low dword, µs), the four follower dwords and five dwords per
+		/// enabled committed gate, all measured on the record's pulse.
+		/// </summary>
+		partial void FillDMA_212(byte[] data, int size, ref bool done)
+		{
+			bool eight = DeviceID == 0x1028 || DeviceID == 0x9028;
+			int bps = eight ? 1 : 2, spd = eight ? 4 : 2;
+			int wfOff = (int)Reg32(0x04), wfLen = (int)Reg32(0x08), fullEvery = (int)Reg32(0x0C);
+			int x = Window[0x97] + 1, y = 1 << ((Window[0x00] >> 6) & 3);
+			int fullLen = (((int)Reg32(0x8C) + 1) / x + 1) * y + (y == 2 ? -26 : y == 4 ? -60 : y == 8 ? -122 : 0);
+			bool ext = (Window[0x00] & 0x08) != 0;
+			List<byte[]> gates = EnabledGates();
+			int off = 0;
+			while (true)
+			{
+				bool full = fullEvery > 0 && (acquired + 1) % fullEvery == 0;
+				int first = full ? 0 : wfOff, n = full ? fullLen : wfLen;
+				int w = (n + spd - 1) / spd * spd * bps;
+				if (off + w + (ext ? 32 : 20) + 20 * gates.Count > size)
+					break;
+				int rec = NextRecord();
+				Func<int, int> signal = h => eight ? (sbyte)PulseSample(h - wfOff, wfLen, rec, 127) << 8 : PulseSample(h - wfOff, wfLen, rec, 32767);
+				for (int j = 0; j < n; j++)
+				{
+					if (eight) data[off + j] = (byte)(sbyte)(signal(first + j) >> 8);
+					else PutU16(data, off + 2 * j, (ushort)(short)signal(first + j));
+				}
+				off += w;
+				PutU32(data, off, 0x00441100u | (uint)(rec & 0xFF));
+				off += 4;
+				if (ext)
+				{
+					if ((Window[0x94] & 7) == 3)	// encoder trigger: fires at LLP + k × ENCINC
+						regs212.Position = (int)Reg32(0x24) + regs212.EncoderTriggers++ * (short)Reg16(0x22);
+					long us = clock.ElapsedTicks * 1000000 / Stopwatch.Frequency;
+					PutU32(data, off, (uint)regs212.Position);
+					PutU32(data, off + 4, (uint)(us >> 32));
+					PutU32(data, off + 8, (uint)us);
+					off += 12;
+				}
+				int[] folStart = new int[4], folTOF = new int[4];
+				for (int f = 0; f < 4; f++)
+				{
+					byte mode = regs212.Banks[f][10];
+					folStart[f] = regs212.Bank32(f, 0);
+					if (f % 2 == 1 && (mode & 1) == 0)		// FOL2/FOL4 relative to FOL1/FOL3
+						folStart[f] += folTOF[f - 1] >= 0 ? folTOF[f - 1] : folStart[f - 1];
+					folTOF[f] = Measure(signal, folStart[f], regs212.Bank32(f, 4), (short)(regs212.Banks[f][8] | regs212.Banks[f][9] << 8),
+						(mode & 0x80) != 0)[(mode & 0x40) != 0 ? 4 : 5];
+					PutU32(data, off, folTOF[f] >= 0 ? 0x80000000u | (uint)folTOF[f] : 0);
+					off += 4;
+				}
+				int negOffset = regs212.Banks[6][0] | regs212.Banks[6][1] << 8;
+				int start = 0, end = 0, pd = -1;
+				foreach (byte[] g in gates)
+				{
+					if (g[0x0F] != pd)
+					{	// the first gate of a detector starts from its reference (GPRS)
+						pd = g[0x0F];
+						int r = (Window[pd < 6 ? 0x11 + pd / 2 : 0x1B - pd] >> (pd % 2 * 4)) & 7;
+						end = (r >= 1 && r <= 4 ? (folTOF[r - 1] >= 0 ? folTOF[r - 1] : folStart[r - 1]) : 0) - negOffset;
+					}
+					start = end + (g[0x04] | g[0x05] << 8 | g[0x06] << 16 | g[0x07] << 24) + 1;
+					end = start + (g[0x08] | g[0x09] << 8 | g[0x0A] << 16 | g[0x0B] << 24);
+					int[] m = Measure(signal, start, end - start, (short)(g[0x0C] | g[0x0D] << 8), (g[0x0E] & 1) != 0);
+					PutU32(data, off, (uint)(ushort)m[0] << 16 | (ushort)m[1]);
+					PutU32(data, off + 4, (m[6] != 0 ? 0x80000000u : 0) | (uint)m[2]);
+					PutU32(data, off + 8, (m[7] != 0 ? 0x80000000u : 0) | (uint)m[3]);
+					PutU32(data, off + 12, m[4] >= 0 ? 0x80000000u | (uint)m[4] : 0);
+					PutU32(data, off + 16, m[5] >= 0 ? 0x80000000u | (uint)m[5] : 0);
+					off += 20;
+				}
+			}
+			done = true;
+		}
+
+		/// <summary>
+		/// The committed gates whose PDMODEEN (0x0E bit 1) is set, detector (0x0F) by detector,
+		/// each detector's in the order committed up to its first disabled one.
+		/// </summary>
+		List<byte[]> EnabledGates()
+		{
+			List<byte[]> l = new List<byte[]>();
+			for (int pd = 0; pd < 8; pd++)
+				foreach (byte[] g in GateCommits.FindAll(c => c[0x0F] == pd))
+				{
+					if ((g[0x0E] & 2) == 0)
+						break;
+					l.Add(g);
+				}
+			return l;
+		}
+
+		/// <summary>
+		/// What a peak detector measures on samples [from, from + length) of signal (|sample|
+		/// when rectified) against threshold: the highest and lowest sample (the first on a tie)
+		/// and their samples, the first rising and falling crossing (-1: none) and whether each
+		/// peak reaches the threshold on its side.
+		/// </summary>
+		static int[] Measure(Func<int, int> signal, int from, int length, short threshold, bool rectify)
+		{
+			int[] m = { short.MinValue, short.MaxValue, 0, 0, -1, -1, 0, 0 };
+			if (length <= 0)
+				return new int[] { 0, 0, 0, 0, -1, -1, 0, 0 };
+			int prev = 0;
+			for (int h = from; h < from + length; h++)
+			{
+				int s = rectify ? Math.Min(Math.Abs(signal(h)), short.MaxValue) : signal(h);
+				if (s > m[0]) { m[0] = s; m[2] = h; }
+				if (s < m[1]) { m[1] = s; m[3] = h; }
+				if (h > from && m[4] < 0 && prev < threshold && s >= threshold) m[4] = h;
+				if (h > from && m[5] < 0 && prev > threshold && s <= threshold) m[5] = h;
+				prev = s;
+			}
+			m[6] = m[0] >= Math.Abs((int)threshold) ? 1 : 0;
+			m[7] = m[1] <= -Math.Abs((int)threshold) ? 1 : 0;
+			return m;
+		}
+	}
+}
