@@ -87,5 +87,99 @@ namespace nsNorriRix.Tests
 			Assert.Equal(cross, r.Start_Samples("G2", ResultBase.eTimeReference.Absolute));
 			Assert.Equal(ArgMax(i => wf[i], cross, cross + 50), r.TPP_Samples("G2", ResultBase.eTimeReference.Absolute));
 		}
+		[Fact]
+		public void CapabilitiesListTheRatesEachBoardTakes()
+		{
+			Capabilities c212 = Api212.GetCapabilities, c8200 = Api8200.GetCapabilities;
+			Assert.Equal(new double[] { 200, 100, 66, 50, 40 }, Array.ConvertAll(c212.SampleRates, f => f.MHz));
+			Assert.Equal(new double[] { 200, 100, 66, 50, 40, 400, 800, 1600 }, Array.ConvertAll(c8200.SampleRates, f => f.MHz));
+			Assert.Equal(24, c212.Channels[0].GateCaps[0].Count);
+			Assert.Equal(new[] { "A", "B" }, Array.ConvertAll(c212.Channels[0].Mode, m => m.Name));
+		}
+
+		[Fact]
+		public void AveragingAlignedOnTheFollowerKeepsThePulseThatPlainAveragingSmears()
+		{
+			AcqParams_AL212 ap = Params(new AcqParams_AL212());
+			ap.AddGate("SF", new Time(0.1), new Time(1.7), 0.2, "ABS", eEdgeMode.Rising, 0);
+			ap.AddGate("G2", new Time(0.0), new Time(0.3), 0.3, "SF", 0);
+			ap.MultiTriggerCount = 8;	// the pulse takes 8 positions
+			short[] plain = ((Result16)Api212.Collect_Sync(ap)).Waveform16;
+			ap.AlignedAveraging = true;
+			ResultBase r = Api212.Collect_Sync(ap);
+			short[] aligned = ((Result16)r).Waveform16;
+			Assert.True(aligned[ArgMax(i => aligned[i], 0, 200)] > 2 * plain[ArgMax(i => plain[i], 0, 200)]);
+			Assert.Equal(aligned[ArgMax(i => aligned[i], 20, 170)], r.PP_Short("G1"));
+
+			AcqParams_AL8200 ap8 = Params(new AcqParams_AL8200());
+			ap8.ApplyWaveFormFIRFilter = true;
+			ap8.WaveFormFIRFilter = new double[] { 0.0, -1.0 };
+			r = Api8200.Collect_Sync(ap8);
+			Assert.Equal(1, ap8.MultiTriggerCount);
+			Assert.True(r.NPF("G1") && !r.PPF("G1"));
+			Assert.True(r.NP_Byte("G1") < -60);
+		}
+
+		[Fact]
+		public void AsynchronousCollectionRaisesTheResultAndTheErrorEvents()
+		{
+			ResultBase got = null;
+			string error = null;
+			ManualResetEvent done = new ManualResetEvent(false);
+			ResultDelegate onResult = (s, a) => { got = a.results; done.Set(); };
+			ErrorDelegate onError = (s, m) => { error = m; done.Set(); };
+			Api212.ResultsReturnedEvent += onResult;
+			Api212.ErrorEvent += onError;
+			try
+			{
+				AcqParams_AL212 ap = Params(new AcqParams_AL212());
+				Api212.Collect_Async(ap);
+				Assert.True(done.WaitOne(10000));
+				Assert.True(got.PPF("G1"));
+				done.Reset();
+				ap.TriggerMode = AcqParams.eTriggerMode.Advanced;
+				Api212.Collect_Async(ap);
+				Assert.True(done.WaitOne(10000));
+				Assert.Contains("Invalid Trigger Mode", error);
+			}
+			finally
+			{
+				Api212.ResultsReturnedEvent -= onResult;
+				Api212.ErrorEvent -= onError;
+			}
+		}
+
+		[Fact]
+		public void SoftwareTriggersAreCounted()
+		{
+			Api212.StopCollection();
+			uint before = Api212.TriggerCount;
+			Api212.SoftwareTrigger();
+			Api212.IssueSoftwareTrigger();
+			Assert.Equal(before + 2, Api212.TriggerCount);
+		}
+
+		[Fact]
+		public void RatesAndRangesTheBoardCannotTakeAndASecondCollectionAreRefused()
+		{
+			AcqParams_AL212 ap = Params(new AcqParams_AL212());
+			ap.SampleRate = 300.0;
+			Assert.Equal("API-Invalid SampleRate", Assert.Throws<exAPI>(() => Api212.Collect_Sync(ap)).Message);
+			ap.SampleRate = 100.0;
+			ap.ChanParams[0].InputRange = new Voltage(0.01);
+			Assert.Equal("API-Invalid InputRange", Assert.Throws<exAPI>(() => Api212.Collect_Sync(ap)).Message);
+			ap.ChanParams[0].InputRange = new Voltage(6.0);
+			Assert.Equal("API-Invalid InputRange", Assert.Throws<exAPI>(() => Api212.Collect_Sync(ap)).Message);
+			ap.ChanParams[0].InputRange = new Voltage(1.0);
+			Api212.StartCollection(ap, 0);
+			try
+			{
+				Assert.Contains("Already Collecting", Assert.Throws<exAPI>(() => Api212.Collect_Sync(ap)).Message);
+			}
+			finally
+			{
+				Api212.StopCollection();
+			}
+		}
 	}
 }
