@@ -176,6 +176,13 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// gate; PDADDCLR (0x00 bit 0) clears it.
 		/// </summary>
 		public readonly List<byte[]> GateCommits = new List<byte[]>();
+		/// <summary>
+		/// 0x14..0x1F is banked: RSSEL (0x10, bits 2:0) picks which of eight register sets a
+		/// read or write there reaches (the followers' settings, FOLNEGOFF, more GPRS fields).
+		/// </summary>
+		readonly byte[,] banks = new byte[8, 12];
+		/// <summary>AOFOVERFLOW (0x81 bit 7): the acquisition FIFO overflowed; writing 1 clears it.</summary>
+		public bool AcqOverflow;
 
 		public uint Read(int offset, int size)
 		{
@@ -188,7 +195,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 				for (int i = 0; i < size; i++)
 				{
 					int a = (offset + i) & 0xFF;
-					byte b = HardwareBits(a, Window[a]);
+					byte b = HardwareBits(a, a >= 0x14 && a < 0x20 ? banks[Window[0x10] & 7, a - 0x14] : Window[a]);
 					foreach (SimPart p in Parts)
 						b = p.Read(a, b);
 					v |= (uint)b << (8 * i);
@@ -206,6 +213,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int a = (offset + i) & 0xFF;
 					byte b = (byte)(v >> (8 * i));
 					Window[a] = Written(a, Window[a], b);
+					if (a >= 0x14 && a < 0x20)
+						banks[Window[0x10] & 7, a - 0x14] = Window[a];
 					if (a == 0x0F)
 						GateCommits.Add((byte[])Window.Clone());
 					foreach (SimPart p in Parts)
@@ -240,6 +249,11 @@ namespace nsNorriRix.nsHardware.SupportHW
 			{
 				SoftwareTrigger();
 				return 0;
+			}
+			if (a == 0x81 && (b & 0x80) != 0)		// AOFOVERFLOW: write 1 to clear
+			{
+				AcqOverflow = false;
+				return (byte)(b & 0x7F);
 			}
 			if (a == 0xC4 && Profile == 'A')
 				PllPins(old, b);
@@ -286,7 +300,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 				case 0x03: return NumPeakDetectors;	// NGPR
 				case 0x0F: return NumGates;			// PDGATENUM (writes are PDTRANS strobes)
 				case 0x81:							// ACS = 0xB: pre-trigger buffer full
-					b = (byte)((b & 0xC3) | (0xB << 2));
+					b = (byte)((b & 0x43) | (0xB << 2) | (AcqOverflow ? 0x80 : 0));
 					if (Profile == 'B')				// AOFEMPTY
 						b = (byte)(fifoWords == 0 ? b | 0x40 : b & 0xBF);
 					return b;
@@ -335,6 +349,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 		public uint Reg8(int a) { return Window[a]; }
 		public uint Reg16(int a) { return (uint)(Window[a] | Window[a + 1] << 8); }
 		public uint Reg32(int a) { return Reg16(a) | Reg16(a + 2) << 16; }
+		/// <summary>Byte a (0x14..0x1F) of register bank bank.</summary>
+		public byte Bank(int bank, int a) { return banks[bank, a - 0x14]; }
 		#endregion
 
 		#region Bridge registers and PCI configuration

@@ -126,7 +126,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					}
 					break;
 				case "4108":
-					// 16..19 and 84..87: input and A/D offset corrections of channels 0 and 1.
+					// 16..19, 84..87, 152..155, 220..223: input and A/D offset corrections of
+					// channels 0 to 3.
 					// Per converter A..D, 18 bytes from 288 (two-channel mode) and from 360 (one-
 					// channel mode): four fine gain words (one per input range), four A/D offset
 					// words, the clock skew word.
@@ -134,6 +135,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					{
 						PutWord(m, i, 0);
 						PutWord(m, i + 68, 0);
+						PutWord(m, i + 136, 0);
+						PutWord(m, i + 204, 0);
 					}
 					for (int block = 288; block < 432; block += 18)
 					{
