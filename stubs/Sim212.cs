@@ -6,33 +6,20 @@ using System.Diagnostics;
 namespace nsNorriRix.nsHardware.SupportHW
 {
 	/// <summary>
-	/// The registers of the AL212 family that are more than memory: the four follower banks
-	/// and the negative offset bank behind 0x14..0x1F (RSSEL, 0x10 bits 0..2, picks the bank),
-	/// and the encoder, whose position (ENCCP, 0x2C) the clear and scan-line strobes of ENCMODE
-	/// (0x20 bits 6 and 7) reset. The strobes read back as 0.
+	/// The AL212 family's encoder: its position (ENCCP, 0x2C) is kept here; the clear and
+	/// scan-line strobes of ENCMODE (0x20 bits 6 and 7, read back as 0) restart the trigger
+	/// positions, the clear also zeroes the position.
 	/// </summary>
-	public class Sim212Registers : SimPart
+	public class Sim212Encoder : SimPart
 	{
-		readonly SimBoard board;
-		/// <summary>Bytes 0x14..0x1F of each bank.</summary>
-		public readonly byte[][] Banks = new byte[8][];
 		/// <summary>Encoder position, and the encoder triggers since the last clear or scan-line start.</summary>
-		public int Position, EncoderTriggers;
-
-		public Sim212Registers(SimBoard board)
-		{
-			this.board = board;
-			for (int i = 0; i < Banks.Length; i++)
-				Banks[i] = new byte[12];
-		}
+		public int Position, Triggers;
 
 		public override void Written(int offset, byte value)
 		{
-			if (offset >= 0x14 && offset <= 0x1F)
-				Banks[board.Window[0x10] & 7][offset - 0x14] = value;
-			else if (offset == 0x20 && (value & 0xC0) != 0)
+			if (offset == 0x20 && (value & 0xC0) != 0)
 			{
-				EncoderTriggers = 0;
+				Triggers = 0;
 				if ((value & 0x40) != 0)
 					Position = 0;
 			}
@@ -51,22 +38,22 @@ namespace nsNorriRix.nsHardware.SupportHW
 				return (byte)((uint)Position >> (8 * (offset - 0x2C)));
 			return stored;
 		}
-
-		public int Bank32(int bank, int at)
-		{
-			byte[] b = Banks[bank];
-			return b[at] | b[at + 1] << 8 | b[at + 2] << 16 | b[at + 3] << 24;
-		}
 	}
 
 	public partial class SimBoard
 	{
-		Sim212Registers regs212;
+		Sim212Encoder encoder212;
 
 		partial void Attach212()
 		{
 			if (Family == "212")
-				Parts.Add(regs212 = new Sim212Registers(this));
+				Parts.Add(encoder212 = new Sim212Encoder());
+		}
+
+		/// <summary>The dword at a (0x14..0x1F) of register bank bank.</summary>
+		int Bank32(int bank, int a)
+		{
+			return Bank(bank, a) | Bank(bank, a + 1) << 8 | Bank(bank, a + 2) << 16 | Bank(bank, a + 3) << 24;
 		}
 
 		/// <summary>
@@ -106,9 +93,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 				if (ext)
 				{
 					if ((Window[0x94] & 7) == 3)	// encoder trigger: fires at LLP + k × ENCINC
-						regs212.Position = (int)Reg32(0x24) + regs212.EncoderTriggers++ * (short)Reg16(0x22);
+						encoder212.Position = (int)Reg32(0x24) + encoder212.Triggers++ * (short)Reg16(0x22);
 					long us = clock.ElapsedTicks * 1000000 / Stopwatch.Frequency;
-					PutU32(data, off, (uint)regs212.Position);
+					PutU32(data, off, (uint)encoder212.Position);
 					PutU32(data, off + 4, (uint)(us >> 32));
 					PutU32(data, off + 8, (uint)us);
 					off += 12;
@@ -116,16 +103,16 @@ namespace nsNorriRix.nsHardware.SupportHW
 				int[] folStart = new int[4], folTOF = new int[4];
 				for (int f = 0; f < 4; f++)
 				{
-					byte mode = regs212.Banks[f][10];
-					folStart[f] = regs212.Bank32(f, 0);
+					byte mode = Bank(f, 0x1E);
+					folStart[f] = Bank32(f, 0x14);
 					if (f % 2 == 1 && (mode & 1) == 0)		// FOL2/FOL4 relative to FOL1/FOL3
 						folStart[f] += folTOF[f - 1] >= 0 ? folTOF[f - 1] : folStart[f - 1];
-					folTOF[f] = Measure(signal, folStart[f], regs212.Bank32(f, 4), (short)(regs212.Banks[f][8] | regs212.Banks[f][9] << 8),
+					folTOF[f] = Measure(signal, folStart[f], Bank32(f, 0x18), (short)(Bank(f, 0x1C) | Bank(f, 0x1D) << 8),
 						(mode & 0x80) != 0)[(mode & 0x40) != 0 ? 4 : 5];
 					PutU32(data, off, folTOF[f] >= 0 ? 0x80000000u | (uint)folTOF[f] : 0);
 					off += 4;
 				}
-				int negOffset = regs212.Banks[6][0] | regs212.Banks[6][1] << 8;
+				int negOffset = Bank(6, 0x14) | Bank(6, 0x15) << 8;
 				int start = 0, end = 0, pd = -1;
 				foreach (byte[] g in gates)
 				{
