@@ -181,5 +181,15 @@ namespace nsNorriRix.Tests
 				Api212.StopCollection();
 			}
 		}
+		[Fact]
+		public void ALBoardOpensTheFirstBoardFoundAndRefusesAnUnsupportedOne()
+		{
+			nsHardware.ALBoard b = new nsHardware.ALBoard();
+			Assert.Equal("AL12200", b.BoardType);
+			Assert.Equal(1001, b.SerialNumber);
+			Assert.Contains("FPGA", b.DumpFPGARegs());
+			HardwareBaseTests.WithBoards("0x20A7;0x102C", () =>
+				Assert.Equal("No Supported A/D boards Found.", Assert.Throws<nsHardware.exALBoard>(() => new nsHardware.ALBoard()).Message));
+		}
 	}
 }
