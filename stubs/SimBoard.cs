@@ -186,7 +186,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// 0x14..0x1F is banked: RSSEL (0x10, bits 2:0) picks which of eight register sets a
 		/// read or write there reaches (the followers' settings, FOLNEGOFF, more GPRS fields).
 		/// </summary>
-		readonly byte[,] banks = new byte[8, 12];
+		public readonly byte[,] FolBanks = new byte[8, 12];
 		/// <summary>AOFOVERFLOW (0x81 bit 7): the acquisition FIFO overflowed; writing 1 clears it.</summary>
 		public bool AcqOverflow;
 
@@ -201,7 +201,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 				for (int i = 0; i < size; i++)
 				{
 					int a = (offset + i) & 0xFF;
-					byte b = HardwareBits(a, a >= 0x14 && a < 0x20 ? banks[Window[0x10] & 7, a - 0x14] : Window[a]);
+					byte b = HardwareBits(a, Banked(a) ? FolBanks[Window[0x10] & 7, a - 0x14] : Window[a]);
 					foreach (SimPart p in Parts)
 						b = p.Read(a, b);
 					v |= (uint)b << (8 * i);
@@ -219,8 +219,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int a = (offset + i) & 0xFF;
 					byte b = (byte)(v >> (8 * i));
 					Window[a] = Written(a, Window[a], b);
-					if (a >= 0x14 && a < 0x20)
-						banks[Window[0x10] & 7, a - 0x14] = Window[a];
+					if (Banked(a))
+						FolBanks[Window[0x10] & 7, a - 0x14] = Window[a];
 					if (a == 0x0F)
 						GateCommits.Add((byte[])Window.Clone());
 					foreach (SimPart p in Parts)
@@ -234,6 +234,11 @@ namespace nsNorriRix.nsHardware.SupportHW
 					timerStart = clock.ElapsedTicks;
 				}
 			}
+		}
+
+		bool Banked(int a)
+		{
+			return a >= 0x14 && a < 0x20;
 		}
 
 		/// <summary>
@@ -356,7 +361,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		public uint Reg16(int a) { return (uint)(Window[a] | Window[a + 1] << 8); }
 		public uint Reg32(int a) { return Reg16(a) | Reg16(a + 2) << 16; }
 		/// <summary>Byte a (0x14..0x1F) of register bank bank.</summary>
-		public byte Bank(int bank, int a) { return banks[bank, a - 0x14]; }
+		public byte Bank(int bank, int a) { return FolBanks[bank, a - 0x14]; }
 		#endregion
 
 		#region Bridge registers and PCI configuration
