@@ -13,7 +13,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		{
 			byte[] b = new byte[12];
 			for (int i = 0; i < 12; i++)
-				b[i] = FolBanks[n, i];
+				b[i] = Bank(n, 0x14 + i);
 			return b;
 		}
 
