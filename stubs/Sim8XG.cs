@@ -82,12 +82,12 @@ namespace nsNorriRix.nsHardware.SupportHW
 				int[] tofs = new int[4];
 				for (int f = 0; f < 4; f++, off += 4)
 				{
-					int from = (int)BankU32(f, 0) - 1;
+					int from = (int)BankU32(f, 0x14) - 1;
 					if ((f % 2) == 1 && (FolBanks[f, 10] & 0x01) == 0)	// follows the follower before it
 						from = tofs[f - 1] >= 0 ? tofs[f - 1] + from : int.MinValue;
 					bool rising = (FolBanks[f, 10] & 0x40) != 0;
 					tofs[f] = from == int.MinValue ? -1 : Crossing8XG((FolBanks[f, 10] >> 4) & 1, (FolBanks[f, 10] & 0x80) != 0,
-						from, (int)BankU32(f, 4), (short)(FolBanks[f, 8] | FolBanks[f, 9] << 8), rising, acqLength, record);
+						from, (int)BankU32(f, 0x18), (short)(FolBanks[f, 8] | FolBanks[f, 9] << 8), rising, acqLength, record);
 					PutU32(data, off, tofs[f] < 0 ? 0 : 0x80000000u | (uint)tofs[f]);
 				}
 				int negative = (short)(FolBanks[6, 0] | FolBanks[6, 1] << 8);
@@ -118,12 +118,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 				}
 			}
 			done = true;
-		}
-
-		/// <summary>The banked follower word at offset at of bank.</summary>
-		uint BankU32(int bank, int at)
-		{
-			return (uint)(FolBanks[bank, at] | FolBanks[bank, at + 1] << 8 | FolBanks[bank, at + 2] << 16 | FolBanks[bank, at + 3] << 24);
 		}
 
 		/// <summary>

@@ -33,6 +33,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// Adds the chips of this kind of board (stubs/SimChips.cs).
 		/// </summary>
 		partial void AttachChips();
+		/// <summary>
+		/// Adds the AL212 family's own register parts (stubs/Sim212.cs).
+		/// </summary>
+		partial void Attach212();
 
 		#region Board values
 		// Values the bridge's configuration EEPROM keeps.
@@ -127,6 +131,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			}
 			b.plx[0xA8] = 0x11;	// DMA channel 0 enabled and done
 			b.AttachChips();
+			b.Attach212();
 			return b;
 		}
 
@@ -177,10 +182,12 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// </summary>
 		public readonly List<byte[]> GateCommits = new List<byte[]>();
 		/// <summary>
-		/// Profile B: the follower register banks at 0x14..0x1F, one per RSSEL value (0x10 bits
-		/// 2:0); writes and reads there reach the selected bank.
+		/// 0x14..0x1F is banked: RSSEL (0x10, bits 2:0) picks which of eight register sets a
+		/// read or write there reaches (the followers' settings, FOLNEGOFF, more GPRS fields).
 		/// </summary>
 		public readonly byte[,] FolBanks = new byte[8, 12];
+		/// <summary>AOFOVERFLOW (0x81 bit 7): the acquisition FIFO overflowed; writing 1 clears it.</summary>
+		public bool AcqOverflow;
 
 		public uint Read(int offset, int size)
 		{
@@ -230,7 +237,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 
 		bool Banked(int a)
 		{
-			return Profile == 'B' && a >= 0x14 && a < 0x20;
+			return a >= 0x14 && a < 0x20;
 		}
 
 		/// <summary>
@@ -252,6 +259,11 @@ namespace nsNorriRix.nsHardware.SupportHW
 			{
 				SoftwareTrigger();
 				return 0;
+			}
+			if (a == 0x81 && (b & 0x80) != 0)		// AOFOVERFLOW: write 1 to clear
+			{
+				AcqOverflow = false;
+				return (byte)(b & 0x7F);
 			}
 			if (a == 0xC4 && Profile == 'A')
 				PllPins(old, b);
@@ -298,7 +310,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 				case 0x03: return NumPeakDetectors;	// NGPR
 				case 0x0F: return NumGates;			// PDGATENUM (writes are PDTRANS strobes)
 				case 0x81:							// ACS = 0xB: pre-trigger buffer full
-					b = (byte)((b & 0xC3) | (0xB << 2));
+					b = (byte)((b & 0x43) | (0xB << 2) | (AcqOverflow ? 0x80 : 0));
 					if (Profile == 'B')				// AOFEMPTY
 						b = (byte)(fifoWords == 0 ? b | 0x40 : b & 0xBF);
 					return b;
@@ -347,6 +359,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 		public uint Reg8(int a) { return Window[a]; }
 		public uint Reg16(int a) { return (uint)(Window[a] | Window[a + 1] << 8); }
 		public uint Reg32(int a) { return Reg16(a) | Reg16(a + 2) << 16; }
+		/// <summary>Byte a (0x14..0x1F) of register bank bank.</summary>
+		public byte Bank(int bank, int a) { return FolBanks[bank, a - 0x14]; }
 		#endregion
 
 		#region Bridge registers and PCI configuration
