@@ -224,11 +224,19 @@ namespace nsNorriRix.Tests
 		public void FreeRunningArraysAndHardwareResultsCarryTheGatePeaks()
 		{
 			API.AL8xGT b = new API.AL8xGT(7, 2);
-			b.StartCollection(Params(), 0);
+			API.AcqParams_AL8xGT ap = Params();
+			ap.AddGate("ABS", new API.Time(0.0), new API.Time(2.0), 0, "", 1);
+			ap.AddGate("IF", new API.Time(0.0), new API.Time(1.0), -0.3, "ABS", API.eEdgeMode.Falling, 1);
+			ap.AddGate("G3", new API.Time(0.0), new API.Time(0.3), -0.3, "IF", 1);
+			b.StartCollection(ap, 0);
 			API.Result8ArrayMultiChannel[] arr = b.CollectFreeRunningArray(3);
+			Assert.Equal(2000, b.FullWFDownloadLength);		// G1 is not sized by channel 1's follower
 			Assert.Equal(3, arr.Length);
 			foreach (API.Result8ArrayMultiChannel r in arr)
+			{
+				Assert.Single(r.Channel[0].GateResults);	// channel 1's follower is not among them
 				Assert.Equal(r.Channel[0].Waveform8.Max() << 8, r.Channel[0].GateResults[0].PPA);
+			}
 
 			b.SetProfile(HW.nsAL8xGT.eProfileRegister.OverRuns);
 			HW.Result8MultiChannel[] hw = b.CollectFreeRunningHW(2);

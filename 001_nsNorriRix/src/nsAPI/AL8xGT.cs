@@ -1042,9 +1042,9 @@ namespace nsNorriRix.nsAPI
             int last = 0;
             for (int i = 0; i < pds.Length; i++)
             {
-                // ref_follower starts at 0, so absolute detectors also add follower 0's offset and
-                // length. The >= 0 test below is therefore always true.
-                int ref_follower = 0;
+                // ref_follower stays -1 for absolute detectors, so only follower-referenced gates
+                // add their follower's offset and length.
+                int ref_follower = -1;
                 switch (pds[i].Reference)
                 {
                     case nsNorriRix.nsHardware.eReference.Follower0: ref_follower = 0; break;
@@ -1362,11 +1362,10 @@ namespace nsNorriRix.nsAPI
                 r.Channel[i].SetWaveform(rHW.Channel[i].Waveform);
                 nsNorriRix.nsHardware.AcqParams_AL8xGT pap = (nsNorriRix.nsHardware.AcqParams_AL8xGT)rHW.Channel[i].ap;
                 nsNorriRix.nsHardware.ProcessingSetup proc = pap.Processing;
-                // The array is sized for all enabled followers on every channel plus this
-                // channel's gates. Slots for followers on other channels stay null at the end.
+                // The array is sized for this channel's enabled followers plus its gates.
                 int numGates = 0;
                 for (int j = 0; j < proc.Followers.Length; j++)
-                    if (proc.Followers[j].Enable)
+                    if (proc.Followers[j].Enable && proc.Followers[j].Channel == i)
                         numGates++;
                 numGates += rHW.Channel[i].Gates.Length;
                 r.Channel[i].GateResults = new GateResult[numGates];
