@@ -1127,10 +1127,11 @@ namespace nsNorriRix.nsAPI
 
         /// <summary>
         /// Averages every count records into one: sample by sample per channel, rounded and
-        /// saturated. Aligned averaging first shifts each record so that its first follower's
-        /// crossing falls where the group's first record has it. The followers and gates of the
-        /// group's first record are kept. With one record per group, or averaging disabled, the
-        /// first record of each group is returned as it is.
+        /// saturated, over the records of the first one's kind (a full waveform download is not
+        /// averaged into gated ones). Aligned averaging first shifts each record so that its
+        /// first follower's crossing falls where the group's first record has it. The followers
+        /// and gates of the group's first record are kept. With one record per group, or
+        /// averaging disabled, the first record of each group is returned as it is.
         /// </summary>
         private nsNorriRix.nsHardware.Result8MultiChannel[] AverageResult(nsNorriRix.nsHardware.Result8MultiChannel[] r, bool aligned, int count)
         {
@@ -1159,6 +1160,8 @@ namespace nsNorriRix.nsAPI
                     for (int k = 0; k < count; k++)
                     {
                         nsNorriRix.nsHardware.Result8 rk = r[g * count + k].Channel[c];
+                        if (rk.FullWaveform != first.Channel[c].FullWaveform)
+                            continue;
                         int shift = 0;
                         if (aligned && rk.Followers[0].Found && first.Channel[c].Followers[0].Found)
                             shift = rk.Followers[0].TOF - first.Channel[c].Followers[0].TOF;
