@@ -454,10 +454,13 @@ namespace nsNorriRix.nsAPI
 		{
 			try
 			{		
+				// A MultiTriggerCount of 0 still collects one trigger per result, as in
+				// CollectAllChannels_Sync.
+				int count = System.Math.Max(1, m_APHW.MultiTriggerCount);
 				nsHardware.Result8MultiChannel[] r 
 					= board.CollectFreeRunData(
 					m_APHW, 
-					triggerCount*m_APHW.MultiTriggerCount);
+					triggerCount*count);
 
 				// Encoder counters are cleared only on the first free-run read, not on later
 				// reads.
@@ -474,8 +477,8 @@ namespace nsNorriRix.nsAPI
 				}
 				else
 				{
-					rAveraged = new Result8MultiChannel[r.Length/this.m_APHW.MultiTriggerCount];
-					nsHardware.Result8MultiChannel[] rHW = this.AverageResult(r, m_AP.AlignedAveraging, this.m_APHW.MultiTriggerCount);
+					rAveraged = new Result8MultiChannel[r.Length/count];
+					nsHardware.Result8MultiChannel[] rHW = this.AverageResult(r, m_AP.AlignedAveraging, count);
 					for (int i=0;i<rAveraged.Length;i++)
 					{
 						rAveraged[i] = this.SWPeakDetect(rHW[i]);
@@ -753,7 +756,9 @@ namespace nsNorriRix.nsAPI
 				doIt.InputRange				=		board.CalcInputRange(chIndex, (int)chanSW.InputRange.mV);
 				doIt.InputOffset			=		chanSW.InputOffset;
 				doIt.ADOffset				=		chanSW.ADOffset;
-				doIt.InputRangeDirect	=		chanSW.InputRangeDirect;
+				// The direct input range is kept in mV; the board takes the code of the range
+				// that holds it: 0 250 mV, 1 500 mV, 2 1 V, 3 2.5 V.
+				doIt.InputRangeDirect	=		(chanSW.InputRangeDirect <= 250) ? 0 : (chanSW.InputRangeDirect <= 500) ? 1 : (chanSW.InputRangeDirect <= 1000) ? 2 : 3;
 				doIt.Source					=		chanSW.Source;				
 				doIt.Term50Ohm				=		chanSW.Term50Ohm;				
 				doIt.VideoBalance			=		chanSW.VideoBalance;
@@ -1366,5 +1371,125 @@ namespace nsNorriRix.nsAPI
 
 		private int ChannelMode = 4;
 		protected int BaseRate = 100;
+
+		#region Capabilities, windows from the gate tree, averaging
+		private Capabilities MakeCaps_4C()
+		{
+			return MakeCaps(4, 100);
+		}
+
+		private Capabilities MakeCaps_2C()
+		{
+			return MakeCaps(2, 200);
+		}
+
+		private Capabilities MakeCaps_1C()
+		{
+			return MakeCaps(1, 400);
+		}
+
+		/// <summary>
+		/// numChannels channels at baseRate MHz and the rates its divisor gives for 2, 4 and 8.
+		/// Every channel runs processed (TGC, coupling, termination); channels 0 and 1 also
+		/// direct, without TGC. The gates: the board's followers, which follow ABS, and its peak
+		/// detectors' gates, which follow ABS or a follower.
+		/// </summary>
+		private Capabilities MakeCaps(int numChannels, double baseRate)
+		{
+			nsHardware.SupportHW.IProcessingCaps pc = board;
+			ChanModes processed = new ChanModes();
+			processed.Name = "Processed";
+			processed.TGC = true;
+			processed.ACCoupled = true;
+			processed.Term50Ohm = true;
+			ChanModes direct = processed;
+			direct.Name = "Direct";
+			direct.TGC = false;
+
+			Capabilities caps = new Capabilities();
+			caps.SampleRates = new Frequency[] { new Frequency(baseRate), new Frequency(baseRate / 2), new Frequency(baseRate / 4), new Frequency(baseRate / 8) };
+			caps.Channels = new ChanCaps[numChannels];
+			for (int c = 0; c < numChannels; c++)
+			{
+				caps.Channels[c].Mode = (c < 2) ? new ChanModes[] { processed, direct } : new ChanModes[] { processed };
+				caps.Channels[c].GateCaps = new GateCapabilities[] {
+					new GateCapabilities("Follower", pc.NumFollowers, new string[] { "ABS" }),
+					new GateCapabilities("Gate", pc.NumPeakDetectors * pc.NumGatesPerPeakDetector, new string[] { "ABS", "Follower" }) };
+			}
+			return caps;
+		}
+
+		/// <summary>
+		/// The board's windows in samples from the gate trees. The acquisition starts at AcqStart
+		/// (from the trigger). The waveform is channel 0's root gate (ABS), whose start also
+		/// becomes ap.WaveformStart, so software peak detection and FromWFStart times measure
+		/// from it. The acquisition lasts to the end of the waveform or of the latest gate of any
+		/// channel.
+		/// </summary>
+		private void SetParamsFromGateTree(nsHardware.AcqParams_AL4108 hw, AcqParams_AL4108 ap)
+		{
+			double sr = ap.SampleRate.MHz;
+			GateNode root = ap.ChanParams[0].GateTree;
+			ap.WaveformStart = root.Start;
+			hw.AcqStart = (int)(ap.AcqStart.us * sr);
+			hw.WaveformStart = (int)((root.Start.us - ap.AcqStart.us) * sr);
+			hw.WaveformLength = (int)(root.Length.us * sr);
+			int end = hw.WaveformStart + hw.WaveformLength;
+			for (int c = 0; c < ap.ChanParams.Length; c++)
+			{
+				int treeEnd = (int)((ap.ChanParams[c].GateTree.TreeEnd.us - ap.AcqStart.us) * sr);
+				if (treeEnd > end)
+				{
+					end = treeEnd;
+				}
+			}
+			hw.AcqLength = end;
+		}
+
+		/// <summary>
+		/// Averages each run of count consecutive records into one: per channel the mean of the
+		/// waveforms, rounded and saturated to a byte. With aligned averaging every record is
+		/// first shifted so that its channel 0 peak (largest magnitude) falls where the first
+		/// record's does. Gates, followers and status are the first record's.
+		/// </summary>
+		private nsHardware.Result8MultiChannel[] AverageResult(nsHardware.Result8MultiChannel[] r, bool aligned, int count)
+		{
+			nsHardware.Result8MultiChannel[] rVal = new nsHardware.Result8MultiChannel[r.Length / count];
+			for (int i = 0; i < rVal.Length; i++)
+			{
+				rVal[i] = r[i * count];
+				int[] peak = new int[count];
+				for (int k = 0; aligned && k < count; k++)
+				{
+					sbyte[] w0 = r[i * count + k].Channel[0].Waveform8;
+					for (int j = 1; j < w0.Length; j++)
+					{
+						if (System.Math.Abs((int)w0[j]) > System.Math.Abs((int)w0[peak[k]]))
+						{
+							peak[k] = j;
+						}
+					}
+				}
+				for (int ch = 0; ch < rVal[i].Channel.Length; ch++)
+				{
+					sbyte[] avg = new sbyte[rVal[i].Channel[ch].Waveform8.Length];
+					for (int j = 0; j < avg.Length; j++)
+					{
+						double sum = 0;
+						for (int k = 0; k < count; k++)
+						{
+							sbyte[] w = r[i * count + k].Channel[ch].Waveform8;
+							int s = System.Math.Min(System.Math.Max(j + peak[k] - peak[0], 0), w.Length - 1);
+							sum += w[s];
+						}
+						avg[j] = RoundAndSaturateByte(sum / count);
+					}
+					rVal[i].Channel[ch].Waveform8 = avg;
+					rVal[i].Channel[ch].Waveform = avg;
+				}
+			}
+			return rVal;
+		}
+		#endregion
 	}
 }
