@@ -355,12 +355,12 @@ namespace nsNorriRix.nsRALBETRA
 				rs.PP=mResults.Channel[chan].PP_Byte(GateID);
 				// Unlike GetGateResults, times here are relative to the gate. Only AbsStart is
 				// absolute.
-				rs.TPP=mResults.Channel[chan].TPP_Time(GateID,nsAPI.ResultBase.eTimeReference.Gate).us;
-				rs.TRE=mResults.Channel[chan].TRE_Time(GateID,nsAPI.ResultBase.eTimeReference.Gate).us;
+				rs.TPP=mResults.Channel[chan].TPP_Time(GateID,nsAPI.ResultBase.eTimeReference.FromGateStart).us;
+				rs.TRE=mResults.Channel[chan].TRE_Time(GateID,nsAPI.ResultBase.eTimeReference.FromGateStart).us;
 				rs.NPF=mResults.Channel[chan].NPF(GateID);
 				rs.NP=mResults.Channel[chan].NP_Byte(GateID);
-				rs.TNP=mResults.Channel[chan].TNP_Time(GateID,nsAPI.ResultBase.eTimeReference.Gate).us;
-				rs.TFE=mResults.Channel[chan].TFE_Time(GateID,nsAPI.ResultBase.eTimeReference.Gate).us;
+				rs.TNP=mResults.Channel[chan].TNP_Time(GateID,nsAPI.ResultBase.eTimeReference.FromGateStart).us;
+				rs.TFE=mResults.Channel[chan].TFE_Time(GateID,nsAPI.ResultBase.eTimeReference.FromGateStart).us;
 				rs.REF=mResults.Channel[chan].REF(GateID);
 				rs.FEF=mResults.Channel[chan].FEF(GateID);
 				rs.AbsStart=(mResults.Channel[chan].Start_Samples(GateID,nsAPI.ResultBase.eTimeReference.Absolute))/mResults.Channel[chan].ap.SampleRate.MHz;
@@ -467,19 +467,19 @@ namespace nsNorriRix.nsRALBETRA
 					// element. Any other type leaves the element at 0.0.
 					if(type==eResultType.TPP)
 					{
-						rTime[i]=md.TPP_Time(gateID,nsAPI.ResultBase.eTimeReference.Trigger).us;
+						rTime[i]=md.TPP_Time(gateID,nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					else if(type==eResultType.TRE)
 					{
-						rTime[i]=md.TRE_Time(gateID,nsAPI.ResultBase.eTimeReference.Trigger).us;
+						rTime[i]=md.TRE_Time(gateID,nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					if(type==eResultType.TNP)
 					{
-						rTime[i]=md.TNP_Time(gateID,nsAPI.ResultBase.eTimeReference.Trigger).us;
+						rTime[i]=md.TNP_Time(gateID,nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					else if(type==eResultType.TFE)
 					{
-						rTime[i]=md.TFE_Time(gateID,nsAPI.ResultBase.eTimeReference.Trigger).us;
+						rTime[i]=md.TFE_Time(gateID,nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 				}
 				return rTime;
@@ -668,11 +668,11 @@ namespace nsNorriRix.nsRALBETRA
 					int edgeTime;
 					if(RisingEdgeMode==true)
 					{
-						edgeTime=(md.TRE_Samples(gateID,nsAPI.ResultBase.eTimeReference.Trigger));
+						edgeTime=(md.TRE_Samples(gateID,nsAPI.ResultBase.eTimeReference.Absolute));
 					}
 					else
 					{
-						edgeTime=(md.TFE_Samples(gateID,nsAPI.ResultBase.eTimeReference.Trigger));
+						edgeTime=(md.TFE_Samples(gateID,nsAPI.ResultBase.eTimeReference.Absolute));
 					}
 					 adjust=(int)(ap.ChanParams[chan].GateTree.Gate("WF").Start.us*ap1.SampleRate.MHz)+(edgeTime);
 				}
@@ -1355,6 +1355,11 @@ namespace nsNorriRix.nsRALBETRA
 			}
 		}
 
+		private void SetupWFGate(nsAPI.GateNode gn)
+		{
+			WFGate.SetupWFGate(gn);
+		}
+
 		/// <summary>
 		/// Only acts when MultiTriggerCount is above zero; otherwise the tree is untouched and 0 is
 		/// returned. It moves the root gate's start back to the tree's earliest start, stretches
@@ -1491,9 +1496,8 @@ namespace nsNorriRix.nsRALBETRA
 		/// <param name="coeff">Array of FIR coefficients to be normalized between -1 and +1.</param>
 		public void SetFIRFilter(ref double[] coeff)
 		{
-			// Loading coefficients also turns the filter off. Nothing shown sets
-			// ApplyWaveFormFIRFilter back to true.
-			ap.ApplyWaveFormFIRFilter=false;
+			// Loading coefficients turns the filter on; ClearFIRFilter turns it off.
+			ap.ApplyWaveFormFIRFilter=true;
 			ap.WaveFormFIRFilter=new double[coeff.Length];
 			for(int i=0;i<coeff.Length;i++)
 			{
