@@ -1120,10 +1120,10 @@ namespace nsNorriRix.nsAPI
 			int maxLocation = 0;
 			for (int i=0;i<pdA.Length; i++)
 			{
-				int followerOffset=0;
+				int followerOffset=-1;
 				// Maps the reference back to follower indices 0 to 3, matching the order in
-				// GetAvailablePeakDetector. ABSData leaves followerOffset at 0, so the test below
-				// always passes and ABS gates also add follower 0's offset and length.
+				// GetAvailablePeakDetector. ABSData leaves followerOffset at -1, so ABS gates add
+				// no follower's offset and length.
 				switch (pdA[i].Reference)
 				{
 					case eReference.Follower1:
