@@ -13,6 +13,7 @@ namespace nsNorriRix.Example
 		{
 			ALBoardDesc[] boards = ListBoards();
 			// Each board family adds one call here, e.g. AL212(BoardNumber(boards, eBoardType.AL212)).
+			AL4108.Run(boards);
 			return 0;
 		}
 
