@@ -76,11 +76,6 @@ namespace nsNorriRix.nsHardware.nsAL4108
 			LogMessage(tsMainTrace.TraceInfo, this.Diagnostics, "Diagnostics");
 		}
 
-		~AL4108()
-		{
-			LogMessage(tsMainTrace.TraceVerbose, "Destructor AL4108", "Destroying 4108");
-		}
-
 		protected virtual void CreateHardware(long BoardNumber, bool LoadRBF)
 		{
 			LogMessage(tsMainTrace.TraceInfo, string.Format("Board {0}", BoardNumber), "Creating 4108");
