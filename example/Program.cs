@@ -15,6 +15,7 @@ namespace nsNorriRix.Example
 			// Each board family adds one call here, e.g. AL212(BoardNumber(boards, eBoardType.AL212)).
 			AL8XG.Run(boards);
 			AL1G.Run(BoardNumber(boards, eBoardType.AL1G), BoardNumber(boards, eBoardType.AL500));
+			AL4108.Run(boards);
 			return 0;
 		}
 

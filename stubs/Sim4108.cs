@@ -53,18 +53,18 @@ namespace nsNorriRix.nsHardware.SupportHW
 				int[] tof = new int[4];
 				for (int f = 0; f < 4; f++)
 				{
-					int m = Bank(f, 0x1E);
+					int m = FolBanks[f, 0x1E - 0x14];
 					int start = (int)BankU32(f, 0x14);
 					if ((f == 1 || f == 3) && (m & 1) == 0)
 						start += found[f - 1] ? tof[f - 1] : 0;
-					int[] g = Measure4108(start, (int)BankU32(f, 0x18), (m >> 4) & 3, (short)(Bank(f, 0x1C) | Bank(f, 0x1D) << 8), (m & 0x80) != 0, acqLen, rec);
+					int[] g = Measure4108(start, (int)BankU32(f, 0x18), (m >> 4) & 3, (short)(FolBanks[f, 0x1C - 0x14] | FolBanks[f, 0x1D - 0x14] << 8), (m & 0x80) != 0, acqLen, rec);
 					bool rise = (m & 0x40) != 0;
 					found[f] = g[rise ? 6 : 8] != 0;
 					tof[f] = g[rise ? 7 : 9];
 					PutU32(data, off + 4 * f, found[f] ? 0x80000000u | (uint)tof[f] : 0);
 				}
 				off += 16;
-				int negOff = Bank(6, 0x14) | Bank(6, 0x15) << 8;
+				int negOff = FolBanks[6, 0] | FolBanks[6, 1] << 8;
 				int pd = -1, prevEnd = 0;
 				bool open = false;
 				foreach (byte[] c in GateCommits)
@@ -75,7 +75,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					if (c[0x0F] != pd)
 					{	// first gate of a peak detector: from the trigger or its follower's crossing
 						pd = c[0x0F];
-						int rf = pd < 6 ? (Window[0x11 + pd / 2] >> (4 * (pd % 2))) & 7 : (Bank(7, 0x14 + (pd - 6) / 2) >> (4 * (pd % 2))) & 7;
+						int rf = pd < 6 ? (Window[0x11 + pd / 2] >> (4 * (pd % 2))) & 7 : (FolBanks[7, (pd - 6) / 2] >> (4 * (pd % 2))) & 7;
 						open = rf == 0 || (rf <= 4 && found[rf - 1]);
 						start += (rf == 0 || !open ? 0 : tof[rf - 1]) - negOff;
 					}
@@ -95,7 +95,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 
 		uint BankU32(int bank, int a)
 		{
-			return (uint)(Bank(bank, a) | Bank(bank, a + 1) << 8 | Bank(bank, a + 2) << 16 | Bank(bank, a + 3) << 24);
+			return (uint)(FolBanks[bank, a - 0x14] | FolBanks[bank, a + 1 - 0x14] << 8 | FolBanks[bank, a + 2 - 0x14] << 16 | FolBanks[bank, a + 3 - 0x14] << 24);
 		}
 
 		/// <summary>
