@@ -67,7 +67,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		{
 			bool eight = DeviceID == 0x1028 || DeviceID == 0x9028;
 			int bps = eight ? 1 : 2, spd = eight ? 4 : 2;
-			int wfOff = (int)Reg32(0x04), wfLen = (int)Reg32(0x08), fullEvery = (int)Reg32(0x0C);
+			int wfOff = (int)Reg32(0x04), wfLen = (int)Reg32(0x08), fullEvery = (int)Reg32(0x0C) & 0xFFFFFF;	// 0x0F is PDTRANS
 			int x = Window[0x97] + 1, y = 1 << ((Window[0x00] >> 6) & 3);
 			int fullLen = (((int)Reg32(0x8C) + 1) / x + 1) * y + (y == 2 ? -26 : y == 4 ? -60 : y == 8 ? -122 : 0);
 			bool ext = (Window[0x00] & 0x08) != 0;

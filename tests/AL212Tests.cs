@@ -1,22 +1,45 @@
 using System;
+using System.Collections;
 using System.Threading;
 using nsNorriRix.nsAPI;
+using nsNorriRix.nsRALBETRA;
 using Xunit;
+using AL212 = nsNorriRix.nsAPI.AL212;
+using AL8200 = nsNorriRix.nsAPI.AL8200;
 
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 7: the AL212 (board 0 of the stand-in) and the AL8200 (board 1), through the API
-	/// classes down to the simulated board.
+	/// Issue 7: the AL212 (board 0 of the stand-in) and the AL8200 (board 1), through the COM
+	/// wrappers and the API classes down to the simulated board.
 	/// </summary>
 	public class AL212Tests
 	{
+		/// <summary>The wrapper of an open board, with new settings and no results for each test.</summary>
+		class Com212 : nsRALBETRA.AL212
+		{
+			public Com212(int n) { InitializewBrdNum(n); Fast(board); }
+			public AL212 Board { get { return board; } }
+			public AcqParams_AL212 Params { get { return ap; } }
+			public Com212 Reset() { ap = new AcqParams_AL212(); FreeRunResults.Clear(); return this; }
+		}
+
+		class Com8200 : nsRALBETRA.AL8200
+		{
+			public Com8200(int n) { InitializewBrdNum(n); Fast(board); }
+			public Com8200 Reset() { ap = new AcqParams_AL8200(); FreeRunResults.Clear(); return this; }
+		}
+
 		static AL212 api212;
 		static AL8200 api8200;
+		static Com212 com212;
+		static Com8200 com8200;
 
 		/// <summary>The boards, opened once; their DACs settle at once so collecting is fast.</summary>
 		static AL212 Api212 { get { return api212 ?? (api212 = Fast(new AL212(0))); } }
 		static AL8200 Api8200 { get { return api8200 ?? (api8200 = (AL8200)Fast(new AL8200(1))); } }
+		static Com212 Wrapper212 { get { return (com212 ?? (com212 = new Com212(0))).Reset(); } }
+		static Com8200 Wrapper8200 { get { return (com8200 ?? (com8200 = new Com8200(1))).Reset(); } }
 
 		static AL212 Fast(AL212 b)
 		{
@@ -34,6 +57,15 @@ namespace nsNorriRix.Tests
 			return ap;
 		}
 
+		/// <summary>100 MHz, a 2 µs root gate, follower SF (0.2 of full scale, rising) and G1 for 0.5 µs from its crossing.</summary>
+		static void FollowerTree(nsRALBETRA.AL212 c)
+		{
+			c.SetSamplingRate(eFrequencyUnits.MHz, 100.0);
+			c.AddGate("ABS", 0.0, 2.0, 0.0, "", 0);
+			c.AddGate("SF", 0.1, 1.7, 0.2, "ABS", 0);
+			c.AddGate("G1", 0.0, 0.5, 0.3, "SF", 0);
+		}
+
 		static int ArgMax(Func<int, int> wf, int from, int to)
 		{
 			int m = from;
@@ -47,6 +79,90 @@ namespace nsNorriRix.Tests
 			for (int i = from + 1; i < to; i++)
 				if (wf(i - 1) < threshold && wf(i) >= threshold) return i;
 			return -1;
+		}
+
+		[Fact]
+		public void OpeningABoardReadsItsIdentity()
+		{
+			nsRALBETRA.AL212 c = new nsRALBETRA.AL212();
+			Assert.Equal(1, c.Initialize());
+			Assert.Equal("AL12200", c.BoardType);
+			Assert.Equal("1001", c.SerialNumber);
+			Assert.Equal(0, c.OEMNumber);
+			Assert.Equal(0, c.subSystemID);
+			Assert.Contains("Serial Number : 1001", c.Diagnostics);
+			Com8200 c8 = Wrapper8200;
+			Assert.Equal("AL8200", c8.BoardType);
+			Assert.Equal("1002", c8.SerialNumber);
+			Assert.Contains("AL8200 Hardware Diagnostics", c8.Diagnostics);
+			Assert.Contains("FPGA Version  : " + Api8200.FPGAVersion.ToString("X6"), c8.Diagnostics);
+		}
+
+		[Fact]
+		public void CapabilitiesListTheRatesEachBoardTakes()
+		{
+			Capabilities c212 = Api212.GetCapabilities, c8200 = Api8200.GetCapabilities;
+			Assert.Equal(new double[] { 200, 100, 66, 50, 40 }, Array.ConvertAll(c212.SampleRates, f => f.MHz));
+			Assert.Equal(new double[] { 200, 100, 66, 50, 40, 400, 800, 1600 }, Array.ConvertAll(c8200.SampleRates, f => f.MHz));
+			Assert.Equal(24, c212.Channels[0].GateCaps[0].Count);
+			Assert.Equal(new[] { "A", "B" }, Array.ConvertAll(c212.Channels[0].Mode, m => m.Name));
+		}
+
+		[Fact]
+		public void TheWrappersSettingsReachTheBoard()
+		{
+			Com212 c = Wrapper212;
+			c.SetSamplingRate(eFrequencyUnits.MHz, 50);
+			c.AddGate("ABS", 0.0, 2.0, 0.0, "", 0);
+			c.SetTriggerSource(eTriggerSource.BNC);
+			c.SetTriggerPolarity(0);
+			c.SetBNCThreshold(0, eVoltageUnits.mV, 500);
+			c.SetInputRange(0, eVoltageUnits.mV, 1000);
+			c.SetOffset(0, 100);
+			c.SetInputChannel(1);
+			c.SetACCoupling(0, true);
+			c.SetTerm50ohm(0, true);
+			c.SetDirectChannelInputRange(2, eVoltageUnits.uV, 500000);
+			double[] gains = { 500, 1000 };
+			c.SetTGCProfile(eVoltageUnits.mV, ref gains, 0);
+			c.SetTGCGated(eTimeUnits.us, 1.0, 2.0, 0, true);
+			c.EncTriggerMode = eEncoderMode.StepDirection;
+			c.EncTriggerIncrement = 5;
+			c.SetIODirection(true, false);
+			c.SetIOData(2);
+			c.CollectWaveformBuffer(0);
+			nsHardware.nsAL212.FPGA_212 f = c.Board.board.hardware.FPGA;
+			Assert.Equal(3, f.SAMPLERATE);
+			Assert.Equal(2, f.TRIGSRC);
+			Assert.Equal(0, f.TRIGPOL);
+			Assert.Equal(2558, c.Board.board.hardware.dacs["BNCTriggerRef"]);
+			Assert.Equal(41 * 65, c.Board.InputRangeCnts);
+			Assert.Equal(100, c.Board.board.hardware.dacs["B_InputOffset"]);
+			Assert.Equal(new[] { 1, 1, 0 }, new int[] { f.CHANNELSEL, f.B50TERM, f.BDCCOUPLE });
+			Assert.Equal(500, ((ChanParams_AL212)c.Params.ChanParams[0]).InputRangeDirect);
+			Assert.Equal(new uint[] { 50, 95, 1, 1 }, new uint[] { f.TGCAPTW, f.TGCAPH, f.TGCTHRES, f.TGCFOLLOW });
+			Assert.Equal(new[] { 1, 5, 1, 0 }, new int[] { f.ENCSDMODE, f.ENCINC, f.ENCLOWDIR, f.ENCHIDIR });
+			Assert.Equal(2, c.GetIOData());
+		}
+
+		[Fact]
+		public void GateResultsComeBackForTheGatesOfTheTree()
+		{
+			Com212 c = Wrapper212;
+			c.RisingEdgeMode = true;
+			FollowerTree(c);
+			short[] wf = (short[])c.CollectWaveformBuffer(0);
+			int cross = Rising(i => wf[i], 10, 180, 6553), peak = ArgMax(i => wf[i], cross, cross + 50);
+			ArrayList sf = c.GetGateResults("SF", 0), g1 = c.GetGateResults("G1", 0);
+			Assert.True((bool)sf[0] && (bool)sf[8]);
+			Assert.Equal(cross / 100.0, (double)sf[2], 6);
+			Assert.True((bool)g1[0]);
+			Assert.Equal(wf[peak], (short)g1[1]);
+			Assert.Equal(peak / 100.0, (double)g1[2], 6);
+			Assert.Equal(cross / 100.0, (double)g1[10], 6);
+			GateResults g = c.GetGateResults1("G1", 0);
+			Assert.Equal((peak - cross) / 100.0, g.TPP, 6);
+			Assert.Equal(cross / 100.0, g.AbsStart, 6);
 		}
 
 		[Fact]
@@ -72,33 +188,7 @@ namespace nsNorriRix.Tests
 		}
 
 		[Fact]
-		public void GatesFollowTheFollowerCrossing()
-		{
-			AcqParams_AL212 ap = new AcqParams_AL212();
-			ap.SampleRate = 100.0;
-			ap.AddGate("ABS", new Time(0.0), new Time(2.0), 0, "", 0);
-			ap.AddGate("SF", new Time(0.1), new Time(1.7), 0.2, "ABS", eEdgeMode.Rising, 0);
-			ap.AddGate("G2", new Time(0.0), new Time(0.5), 0.3, "SF", 0);
-			ResultBase r = Api212.Collect_Sync(ap);
-			short[] wf = ((Result16)r).Waveform16;
-			int cross = Rising(i => wf[i], 10, 180, 6553);
-			Assert.True(r.REF("SF"));
-			Assert.Equal(cross, r.TRE_Samples("SF", ResultBase.eTimeReference.Absolute));
-			Assert.Equal(cross, r.Start_Samples("G2", ResultBase.eTimeReference.Absolute));
-			Assert.Equal(ArgMax(i => wf[i], cross, cross + 50), r.TPP_Samples("G2", ResultBase.eTimeReference.Absolute));
-		}
-		[Fact]
-		public void CapabilitiesListTheRatesEachBoardTakes()
-		{
-			Capabilities c212 = Api212.GetCapabilities, c8200 = Api8200.GetCapabilities;
-			Assert.Equal(new double[] { 200, 100, 66, 50, 40 }, Array.ConvertAll(c212.SampleRates, f => f.MHz));
-			Assert.Equal(new double[] { 200, 100, 66, 50, 40, 400, 800, 1600 }, Array.ConvertAll(c8200.SampleRates, f => f.MHz));
-			Assert.Equal(24, c212.Channels[0].GateCaps[0].Count);
-			Assert.Equal(new[] { "A", "B" }, Array.ConvertAll(c212.Channels[0].Mode, m => m.Name));
-		}
-
-		[Fact]
-		public void AveragingAlignedOnTheFollowerKeepsThePulseThatPlainAveragingSmears()
+		public void AveragingAlignedOnTheFollowerKeepsThePulseAndTheFIRFilterShapesIt()
 		{
 			AcqParams_AL212 ap = Params(new AcqParams_AL212());
 			ap.AddGate("SF", new Time(0.1), new Time(1.7), 0.2, "ABS", eEdgeMode.Rising, 0);
@@ -111,13 +201,42 @@ namespace nsNorriRix.Tests
 			Assert.True(aligned[ArgMax(i => aligned[i], 0, 200)] > 2 * plain[ArgMax(i => plain[i], 0, 200)]);
 			Assert.Equal(aligned[ArgMax(i => aligned[i], 20, 170)], r.PP_Short("G1"));
 
-			AcqParams_AL8200 ap8 = Params(new AcqParams_AL8200());
-			ap8.ApplyWaveFormFIRFilter = true;
-			ap8.WaveFormFIRFilter = new double[] { 0.0, -1.0 };
-			r = Api8200.Collect_Sync(ap8);
-			Assert.Equal(1, ap8.MultiTriggerCount);
-			Assert.True(r.NPF("G1") && !r.PPF("G1"));
-			Assert.True(r.NP_Byte("G1") < -60);
+			Com8200 c = Wrapper8200;
+			c.SetSamplingRate(eFrequencyUnits.MHz, 100.0);
+			c.AddGate("ABS", 0.0, 2.0, 0.0, "", 0);
+			c.AddGate("G1", 0.2, 1.5, 0.3, "ABS", 0);
+			double[] h = { 0.0, -1.0 };
+			c.SetFIRFilter(ref h);
+			short[] wf = (short[])c.CollectWaveformBuffer(0);
+			ArrayList g1 = c.GetGateResults("G1", 0);
+			Assert.True((bool)g1[4] && !(bool)g1[0]);
+			Assert.Equal(wf[ArgMax(i => -wf[i], 20, 170)], (sbyte)g1[5]);
+			Assert.True((sbyte)g1[5] < -60);
+		}
+
+		[Fact]
+		public void FreeRunningCollectsGateResultsAndEveryThirdAFullWaveform()
+		{
+			Com212 c = Wrapper212;
+			FollowerTree(c);
+			c.AddGate("WF", 0.0, 2.0, 0.0, "ABS", 0);
+			c.StartCollection(3);
+			Assert.Equal(6, c.CollectFreeRunning(6, 0));
+			c.StopCollection();
+			Assert.Equal(6, c.ResultCount);
+			Assert.Equal(c.Board.FullWFDownloadLength, ((short[])c.GetLastWaveform(0)).Length);
+			double[] tpp = (double[])c.GetTimeResults("G1", eResultType.TPP, 0);
+			short[] pp = (short[])c.GetPeakResults("G1", eResultType.PP, 0);
+			Assert.Equal(new[] { true, true, true, true, true, true }, (bool[])c.GetResultFlags("SF", eResultType.REF, 0));
+			for (int i = 0; i < 6; i++)
+			{
+				short[] wf = (short[])c.GetFreeRunningWaveform(i, 0);
+				Assert.Equal(200, wf.Length);
+				Assert.Equal(ArgMax(k => wf[k], 0, 200), (int)Math.Round(tpp[i] * 100));
+				Assert.Equal(wf[ArgMax(k => wf[k], 0, 200)], pp[i]);
+			}
+			c.ClearResults();
+			Assert.Equal(0, c.ResultCount);
 		}
 
 		[Fact]
@@ -160,6 +279,38 @@ namespace nsNorriRix.Tests
 		}
 
 		[Fact]
+		public void EncoderTriggersFireAtTheirPositionsAndAreCounted()
+		{
+			Com212 c = Wrapper212;
+			FollowerTree(c);
+			c.SetTriggerSource(eTriggerSource.Encoder);
+			c.EncTriggerLowerLimit = 100;
+			c.EncTriggerUpperLimit = 1000;
+			c.EncTriggerIncrement = 10;
+			c.EncClearCounters();
+			c.StartCollection(0);
+			c.CollectFreeRunning(3, 0);
+			Assert.Equal(120, c.EncCount);
+			Assert.Equal(3, c.TriggerCount);
+			c.EncTriggerScanLineStart();
+			c.CollectFreeRunning(1, 0);
+			Assert.Equal(100, c.EncCount);
+			c.StopCollection();
+			c.EncClearCountersNow();
+			Assert.Equal(0, c.EncCount);
+		}
+
+		[Fact]
+		public void ALBoardOpensTheFirstBoardFoundAndRefusesAnUnsupportedOne()
+		{
+			nsHardware.ALBoard b = new nsHardware.ALBoard();
+			Assert.Equal("AL12200", b.BoardType);
+			Assert.Equal(1001, b.SerialNumber);
+			HardwareBaseTests.WithBoards("0x20A7;0x102C", () =>
+				Assert.Equal("No Supported A/D boards Found.", Assert.Throws<nsHardware.exALBoard>(() => new nsHardware.ALBoard()).Message));
+		}
+
+		[Fact]
 		public void RatesAndRangesTheBoardCannotTakeAndASecondCollectionAreRefused()
 		{
 			AcqParams_AL212 ap = Params(new AcqParams_AL212());
@@ -181,15 +332,16 @@ namespace nsNorriRix.Tests
 				Api212.StopCollection();
 			}
 		}
+
 		[Fact]
-		public void ALBoardOpensTheFirstBoardFoundAndRefusesAnUnsupportedOne()
+		public void UnknownGatesAndDirectChannelsOutOfRangeAreRefused()
 		{
-			nsHardware.ALBoard b = new nsHardware.ALBoard();
-			Assert.Equal("AL12200", b.BoardType);
-			Assert.Equal(1001, b.SerialNumber);
-			Assert.Contains("FPGA", b.DumpFPGARegs());
-			HardwareBaseTests.WithBoards("0x20A7;0x102C", () =>
-				Assert.Equal("No Supported A/D boards Found.", Assert.Throws<nsHardware.exALBoard>(() => new nsHardware.ALBoard()).Message));
+			Com212 c = Wrapper212;
+			FollowerTree(c);
+			c.CollectWaveformBuffer(0);
+			Assert.Equal("Results for G9 not available", Assert.Throws<SystemException>(() => c.GetGateResults("G9", 0)).Message);
+			Assert.Equal("Direct Channel is available for channels 1 and 2 only.",
+				Assert.Throws<SystemException>(() => c.SetDirectChannelInputRange(3, eVoltageUnits.mV, 500)).Message);
 		}
 	}
 }

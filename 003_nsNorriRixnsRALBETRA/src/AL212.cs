@@ -378,17 +378,17 @@ namespace nsNorriRix.nsRALBETRA
 				System.Collections.ArrayList result = new System.Collections.ArrayList();
 				result.Add(mResults.PPF(GateID));
 				result.Add(mResults.PP_Short(GateID));
-				result.Add(mResults.TPP_Time(GateID, nsAPI.ResultBase.eTimeReference.AcquisitionStart).us);
-				result.Add(mResults.TRE_Time(GateID, nsAPI.ResultBase.eTimeReference.AcquisitionStart).us);
+				result.Add(mResults.TPP_Time(GateID, nsAPI.ResultBase.eTimeReference.Absolute).us);
+				result.Add(mResults.TRE_Time(GateID, nsAPI.ResultBase.eTimeReference.Absolute).us);
 				result.Add(mResults.NPF(GateID));
 				result.Add(mResults.NP_Short(GateID));
-				result.Add(mResults.TNP_Time(GateID, nsAPI.ResultBase.eTimeReference.AcquisitionStart).us);
-				result.Add(mResults.TFE_Time(GateID, nsAPI.ResultBase.eTimeReference.AcquisitionStart).us);
+				result.Add(mResults.TNP_Time(GateID, nsAPI.ResultBase.eTimeReference.Absolute).us);
+				result.Add(mResults.TFE_Time(GateID, nsAPI.ResultBase.eTimeReference.Absolute).us);
 				result.Add(mResults.REF(GateID));
 				result.Add(mResults.FEF(GateID));
 				// The start in samples divided by the rate in MHz gives microseconds. For example,
 				// 500 samples at 100 MHz is 5 us.
-				result.Add((double)(mResults.Start_Samples(GateID, nsAPI.ResultBase.eTimeReference.AcquisitionStart) / mResults.ap.SampleRate.MHz));
+				result.Add((double)(mResults.Start_Samples(GateID, nsAPI.ResultBase.eTimeReference.Absolute) / mResults.ap.SampleRate.MHz));
 				if ((GateID.IndexOf("SF") >= 0) )//handle floating gates follower gates as special case.
 				{
 					result[0] = result[8];
@@ -416,15 +416,15 @@ namespace nsNorriRix.nsRALBETRA
 				gr.PP = mResults.PP_Short(GateID);
 				// Unlike GetGateResults, the times here are measured from the gate start. Only
 				// AbsStart is measured from the acquisition start.
-				gr.TPP = mResults.TPP_Time(GateID, nsAPI.ResultBase.eTimeReference.GateStart).us;
-				gr.TRE = mResults.TRE_Time(GateID, nsAPI.ResultBase.eTimeReference.GateStart).us;
+				gr.TPP = mResults.TPP_Time(GateID, nsAPI.ResultBase.eTimeReference.FromGateStart).us;
+				gr.TRE = mResults.TRE_Time(GateID, nsAPI.ResultBase.eTimeReference.FromGateStart).us;
 				gr.NPF = mResults.NPF(GateID);
 				gr.NP = mResults.NP_Short(GateID);
-				gr.TNP = mResults.TNP_Time(GateID, nsAPI.ResultBase.eTimeReference.GateStart).us;
-				gr.TFE = mResults.TFE_Time(GateID, nsAPI.ResultBase.eTimeReference.GateStart).us;
+				gr.TNP = mResults.TNP_Time(GateID, nsAPI.ResultBase.eTimeReference.FromGateStart).us;
+				gr.TFE = mResults.TFE_Time(GateID, nsAPI.ResultBase.eTimeReference.FromGateStart).us;
 				gr.REF = mResults.REF(GateID);
 				gr.FEF = mResults.FEF(GateID);
-				gr.AbsStart = (double)(mResults.Start_Samples(GateID, nsAPI.ResultBase.eTimeReference.AcquisitionStart) / mResults.ap.SampleRate.MHz);
+				gr.AbsStart = (double)(mResults.Start_Samples(GateID, nsAPI.ResultBase.eTimeReference.Absolute) / mResults.ap.SampleRate.MHz);
 				return gr;
 			}
 			catch
@@ -536,21 +536,21 @@ namespace nsNorriRix.nsRALBETRA
 					nsAPI.Result16 r = (nsAPI.Result16)this.FreeRunResults[i];
 					if (type == eResultType.TPP)
 					{
-						results[i] = (double)r.TPP_Time(gateID, nsAPI.ResultBase.eTimeReference.AbsoluteTime).us;
+						results[i] = (double)r.TPP_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					else if (type == eResultType.TRE)
 					{
-						results[i] = (double)r.TRE_Time(gateID, nsAPI.ResultBase.eTimeReference.AbsoluteTime).us;
+						results[i] = (double)r.TRE_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					// This test is a separate if, not an else-if, so the TNP and TFE branches are
 					// checked again after TPP or TRE has been set.
 					if (type == eResultType.TNP)
 					{
-						results[i] = (double)r.TNP_Time(gateID, nsAPI.ResultBase.eTimeReference.AbsoluteTime).us;
+						results[i] = (double)r.TNP_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					else if (type == eResultType.TFE)
 					{
-						results[i] = (double)r.TFE_Time(gateID, nsAPI.ResultBase.eTimeReference.AbsoluteTime).us;
+						results[i] = (double)r.TFE_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 				}
 			}
@@ -778,9 +778,9 @@ namespace nsNorriRix.nsRALBETRA
 					string parent = ap1.ChanParams[chan].GateTree.Parent("WF");
 					int s;
 					if (RisingEdgeMode)
-						s = r.TRE_Samples(parent, nsAPI.ResultBase.eTimeReference.AbsoluteTime);
+						s = r.TRE_Samples(parent, nsAPI.ResultBase.eTimeReference.Absolute);
 					else
-						s = r.TFE_Samples(parent, nsAPI.ResultBase.eTimeReference.AbsoluteTime);
+						s = r.TFE_Samples(parent, nsAPI.ResultBase.eTimeReference.Absolute);
 					start = (int)(ap.ChanParams[chan].GateTree.Gate("WF").Start.us * ap1.SampleRate.MHz) + s;
 				}
 				// A waveform shorter than the full tree length means the board returned a partial
@@ -1074,7 +1074,7 @@ namespace nsNorriRix.nsRALBETRA
 			// Any channel other than 1 or 2 throws before any setting is changed.
 			if ((chan == 1) | (chan == 2))
 			{
-				nsAPI.ChanParams_AL212 cps = (nsAPI.ChanParams_AL212)ap.ChanParams[chan];
+				nsAPI.ChanParams_AL212 cps = (nsAPI.ChanParams_AL212)ap.ChanParams[0];
 				eVoltageUnits vu = vUnit;
 				switch (vu)
 				{
@@ -1087,7 +1087,7 @@ namespace nsNorriRix.nsRALBETRA
 						cps.InputRangeDirect = (int)(range * 1000);
 						break;
 					case eVoltageUnits.uV:
-						cps.InputRangeDirect = (int)(range * 1000 * 1000);
+						cps.InputRangeDirect = (int)(range / 1000);
 						break;
 				}
 			}
@@ -1154,6 +1154,14 @@ namespace nsNorriRix.nsRALBETRA
 					gn.Children[i].Start.us -= offset;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Sets up the waveform gate "WF" on the adjusted tree (the shared WFGate helper).
+		/// </summary>
+		private void SetupWFGate(nsAPI.GateNode gn)
+		{
+			WFGate.SetupWFGate(gn);
 		}
 
         public void SetBNCThreshold(int chan, eVoltageUnits vUnit, double thresh)

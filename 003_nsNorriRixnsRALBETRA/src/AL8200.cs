@@ -250,17 +250,17 @@ namespace nsNorriRix.nsRALBETRA
         ArrayList result = new ArrayList(); 
 		result.Add (mResults.PPF(GateID));
 		result.Add (mResults.PP_Byte(GateID));
-		result.Add (mResults.TPP_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Acquisition).us);
-		result.Add (mResults.TRE_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Acquisition).us);
+		result.Add (mResults.TPP_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us);
+		result.Add (mResults.TRE_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us);
 		result.Add (mResults.NPF(GateID));
 		result.Add (mResults.NP_Byte(GateID));
-		result.Add (mResults.TNP_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Acquisition).us);
-		result.Add (mResults.TFE_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Acquisition).us);
+		result.Add (mResults.TNP_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us);
+		result.Add (mResults.TFE_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us);
 		result.Add (mResults.REF(GateID));
 		result.Add (mResults.FEF(GateID));
 		// Start in samples divided by MHz gives microseconds. For example, 500 samples at 100 MHz
 		// is 5 us.
-		result.Add (mResults.Start_Samples(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Acquisition)/mResults.ap.SampleRate.MHz);
+		result.Add (mResults.Start_Samples(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute)/mResults.ap.SampleRate.MHz);
         // if this is a shear wave gate, some results are different - up date the same as peak zero for polarity
         if (GateID.IndexOf("SF")>= 0)
         {
@@ -285,17 +285,17 @@ namespace nsNorriRix.nsRALBETRA
 			GateResults GR = new GateResults();
 			GR.PPF = mResults.PPF(GateID);
 			GR.PP = mResults.PP_Byte(GateID);
-			// Times here are measured from the trigger, while GetGateResults measures from the
-			// acquisition start. Only AbsStart uses the acquisition reference in both.
-			GR.TPP = mResults.TPP_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Trigger).us;
-			GR.TRE = mResults.TRE_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Trigger).us;
+			// Times here are measured from the trigger (absolute), as in GetGateResults and as
+			// AbsStart.
+			GR.TPP = mResults.TPP_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us;
+			GR.TRE = mResults.TRE_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us;
 			GR.NPF = mResults.NPF(GateID);
 			GR.NP = mResults.NP_Byte(GateID);
-			GR.TNP = mResults.TNP_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Trigger).us;
-			GR.TFE = mResults.TFE_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Trigger).us;
+			GR.TNP = mResults.TNP_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us;
+			GR.TFE = mResults.TFE_Time(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us;
 			GR.REF = mResults.REF(GateID);
 			GR.FEF = mResults.FEF(GateID);
-			GR.AbsStart = mResults.Start_Samples(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Acquisition)/mResults.ap.SampleRate.MHz;
+			GR.AbsStart = mResults.Start_Samples(GateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute)/mResults.ap.SampleRate.MHz;
 			return GR;
 		}
 		catch
@@ -386,15 +386,15 @@ namespace nsNorriRix.nsRALBETRA
         {
           nsAPI.Result8 res = (nsAPI.Result8) this.FreeRunResults[i];
           if (type == eResultType.TPP)
-            ret_val[i] = res.TPP_Time(gateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.AWGTrigger).us;
+            ret_val[i] = res.TPP_Time(gateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us;
           else if (type == eResultType.TRE)
-            ret_val[i] = res.TRE_Time(gateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.AWGTrigger).us;
+            ret_val[i] = res.TRE_Time(gateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us;
           // This starts a second, separate chain, so TPP and TRE requests also pass through the
           // TNP/TFE checks. Neither check matches them, so their values stand.
           if (type == eResultType.TNP)
-            ret_val[i] = res.TNP_Time(gateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.AWGTrigger).us;
+            ret_val[i] = res.TNP_Time(gateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us;
           else if (type == eResultType.TFE)
-            ret_val[i] = res.TFE_Time(gateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.AWGTrigger).us;
+            ret_val[i] = res.TFE_Time(gateID, nsNorriRix.nsAPI.ResultBase.eTimeReference.Absolute).us;
         }
       }
       catch
@@ -534,9 +534,9 @@ namespace nsNorriRix.nsRALBETRA
 
 		  int PeakSamples;
 		  if (this.RisingEdgeMode)
-			   PeakSamples = res.TRE_Samples(gID, nsAPI.ResultBase.eTimeReference.AWGTrigger);
+			   PeakSamples = res.TRE_Samples(gID, nsAPI.ResultBase.eTimeReference.Absolute);
 		  else
-			  PeakSamples = res.TFE_Samples(gID, nsAPI.ResultBase.eTimeReference.AWGTrigger);
+			  PeakSamples = res.TFE_Samples(gID, nsAPI.ResultBase.eTimeReference.Absolute);
                
           // The WF start is read from ap while the sample rate comes from ap1. Both must describe
           // the same sample rate for the shift to line up.
@@ -792,7 +792,7 @@ namespace nsNorriRix.nsRALBETRA
 			// touched.
 			if (chan == 1 | chan == 2)
 			{
-				nsAPI.ChanParams_AL212 ChanParams212 = (nsAPI.ChanParams_AL212) this.ap.ChanParams[chan];
+				nsAPI.ChanParams_AL212 ChanParams212 = (nsAPI.ChanParams_AL212) this.ap.ChanParams[0];
 				switch (vUnit)
 				{
 					case eVoltageUnits.mV:
@@ -926,6 +926,14 @@ namespace nsNorriRix.nsRALBETRA
 			}
 		}
 
+		/// <summary>
+		/// Sets up the waveform gate "WF" on the adjusted tree (the shared WFGate helper).
+		/// </summary>
+		private void SetupWFGate(nsAPI.GateNode gn)
+		{
+			WFGate.SetupWFGate(gn);
+		}
+
 		public void SetBNCThreshold(int chan, eVoltageUnits vUnit, double thresh)
 		{
 			switch (vUnit)
@@ -975,7 +983,7 @@ namespace nsNorriRix.nsRALBETRA
 			
 			switch(chan)
 			{
-				// Only channel 0's input is switched, to Main for 0 or Diag for 1. Other values
+				// Only channel 0's input is switched, to A for 0 or B for 1. Other values
 				// change nothing.
 				case 0:
 					((nsAPI.ChanParams_AL212)ap.ChanParams[0]).InputChannel = nsAPI.eInputChannel.A;
