@@ -13,6 +13,7 @@ namespace nsNorriRix.Example
 		{
 			ALBoardDesc[] boards = ListBoards();
 			// Each board family adds one call here, e.g. AL212(BoardNumber(boards, eBoardType.AL212)).
+			AL212.Run(BoardNumber(boards, eBoardType.AL212), BoardNumber(boards, eBoardType.AL8200));
 			return 0;
 		}
 
