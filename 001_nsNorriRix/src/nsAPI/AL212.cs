@@ -1164,10 +1164,11 @@ namespace nsNorriRix.nsAPI
 
 		/// <summary>
 		/// Averages each run of multi results into one (an incomplete last run is dropped). The
-		/// average takes the first result's length, followers, gates and words. Aligned, each
-		/// waveform is first shifted so that its first follower's crossing falls on the first
-		/// result's (results whose follower found none are not shifted); a sample is averaged
-		/// over the waveforms that reach it.
+		/// average takes the first result's length, followers, gates and words, and only the
+		/// results of its kind (full waveform or not) go into it. Aligned, each waveform is first
+		/// shifted so that its first follower's crossing falls on the first result's (results
+		/// whose follower found none are not shifted); a sample is averaged over the waveforms
+		/// that reach it.
 		/// </summary>
 		private nsHardware.ResultBase[] AverageResult(nsHardware.ResultBase[] results, bool aligned, int multi)
 		{
@@ -1192,6 +1193,8 @@ namespace nsNorriRix.nsAPI
 				for (int k = n * multi; k < (n + 1) * multi; k++)
 				{
 					nsHardware.ResultBase rk = results[k];
+					if (rk.FullWaveform != first.FullWaveform)
+						continue;
 					int shift = 0;
 					if (aligned && first.Followers[0].Found && rk.Followers[0].Found)
 						shift = first.Followers[0].TOF - rk.Followers[0].TOF;
