@@ -48,12 +48,12 @@ namespace nsNorriRix.Tests
 			return b;
 		}
 
-		/// <summary>100 MHz, a 2 µs root gate and gate G1 from 0.2 µs for 1.5 µs at 0.3 of full scale.</summary>
+		/// <summary>100 MHz, a 2 µs root gate and gate G1 from 0.2 µs to its end at 0.3 of full scale.</summary>
 		static T Params<T>(T ap) where T : AcqParams_AL212
 		{
 			ap.SampleRate = 100.0;
 			ap.AddGate("ABS", new Time(0.0), new Time(2.0), 0, "", 0);
-			ap.AddGate("G1", new Time(0.2), new Time(1.5), 0.3, "ABS", 0);
+			ap.AddGate("G1", new Time(0.2), new Time(1.78), 0.3, "ABS", 0);
 			return ap;
 		}
 
@@ -171,17 +171,18 @@ namespace nsNorriRix.Tests
 			ResultBase r = Api212.Collect_Sync(Params(new AcqParams_AL212()));
 			short[] wf = ((Result16)r).Waveform16;
 			Assert.Equal(200, wf.Length);
-			int peak = ArgMax(i => wf[i], 20, 170);
+			int peak = ArgMax(i => wf[i], 20, 198);
 			Assert.True(wf[peak] > 16000);
 			Assert.True(r.PPF("G1"));
 			Assert.Equal(wf[peak], r.PP_Short("G1"));
 			Assert.Equal(peak / 100.0, r.TPP_Time("G1", ResultBase.eTimeReference.Absolute).us, 6);
-			Assert.Equal(Rising(i => wf[i], 20, 170, 9830), r.TRE_Samples("G1", ResultBase.eTimeReference.Absolute));
+			Assert.Equal(Rising(i => wf[i], 20, 198, 9830), r.TRE_Samples("G1", ResultBase.eTimeReference.Absolute));
 			Assert.Equal(20, r.Start_Samples("G1", ResultBase.eTimeReference.Absolute));
+			Assert.Equal(200, Api212.FullWFDownloadLength);	// no follower's span after a trigger-referenced gate
 
 			ResultBase[] rs = Api8200.Collect_Sync(Params(new AcqParams_AL8200()), 2);
 			sbyte[] w8 = ((Result8)rs[1]).Waveform8;
-			int p8 = ArgMax(i => w8[i], 20, 170);
+			int p8 = ArgMax(i => w8[i], 20, 198);
 			Assert.Equal(2, rs.Length);
 			Assert.Equal(w8[p8], rs[1].PP_Byte("G1"));
 			Assert.Equal(p8, rs[1].TPP_Samples("G1", ResultBase.eTimeReference.Absolute));
@@ -199,18 +200,18 @@ namespace nsNorriRix.Tests
 			ResultBase r = Api212.Collect_Sync(ap);
 			short[] aligned = ((Result16)r).Waveform16;
 			Assert.True(aligned[ArgMax(i => aligned[i], 0, 200)] > 2 * plain[ArgMax(i => plain[i], 0, 200)]);
-			Assert.Equal(aligned[ArgMax(i => aligned[i], 20, 170)], r.PP_Short("G1"));
+			Assert.Equal(aligned[ArgMax(i => aligned[i], 20, 198)], r.PP_Short("G1"));
 
 			Com8200 c = Wrapper8200;
 			c.SetSamplingRate(eFrequencyUnits.MHz, 100.0);
 			c.AddGate("ABS", 0.0, 2.0, 0.0, "", 0);
-			c.AddGate("G1", 0.2, 1.5, 0.3, "ABS", 0);
+			c.AddGate("G1", 0.2, 1.78, 0.3, "ABS", 0);
 			double[] h = { 0.0, -1.0 };
 			c.SetFIRFilter(ref h);
 			short[] wf = (short[])c.CollectWaveformBuffer(0);
 			ArrayList g1 = c.GetGateResults("G1", 0);
 			Assert.True((bool)g1[4] && !(bool)g1[0]);
-			Assert.Equal(wf[ArgMax(i => -wf[i], 20, 170)], (sbyte)g1[5]);
+			Assert.Equal(wf[ArgMax(i => -wf[i], 20, 198)], (sbyte)g1[5]);
 			Assert.True((sbyte)g1[5] < -60);
 		}
 

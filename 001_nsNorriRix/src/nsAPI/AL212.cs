@@ -529,7 +529,7 @@ namespace nsNorriRix.nsAPI
 
 			for (int i = 0; i < pd.Length; i++)
 			{
-				int folID = 0;
+				int folID = -1;
 				switch (pd[i].Reference)
 				{
 					case eReference.Follower_1:
@@ -549,8 +549,7 @@ namespace nsNorriRix.nsAPI
 				for (int j = 0; j < pd[i].NumberOfEnabledGates; j++)
 				{
 					int end = pd[i].Gates[j].Length + pd[i].Gates[j].Offset;
-					// folID is never negative, so even Trigger-referenced detectors add the first
-					// follower's span to their gate ends.
+					// Only follower-referenced detectors add their follower's span.
 					if (folID >= 0)
 						end += f[folID].Offset + f[folID].Length;
 
