@@ -51,7 +51,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		}
 
 		/// <summary>The dword at a (0x14..0x1F) of register bank bank.</summary>
-		int Bank32(int bank, int a)
+		int Bank212(int bank, int a)
 		{
 			return Bank(bank, a) | Bank(bank, a + 1) << 8 | Bank(bank, a + 2) << 16 | Bank(bank, a + 3) << 24;
 		}
@@ -71,7 +71,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			int x = Window[0x97] + 1, y = 1 << ((Window[0x00] >> 6) & 3);
 			int fullLen = (((int)Reg32(0x8C) + 1) / x + 1) * y + (y == 2 ? -26 : y == 4 ? -60 : y == 8 ? -122 : 0);
 			bool ext = (Window[0x00] & 0x08) != 0;
-			List<byte[]> gates = EnabledGates();
+			List<byte[]> gates = EnabledGates212();
 			int off = 0;
 			while (true)
 			{
@@ -104,10 +104,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 				for (int f = 0; f < 4; f++)
 				{
 					byte mode = Bank(f, 0x1E);
-					folStart[f] = Bank32(f, 0x14);
+					folStart[f] = Bank212(f, 0x14);
 					if (f % 2 == 1 && (mode & 1) == 0)		// FOL2/FOL4 relative to FOL1/FOL3
 						folStart[f] += folTOF[f - 1] >= 0 ? folTOF[f - 1] : folStart[f - 1];
-					folTOF[f] = Measure(signal, folStart[f], Bank32(f, 0x18), (short)(Bank(f, 0x1C) | Bank(f, 0x1D) << 8),
+					folTOF[f] = Measure212(signal, folStart[f], Bank212(f, 0x18), (short)(Bank(f, 0x1C) | Bank(f, 0x1D) << 8),
 						(mode & 0x80) != 0)[(mode & 0x40) != 0 ? 4 : 5];
 					PutU32(data, off, folTOF[f] >= 0 ? 0x80000000u | (uint)folTOF[f] : 0);
 					off += 4;
@@ -124,7 +124,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					}
 					start = end + (g[0x04] | g[0x05] << 8 | g[0x06] << 16 | g[0x07] << 24) + 1;
 					end = start + (g[0x08] | g[0x09] << 8 | g[0x0A] << 16 | g[0x0B] << 24);
-					int[] m = Measure(signal, start, end - start, (short)(g[0x0C] | g[0x0D] << 8), (g[0x0E] & 1) != 0);
+					int[] m = Measure212(signal, start, end - start, (short)(g[0x0C] | g[0x0D] << 8), (g[0x0E] & 1) != 0);
 					PutU32(data, off, (uint)(ushort)m[0] << 16 | (ushort)m[1]);
 					PutU32(data, off + 4, (m[6] != 0 ? 0x80000000u : 0) | (uint)m[2]);
 					PutU32(data, off + 8, (m[7] != 0 ? 0x80000000u : 0) | (uint)m[3]);
@@ -140,7 +140,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// The committed gates whose PDMODEEN (0x0E bit 1) is set, detector (0x0F) by detector,
 		/// each detector's in the order committed up to its first disabled one.
 		/// </summary>
-		List<byte[]> EnabledGates()
+		List<byte[]> EnabledGates212()
 		{
 			List<byte[]> l = new List<byte[]>();
 			for (int pd = 0; pd < 8; pd++)
@@ -159,7 +159,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// and their samples, the first rising and falling crossing (-1: none) and whether each
 		/// peak reaches the threshold on its side.
 		/// </summary>
-		static int[] Measure(Func<int, int> signal, int from, int length, short threshold, bool rectify)
+		static int[] Measure212(Func<int, int> signal, int from, int length, short threshold, bool rectify)
 		{
 			int[] m = { short.MinValue, short.MaxValue, 0, 0, -1, -1, 0, 0 };
 			if (length <= 0)
