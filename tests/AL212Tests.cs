@@ -84,13 +84,16 @@ namespace nsNorriRix.Tests
 		[Fact]
 		public void OpeningABoardReadsItsIdentity()
 		{
-			nsRALBETRA.AL212 c = new nsRALBETRA.AL212();
-			Assert.Equal(1, c.Initialize());
-			Assert.Equal("AL12200", c.BoardType);
-			Assert.Equal("1001", c.SerialNumber);
-			Assert.Equal(0, c.OEMNumber);
-			Assert.Equal(0, c.subSystemID);
-			Assert.Contains("Serial Number : 1001", c.Diagnostics);
+			HardwareBaseTests.WithBoards("0x902C/0x212,sn=77", () =>
+			{
+				nsRALBETRA.AL212 c = new nsRALBETRA.AL212();
+				Assert.Equal(1, c.Initialize());
+				Assert.Equal("AL12200", c.BoardType);
+				Assert.Equal("77", c.SerialNumber);
+				Assert.Equal(0x212, c.subSystemID);
+				Assert.Equal(0, c.OEMNumber);
+				Assert.Contains("Serial Number : 77", c.Diagnostics);
+			});
 			Com8200 c8 = Wrapper8200;
 			Assert.Equal("AL8200", c8.BoardType);
 			Assert.Equal("1002", c8.SerialNumber);
