@@ -16,6 +16,7 @@ namespace nsNorriRix.Example
 			AL8XG.Run(boards);
 			AL1G.Run(BoardNumber(boards, eBoardType.AL1G), BoardNumber(boards, eBoardType.AL500));
 			AL4108.Run(boards);
+			AL212.Run(BoardNumber(boards, eBoardType.AL212), BoardNumber(boards, eBoardType.AL8200));
 			return 0;
 		}
 
