@@ -15,6 +15,8 @@ namespace nsNorriRix.Example
 			// Each board family adds one call here, e.g. AL212(BoardNumber(boards, eBoardType.AL212)).
 			AL8XG.Run(boards);
 			AL1G.Run(BoardNumber(boards, eBoardType.AL1G), BoardNumber(boards, eBoardType.AL500));
+			AL4108.Run(boards);
+			AL212.Run(BoardNumber(boards, eBoardType.AL212), BoardNumber(boards, eBoardType.AL8200));
 			AL8xGT.Run(BoardNumber(boards, eBoardType.AL8xGT1));
 			return 0;
 		}

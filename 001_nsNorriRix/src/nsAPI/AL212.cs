@@ -529,7 +529,7 @@ namespace nsNorriRix.nsAPI
 
 			for (int i = 0; i < pd.Length; i++)
 			{
-				int folID = 0;
+				int folID = -1;
 				switch (pd[i].Reference)
 				{
 					case eReference.Follower_1:
@@ -549,8 +549,7 @@ namespace nsNorriRix.nsAPI
 				for (int j = 0; j < pd[i].NumberOfEnabledGates; j++)
 				{
 					int end = pd[i].Gates[j].Length + pd[i].Gates[j].Offset;
-					// folID is never negative, so even Trigger-referenced detectors add the first
-					// follower's span to their gate ends.
+					// Only follower-referenced detectors add their follower's span.
 					if (folID >= 0)
 						end += f[folID].Offset + f[folID].Length;
 
@@ -1164,10 +1163,11 @@ namespace nsNorriRix.nsAPI
 
 		/// <summary>
 		/// Averages each run of multi results into one (an incomplete last run is dropped). The
-		/// average takes the first result's length, followers, gates and words. Aligned, each
-		/// waveform is first shifted so that its first follower's crossing falls on the first
-		/// result's (results whose follower found none are not shifted); a sample is averaged
-		/// over the waveforms that reach it.
+		/// average takes the first result's length, followers, gates and words, and only the
+		/// results of its kind (full waveform or not) go into it. Aligned, each waveform is first
+		/// shifted so that its first follower's crossing falls on the first result's (results
+		/// whose follower found none are not shifted); a sample is averaged over the waveforms
+		/// that reach it.
 		/// </summary>
 		private nsHardware.ResultBase[] AverageResult(nsHardware.ResultBase[] results, bool aligned, int multi)
 		{
@@ -1192,6 +1192,8 @@ namespace nsNorriRix.nsAPI
 				for (int k = n * multi; k < (n + 1) * multi; k++)
 				{
 					nsHardware.ResultBase rk = results[k];
+					if (rk.FullWaveform != first.FullWaveform)
+						continue;
 					int shift = 0;
 					if (aligned && first.Followers[0].Found && rk.Followers[0].Found)
 						shift = first.Followers[0].TOF - rk.Followers[0].TOF;
