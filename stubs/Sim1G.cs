@@ -7,17 +7,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 	public partial class SimBoard
 	{
 		/// <summary>
-		/// A follower register bank (FolBanks): 0..3 = FOL1..FOL4, 6 = the negative offset delay.
-		/// </summary>
-		byte[] FolBank(int n)
-		{
-			byte[] b = new byte[12];
-			for (int i = 0; i < 12; i++)
-				b[i] = Bank(n, 0x14 + i);
-			return b;
-		}
-
-		/// <summary>
 		/// One record per trigger as nsAL1G.AL1G parses it: the waveform window (WDGOFF, WDGLEN;
 		/// every WDGNA-th record the whole acquired buffer), the marker, the four follower words
 		/// and five words per enabled gate committed with PDTRANS, the relative-threshold gate
@@ -30,7 +19,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			int y = 1 << (int)(Reg8(0x00) >> 6);
 			int bufLen = (((int)Reg32(0x8C) - 1) / x + 1) * y;
 			int wfOff = (int)Reg32(0x04), wfLen = (int)Reg32(0x08), fullEvery = (int)Reg16(0x0C);
-			int nod = (short)U16(FolBank(6), 0);
+			int nod = (short)Bank16(6, 0x14);
 			for (int pos = 0; pos < size; )
 			{
 				int rec = NextRecord();
@@ -44,19 +33,18 @@ namespace nsNorriRix.nsHardware.SupportHW
 				pos += 4;
 
 				int[] tof = new int[4];
-				bool[] found = new bool[4];
 				for (int f = 0; f < 4; f++)
 				{
-					byte[] b = FolBank(f);
-					int off = (int)U32(b, 0);
-					bool chained = (f == 1 || f == 3) && (b[10] & 0x01) == 0;
-					if (!chained || found[f - 1])
+					byte mode = Bank(f, 0x1E);
+					int off = (int)Bank32(f, 0x14);
+					bool chained = (f == 1 || f == 3) && (mode & 0x01) == 0;
+					tof[f] = -1;
+					if (!chained || tof[f - 1] >= 0)
 					{
 						if (chained) off += tof[f - 1];
-						Measure1G(off, (int)U32(b, 4), (short)U16(b, 8), (b[10] & 0x80) != 0, bufLen, rec,
-							(b[10] & 0x40) != 0 ? 1 : -1, null, ref tof[f], ref found[f]);
+						tof[f] = Measure1G(off, (int)Bank32(f, 0x18), (short)Bank16(f, 0x1C), (mode & 0x80) != 0, bufLen, rec)[(mode & 0x40) != 0 ? 4 : 5];
 					}
-					PutU32(data, pos, (found[f] ? 0x80000000u : 0) | (uint)tof[f]);
+					PutU32(data, pos, Found(tof[f]));
 					pos += 4;
 				}
 
@@ -67,28 +55,28 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int pd = c[0x0F];
 					if (pd == 143 && table < 128)
 					{	// the relative-threshold table, entry by entry
-						rise[table] = (ushort)U16(c, 0x08);
-						fall[table++] = (ushort)U16(c, 0x04);
+						rise[table] = BitConverter.ToUInt16(c, 0x08);
+						fall[table++] = BitConverter.ToUInt16(c, 0x04);
 					}
 					if ((c[0x0E] & 0x02) == 0 || pd > NumPeakDetectors)
 						continue;
 					bool rtg = pd == NumPeakDetectors;
-					int len = (int)U32(c, 0x08);
-					int start = (int)U32(c, 0x04) + 1;
+					int len = BitConverter.ToInt32(c, 0x08);
+					int start = BitConverter.ToInt32(c, 0x04) + 1;
 					if (pd != lastPD)
 					{
 						int r = pd < 6 ? (c[0x11 + pd / 2] >> (4 * (pd % 2))) & 7 : (pd == 6 ? c[0x15] & 7 : c[0x14] >> 4 & 7);
 						if (r >= 1 && r <= 4)
-							start += found[r - 1] ? tof[r - 1] : (int)U32(FolBank(r - 1), 0);
+							start += tof[r - 1] >= 0 ? tof[r - 1] : (int)Bank32(r - 1, 0x14);
 						start -= nod;
 					}
 					else
 						start += lastStart + lastLen;
 					lastPD = pd; lastStart = start; lastLen = len;
-					uint[] w = GateWords1G(start, len, (short)U16(c, 0x0C), (c[0x0E] & 0x01) != 0, bufLen, rec,
-						rtg ? new ushort[][] { rise, fall } : null);
-					for (int k = 0; k < 5; k++)
-						PutU32(data, pos + 4 * k, w[k]);
+					int[] m = Measure1G(start, len, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, bufLen, rec);
+					if (rtg)
+						RelativeThreshold1G(m, start, len, (c[0x0E] & 0x01) != 0, bufLen, rec, rise, fall);
+					PutGate(data, pos, m);
 					pos += 20;
 				}
 			}
@@ -101,69 +89,28 @@ namespace nsNorriRix.nsHardware.SupportHW
 		}
 
 		/// <summary>
-		/// The five words of a gate: PPA/NPA, then found bit and buffer sample of the positive and
-		/// negative peak, the rising and the falling crossing of the threshold. A relative-
-		/// threshold gate crosses at the table entries of its peak amplitude (rising at the rise
-		/// entry, falling after the peak when the pulse has dropped the fall entry below it) and reports
-		/// the crossings the gate length plus 5 samples late.
+		/// SimBoard.Measure over the part of samples [start, start + len) that lies in the acquired
+		/// buffer (sample × 256).
 		/// </summary>
-		static uint[] GateWords1G(int start, int len, short thr, bool abs, int bufLen, int rec, ushort[][] rtg)
+		static int[] Measure1G(int start, int len, int thr, bool abs, int bufLen, int rec)
 		{
 			int lo = Math.Max(start, 0), hi = Math.Min(start + len, bufLen);
-			int pos = 0, neg = 0, tpp = 0, tnp = 0, tre = 0, tfe = 0;
-			bool ref_ = false, fef = false;
-			if (hi > lo)
-			{
-				pos = int.MinValue; neg = int.MaxValue;
-				for (int i = lo; i < hi; i++)
-				{
-					int s = Sample1G(i, bufLen, rec);
-					if (abs) s = Math.Abs(s);
-					if (s > pos) { pos = s; tpp = i; }
-					if (s < neg) { neg = s; tnp = i; }
-				}
-				int up = thr, down = thr;
-				if (rtg != null)
-				{
-					up = (short)rtg[0][Math.Min(Math.Abs(pos), 127)];
-					down = pos * 256 + (short)rtg[1][Math.Min(Math.Abs(pos), 127)];
-				}
-				Measure1G(start, len, up, abs, bufLen, rec, 1, null, ref tre, ref ref_);
-				Measure1G(start, len, down, abs, bufLen, rec, -1, rtg == null ? null : (int?)tpp, ref tfe, ref fef);
-				if (rtg != null)
-				{
-					if (ref_) tre += len + 5;
-					if (fef) tfe += len + 5;
-				}
-			}
-			int a = Math.Abs((int)thr);
-			return new uint[] {
-				(uint)(ushort)(short)(pos << 8) << 16 | (ushort)(short)(neg << 8),
-				(pos * 256 >= a && hi > lo ? 0x80000000u : 0) | (uint)tpp,
-				(neg * 256 <= -a && hi > lo ? 0x80000000u : 0) | (uint)tnp,
-				(ref_ ? 0x80000000u : 0) | (uint)tre,
-				(fef ? 0x80000000u : 0) | (uint)tfe };
+			return Measure(i => Sample1G(i, bufLen, rec) * 256, lo, hi - lo, thr, abs);
 		}
 
 		/// <summary>
-		/// First crossing of thr (16-bit scale) in the window: rising (dir 1) at the first sample
-		/// at or above it after one below, falling (dir -1) at the first at or below it after one
-		/// above; from the sample after, when given, on.
+		/// The crossings of a relative-threshold gate, in place of Measure's: at the table entries
+		/// of its peak amplitude (rising at the rise entry, falling after the peak when the pulse
+		/// has dropped the fall entry below it), reported the gate length plus 5 samples late.
 		/// </summary>
-		static void Measure1G(int start, int len, int thr, bool abs, int bufLen, int rec, int dir, int? after, ref int time, ref bool found)
+		static void RelativeThreshold1G(int[] m, int start, int len, bool abs, int bufLen, int rec, ushort[] rise, ushort[] fall)
 		{
-			int lo = Math.Max(Math.Max(start, 0), after ?? 0), hi = Math.Min(start + len, bufLen);
-			for (int i = lo + 1; i < hi; i++)
-			{
-				int p = Sample1G(i - 1, bufLen, rec) * 256, s = Sample1G(i, bufLen, rec) * 256;
-				if (abs) { p = Math.Abs(p); s = Math.Abs(s); }
-				if (dir > 0 ? (p < thr && s >= thr) : (p > thr && s <= thr))
-				{
-					time = i;
-					found = true;
-					return;
-				}
-			}
+			int a = Math.Min(Math.Abs(m[0] / 256), 127);
+			int[] up = Measure1G(start, len, (short)rise[a], abs, bufLen, rec);
+			int peak = Math.Max(m[1], start);
+			int[] down = Measure1G(peak, start + len - peak, m[0] + (short)fall[a], abs, bufLen, rec);
+			m[4] = up[4] < 0 ? -1 : up[4] + len + 5;
+			m[5] = down[5] < 0 ? -1 : down[5] + len + 5;
 		}
 
 		/// <summary>
@@ -192,8 +139,5 @@ namespace nsNorriRix.nsHardware.SupportHW
 			PutU32(data, pos, (uint)time);
 			PutU32(data, pos + 4, (uint)(byte)(sbyte)amplitude << 24 | (uint)(time >> 32) & 0xFFFFFF);
 		}
-
-		static uint U16(byte[] b, int a) { return (uint)(b[a] | b[a + 1] << 8); }
-		static uint U32(byte[] b, int a) { return U16(b, a) | U16(b, a + 2) << 16; }
 	}
 }

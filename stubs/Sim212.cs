@@ -50,12 +50,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 				Parts.Add(encoder212 = new Sim212Encoder());
 		}
 
-		/// <summary>The dword at a (0x14..0x1F) of register bank bank.</summary>
-		int Bank212(int bank, int a)
-		{
-			return Bank(bank, a) | Bank(bank, a + 1) << 8 | Bank(bank, a + 2) << 16 | Bank(bank, a + 3) << 24;
-		}
-
 		/// <summary>
 		/// The records of the AL212 (16-bit samples) and AL8200 (8-bit): per trigger the waveform
 		/// (WDGLEN samples from WDGOFF; every WDGNA-th record since TRIGCNT was cleared the whole
@@ -104,15 +98,15 @@ namespace nsNorriRix.nsHardware.SupportHW
 				for (int f = 0; f < 4; f++)
 				{
 					byte mode = Bank(f, 0x1E);
-					folStart[f] = Bank212(f, 0x14);
+					folStart[f] = (int)Bank32(f, 0x14);
 					if (f % 2 == 1 && (mode & 1) == 0)		// FOL2/FOL4 relative to FOL1/FOL3
 						folStart[f] += folTOF[f - 1] >= 0 ? folTOF[f - 1] : folStart[f - 1];
-					folTOF[f] = Measure212(signal, folStart[f], Bank212(f, 0x18), (short)(Bank(f, 0x1C) | Bank(f, 0x1D) << 8),
-						(mode & 0x80) != 0)[(mode & 0x40) != 0 ? 4 : 5];
-					PutU32(data, off, folTOF[f] >= 0 ? 0x80000000u | (uint)folTOF[f] : 0);
+					folTOF[f] = Crossing(signal, folStart[f], (int)Bank32(f, 0x18), (short)Bank16(f, 0x1C),
+						(mode & 0x40) != 0, (mode & 0x80) != 0);
+					PutU32(data, off, Found(folTOF[f]));
 					off += 4;
 				}
-				int negOffset = Bank(6, 0x14) | Bank(6, 0x15) << 8;
+				int negOffset = (int)Bank16(6, 0x14);
 				int start = 0, end = 0, pd = -1;
 				foreach (byte[] g in gates)
 				{
@@ -122,14 +116,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 						int r = (Window[pd < 6 ? 0x11 + pd / 2 : 0x1B - pd] >> (pd % 2 * 4)) & 7;
 						end = (r >= 1 && r <= 4 ? (folTOF[r - 1] >= 0 ? folTOF[r - 1] : folStart[r - 1]) : 0) - negOffset;
 					}
-					start = end + (g[0x04] | g[0x05] << 8 | g[0x06] << 16 | g[0x07] << 24) + 1;
-					end = start + (g[0x08] | g[0x09] << 8 | g[0x0A] << 16 | g[0x0B] << 24);
-					int[] m = Measure212(signal, start, end - start, (short)(g[0x0C] | g[0x0D] << 8), (g[0x0E] & 1) != 0);
-					PutU32(data, off, (uint)(ushort)m[0] << 16 | (ushort)m[1]);
-					PutU32(data, off + 4, (m[6] != 0 ? 0x80000000u : 0) | (uint)m[2]);
-					PutU32(data, off + 8, (m[7] != 0 ? 0x80000000u : 0) | (uint)m[3]);
-					PutU32(data, off + 12, m[4] >= 0 ? 0x80000000u | (uint)m[4] : 0);
-					PutU32(data, off + 16, m[5] >= 0 ? 0x80000000u | (uint)m[5] : 0);
+					start = end + BitConverter.ToInt32(g, 0x04) + 1;
+					end = start + BitConverter.ToInt32(g, 0x08);
+					PutGate(data, off, Measure(signal, start, end - start, BitConverter.ToInt16(g, 0x0C), (g[0x0E] & 1) != 0));
 					off += 20;
 				}
 			}
@@ -151,32 +140,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 					l.Add(g);
 				}
 			return l;
-		}
-
-		/// <summary>
-		/// What a peak detector measures on samples [from, from + length) of signal (|sample|
-		/// when rectified) against threshold: the highest and lowest sample (the first on a tie)
-		/// and their samples, the first rising and falling crossing (-1: none) and whether each
-		/// peak reaches the threshold on its side.
-		/// </summary>
-		static int[] Measure212(Func<int, int> signal, int from, int length, short threshold, bool rectify)
-		{
-			int[] m = { short.MinValue, short.MaxValue, 0, 0, -1, -1, 0, 0 };
-			if (length <= 0)
-				return new int[] { 0, 0, 0, 0, -1, -1, 0, 0 };
-			int prev = 0;
-			for (int h = from; h < from + length; h++)
-			{
-				int s = rectify ? Math.Min(Math.Abs(signal(h)), short.MaxValue) : signal(h);
-				if (s > m[0]) { m[0] = s; m[2] = h; }
-				if (s < m[1]) { m[1] = s; m[3] = h; }
-				if (h > from && m[4] < 0 && prev < threshold && s >= threshold) m[4] = h;
-				if (h > from && m[5] < 0 && prev > threshold && s <= threshold) m[5] = h;
-				prev = s;
-			}
-			m[6] = m[0] >= Math.Abs((int)threshold) ? 1 : 0;
-			m[7] = m[1] <= -Math.Abs((int)threshold) ? 1 : 0;
-			return m;
 		}
 	}
 }

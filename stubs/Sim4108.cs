@@ -49,22 +49,18 @@ namespace nsNorriRix.nsHardware.SupportHW
 				off += w;
 				PutU32(data, off, 0x00441100u | (uint)(rec & 0xFF));
 				off += 4;
-				bool[] found = new bool[4];
 				int[] tof = new int[4];
 				for (int f = 0; f < 4; f++)
 				{
-					int m = FolBanks[f, 0x1E - 0x14];
-					int start = (int)BankU32(f, 0x14);
+					int m = Bank(f, 0x1E);
+					int start = (int)Bank32(f, 0x14);
 					if ((f == 1 || f == 3) && (m & 1) == 0)
-						start += found[f - 1] ? tof[f - 1] : 0;
-					int[] g = Measure4108(start, (int)BankU32(f, 0x18), (m >> 4) & 3, (short)(FolBanks[f, 0x1C - 0x14] | FolBanks[f, 0x1D - 0x14] << 8), (m & 0x80) != 0, acqLen, rec);
-					bool rise = (m & 0x40) != 0;
-					found[f] = g[rise ? 6 : 8] != 0;
-					tof[f] = g[rise ? 7 : 9];
-					PutU32(data, off + 4 * f, found[f] ? 0x80000000u | (uint)tof[f] : 0);
+						start += tof[f - 1] >= 0 ? tof[f - 1] : 0;
+					tof[f] = Measure4108(start, (int)Bank32(f, 0x18), (m >> 4) & 3, (short)Bank16(f, 0x1C), (m & 0x80) != 0, acqLen, rec)[(m & 0x40) != 0 ? 4 : 5];
+					PutU32(data, off + 4 * f, Found(tof[f]));
 				}
 				off += 16;
-				int negOff = FolBanks[6, 0] | FolBanks[6, 1] << 8;
+				int negOff = (int)Bank16(6, 0x14);
 				int pd = -1, prevEnd = 0;
 				bool open = false;
 				foreach (byte[] c in GateCommits)
@@ -76,58 +72,27 @@ namespace nsNorriRix.nsHardware.SupportHW
 					{	// first gate of a peak detector: from the trigger or its follower's crossing
 						pd = c[0x0F];
 						int rf = pd < 6 ? (Window[0x11 + pd / 2] >> (4 * (pd % 2))) & 7 : (FolBanks[7, (pd - 6) / 2] >> (4 * (pd % 2))) & 7;
-						open = rf == 0 || (rf <= 4 && found[rf - 1]);
+						open = rf == 0 || (rf <= 4 && tof[rf - 1] >= 0);
 						start += (rf == 0 || !open ? 0 : tof[rf - 1]) - negOff;
 					}
 					else
 						start += prevEnd;
 					int len = (int)BitConverter.ToUInt32(c, 0x08);
 					prevEnd = start + len;
-					int[] r = open ? Measure4108(start, len, (c[0x0E] >> 4) & 3, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, acqLen, rec) : new int[10];
-					PutU32(data, off, (uint)(ushort)r[0] << 16 | (ushort)r[2]);
-					int[] flag = { 4, 5, 6, 8 }, time = { 1, 3, 7, 9 };	// PP, NP, RE, FE
-					for (int k = 0; k < 4; k++)
-						PutU32(data, off + 4 + 4 * k, (r[flag[k]] != 0 ? 0x80000000u : 0) | (uint)r[time[k]]);
+					PutGate(data, off, Measure4108(start, open ? len : 0, (c[0x0E] >> 4) & 3, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, acqLen, rec));
 					off += 20;
 				}
 			}
 		}
 
-		uint BankU32(int bank, int a)
-		{
-			return (uint)(FolBanks[bank, a - 0x14] | FolBanks[bank, a + 1 - 0x14] << 8 | FolBanks[bank, a + 2 - 0x14] << 16 | FolBanks[bank, a + 3 - 0x14] << 24);
-		}
-
 		/// <summary>
-		/// What the board measures on channel chan over samples start .. start+len of the
-		/// acquisition, on the 16-bit scale (sample × 256, magnitude if rectified): { positive
-		/// peak, its time, negative peak, its time, positive peak found, negative peak found,
-		/// rising crossing of thres found, its time, falling crossing found, its time }. A peak is
-		/// found when it reaches the threshold's magnitude on its side.
+		/// SimBoard.Measure on channel chan over the part of samples start .. start+len that lies
+		/// in the acquisition (sample × 256).
 		/// </summary>
 		static int[] Measure4108(int start, int len, int chan, short thres, bool rectify, int acqLen, int rec)
 		{
-			int[] r = new int[10];
 			int lo = Math.Max(start, 0), hi = Math.Min(start + len, acqLen);
-			if (hi <= lo)
-				return r;
-			int pos = int.MinValue, neg = int.MaxValue, prev = 0;
-			for (int i = lo; i < hi; i++)
-			{
-				int v = PulseSample(i, acqLen, rec + chan, 127) << 8;
-				if (rectify)
-					v = Math.Abs(v);
-				if (v > pos) { pos = v; r[1] = i; }
-				if (v < neg) { neg = v; r[3] = i; }
-				if (i > lo && r[6] == 0 && prev < thres && v >= thres) { r[6] = 1; r[7] = i; }
-				if (i > lo && r[8] == 0 && prev > thres && v <= thres) { r[8] = 1; r[9] = i; }
-				prev = v;
-			}
-			r[0] = Math.Min(pos, short.MaxValue);
-			r[2] = neg;
-			r[4] = pos >= Math.Abs((int)thres) ? 1 : 0;
-			r[5] = neg <= -Math.Abs((int)thres) ? 1 : 0;
-			return r;
+			return Measure(i => PulseSample(i, acqLen, rec + chan, 127) << 8, lo, hi - lo, thres, rectify);
 		}
 
 		/// <summary>

@@ -82,15 +82,15 @@ namespace nsNorriRix.nsHardware.SupportHW
 				int[] tofs = new int[4];
 				for (int f = 0; f < 4; f++, off += 4)
 				{
-					int from = (int)BankU32(f, 0x14) - 1;
-					if ((f % 2) == 1 && (FolBanks[f, 10] & 0x01) == 0)	// follows the follower before it
+					int from = (int)Bank32(f, 0x14) - 1;
+					byte folMode = Bank(f, 0x1E);
+					if ((f % 2) == 1 && (folMode & 0x01) == 0)	// follows the follower before it
 						from = tofs[f - 1] >= 0 ? tofs[f - 1] + from : int.MinValue;
-					bool rising = (FolBanks[f, 10] & 0x40) != 0;
-					tofs[f] = from == int.MinValue ? -1 : Crossing8XG((FolBanks[f, 10] >> 4) & 1, (FolBanks[f, 10] & 0x80) != 0,
-						from, (int)BankU32(f, 0x18), (short)(FolBanks[f, 8] | FolBanks[f, 9] << 8), rising, acqLength, record);
-					PutU32(data, off, tofs[f] < 0 ? 0 : 0x80000000u | (uint)tofs[f]);
+					tofs[f] = from == int.MinValue ? -1 : Crossing(Signal8XG((folMode >> 4) & 1, acqLength, record),
+						from, (int)Bank32(f, 0x18), (short)Bank16(f, 0x1C), (folMode & 0x40) != 0, (folMode & 0x80) != 0);
+					PutU32(data, off, Found(tofs[f]));
 				}
-				int negative = (short)(FolBanks[6, 0] | FolBanks[6, 1] << 8);
+				int negative = (short)Bank16(6, 0x14);
 				int gateStart = 0, gateEnd = 0, detector = -1;
 				foreach (byte[] g in gates)
 				{
@@ -112,8 +112,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 					else
 						gateStart = gateEnd + offset;
 					gateEnd = gateStart + glen;
-					MeasureGate8XG(data, off, (g[0x0E] >> 4) & 1, (g[0x0E] & 0x01) != 0, gateStart, glen,
-						BitConverter.ToInt16(g, 0x0C), valid, acqLength, record);
+					// a gate whose follower found no crossing finds nothing
+					PutGate(data, off, Measure(Signal8XG((g[0x0E] >> 4) & 1, acqLength, record), gateStart, valid ? glen : 0,
+						BitConverter.ToInt16(g, 0x0C), (g[0x0E] & 0x01) != 0));
 					off += 20;
 				}
 			}
@@ -132,55 +133,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 			return Math.Max(-128, Math.Min(127, channel == 0 ? v : -v));
 		}
 
-		/// <summary>A sample on the 16-bit scale of the results, rectified if asked.</summary>
-		int Sample16(int channel, bool rectify, int index, int length, int record)
+		/// <summary>A channel's samples on the 16-bit scale of the results.</summary>
+		Func<int, int> Signal8XG(int channel, int length, int record)
 		{
-			int v = Sample8XG(channel, index, length, record) << 8;
-			return rectify ? Math.Abs(v) : v;
-		}
-
-		/// <summary>The first crossing of threshold in the window, or -1.</summary>
-		int Crossing8XG(int channel, bool rectify, int from, int length, int threshold, bool rising, int acqLength, int record)
-		{
-			for (int i = from + 1; i < from + length; i++)
-			{
-				int prev = Sample16(channel, rectify, i - 1, acqLength, record), v = Sample16(channel, rectify, i, acqLength, record);
-				if (rising ? (prev < threshold && v >= threshold) : (prev > threshold && v <= threshold))
-					return i;
-			}
-			return -1;
-		}
-
-		/// <summary>
-		/// The 5 result words of a gate: peaks (PPA high, NPA low half), then found bit 31 and the
-		/// sample of the positive and negative peak and of the first rising and falling crossing.
-		/// A gate whose follower found no crossing finds nothing.
-		/// </summary>
-		void MeasureGate8XG(byte[] data, int off, int channel, bool rectify, int start, int length, int threshold, bool valid, int acqLength, int record)
-		{
-			int pos = 0, neg = 0, tpp = 0, tnp = 0;
-			bool ppf = false, npf = false;
-			int tre = Crossing8XG(channel, rectify, start, length, threshold, true, acqLength, record);
-			int tfe = Crossing8XG(channel, rectify, start, length, threshold, false, acqLength, record);
-			if (valid && length > 0)
-			{
-				pos = int.MinValue; neg = int.MaxValue;
-				for (int i = start; i < start + length; i++)
-				{
-					int v = Sample16(channel, rectify, i, acqLength, record);
-					if (v > pos) { pos = v; tpp = i; }
-					if (v < neg) { neg = v; tnp = i; }
-				}
-				ppf = pos >= Math.Abs(threshold);
-				npf = neg <= -Math.Abs(threshold);
-			}
-			else
-				tre = tfe = -1;
-			PutU32(data, off, (uint)(pos << 16) | (ushort)neg);
-			PutU32(data, off + 4, (ppf ? 0x80000000u : 0) | ((uint)tpp & 0x7FFFFFFF));
-			PutU32(data, off + 8, (npf ? 0x80000000u : 0) | ((uint)tnp & 0x7FFFFFFF));
-			PutU32(data, off + 12, tre < 0 ? 0 : 0x80000000u | (uint)tre);
-			PutU32(data, off + 16, tfe < 0 ? 0 : 0x80000000u | (uint)tfe);
+			return i => Sample8XG(channel, i, length, record) << 8;
 		}
 		#endregion
 	}

@@ -51,27 +51,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 			return c == 0 ? s : -s;
 		}
 
-		/// <summary>
-		/// First crossing of thr (16-bit scale) in [start, start+len) on input c, rising or
-		/// falling; -1 when there is none.
-		/// </summary>
-		int Crossing8xGT(int c, int start, int len, int thr, bool rising, bool rectify, int length, int record)
+		/// <summary>Input c's samples on the 16-bit scale of the results.</summary>
+		Func<int, int> Signal8xGT(int c, int length, int record)
 		{
-			int prev = 0;
-			for (int h = start; h < start + len; h++)
-			{
-				int s = Sample8xGT(c, h, length, record) << 8;
-				if (rectify) s = Math.Abs(s);
-				if (h > start && (rising ? prev < thr && s >= thr : prev > thr && s <= thr))
-					return h;
-				prev = s;
-			}
-			return -1;
-		}
-
-		static uint Found(int tof)
-		{
-			return tof < 0 ? 0 : 0x80000000u | (uint)tof;
+			return h => Sample8xGT(c, h, length, record) << 8;
 		}
 
 		/// <summary>
@@ -96,7 +79,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			int length = (((int)Reg32(0x8C) - 1) / srd + 1) * intp - (intp == 2 ? 27 : intp == 4 ? 63 : 0);
 			int wdgoff = (int)Reg32(0x04), wdglen = (int)Reg32(0x08), every = (int)Reg8(0x0C);
 			bool processing = (Reg8(0x00) & 0x02) != 0;
-			int nod = FolBanks[6, 0] | FolBanks[6, 1] << 8;
+			int nod = (int)Bank16(6, 0x14);
 
 			for (int off = 0; off < size; )
 			{
@@ -116,13 +99,12 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int[] tof = new int[4];
 					for (int f = 0; f < 4; f++)
 					{
-						int start = (int)(FolBanks[f, 0] | FolBanks[f, 1] << 8 | FolBanks[f, 2] << 16 | FolBanks[f, 3] << 24) - 1;
-						int len = FolBanks[f, 4] | FolBanks[f, 5] << 8 | FolBanks[f, 6] << 16 | FolBanks[f, 7] << 24;
-						byte mode = FolBanks[f, 10];
+						int start = (int)Bank32(f, 0x14) - 1;
+						byte mode = Bank(f, 0x1E);
 						bool relative = (f == 1 || f == 3) && (mode & 0x01) == 0;
-						tof[f] = (relative && tof[f - 1] < 0) ? -1 : Crossing8xGT(nch == 1 ? input : (mode >> 4) & 1,
-							relative ? tof[f - 1] + start : start, len, (short)(FolBanks[f, 8] | FolBanks[f, 9] << 8),
-							(mode & 0x40) != 0, (mode & 0x80) != 0, length, record);
+						tof[f] = (relative && tof[f - 1] < 0) ? -1 : Crossing(Signal8xGT(nch == 1 ? input : (mode >> 4) & 1, length, record),
+							relative ? tof[f - 1] + start : start, (int)Bank32(f, 0x18), (short)Bank16(f, 0x1C),
+							(mode & 0x40) != 0, (mode & 0x80) != 0);
 						PutU32(rec, at, Found(tof[f]));
 						at += 4;
 					}
@@ -137,14 +119,14 @@ namespace nsNorriRix.nsHardware.SupportHW
 								continue;
 							if ((g[0x0E] & 0x02) == 0)
 								break;
-							int len = g[0x08] | g[0x09] << 8 | g[0x0A] << 16 | g[0x0B] << 24;
-							int pdoff = (g[0x04] | g[0x05] << 8 | g[0x06] << 16 | g[0x07] << 24) + 1;
+							int len = BitConverter.ToInt32(g, 0x08);
+							int pdoff = BitConverter.ToInt32(g, 0x04) + 1;
 							bool valid = reference == 0 || (reference <= 4 && tof[reference - 1] >= 0);
 							gateStart = first1 ? (reference == 0 ? 2 : (valid ? tof[reference - 1] : 0)) + pdoff - nod : gateEnd + pdoff;
 							gateEnd = gateStart + len;
 							first1 = false;
-							MeasureGate8xGT(rec, at, valid, nch == 1 ? input : (g[0x0E] >> 4) & 1, gateStart, len,
-								(short)(g[0x0C] | g[0x0D] << 8), (g[0x0E] & 0x01) != 0, length, record);
+							PutGate(rec, at, Measure(Signal8xGT(nch == 1 ? input : (g[0x0E] >> 4) & 1, length, record), gateStart,
+								valid ? len : 0, BitConverter.ToInt16(g, 0x0C), (g[0x0E] & 0x01) != 0));
 							at += 20;
 						}
 					}
@@ -154,33 +136,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 				off += n;
 			}
 			done = true;
-		}
-
-		/// <summary>
-		/// The five gate words: PPA high / NPA low (16-bit scale), then found bit 31 and time of
-		/// the positive peak, negative peak, rising and falling crossing of thr.
-		/// </summary>
-		void MeasureGate8xGT(byte[] rec, int at, bool valid, int c, int start, int len, int thr, bool rectify, int length, int record)
-		{
-			int pos = int.MinValue, neg = int.MaxValue, tpp = 0, tnp = 0;
-			for (int h = start; valid && h < start + len; h++)
-			{
-				int s = Sample8xGT(c, h, length, record) << 8;
-				if (rectify) s = Math.Abs(s);
-				if (s > pos) { pos = s; tpp = h; }
-				if (s < neg) { neg = s; tnp = h; }
-			}
-			if (pos == int.MinValue)
-			{
-				for (int w = 0; w < 5; w++)
-					PutU32(rec, at + 4 * w, 0);
-				return;
-			}
-			PutU32(rec, at, (uint)(ushort)Math.Min(pos, short.MaxValue) << 16 | (ushort)Math.Max(neg, short.MinValue));
-			PutU32(rec, at + 4, pos >= Math.Abs(thr) ? 0x80000000u | (uint)tpp : (uint)tpp);
-			PutU32(rec, at + 8, neg <= -Math.Abs(thr) ? 0x80000000u | (uint)tnp : (uint)tnp);
-			PutU32(rec, at + 12, Found(Crossing8xGT(c, start, len, thr, true, rectify, length, record)));
-			PutU32(rec, at + 16, Found(Crossing8xGT(c, start, len, thr, false, rectify, length, record)));
 		}
 		#endregion
 	}

@@ -359,8 +359,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 		public uint Reg8(int a) { return Window[a]; }
 		public uint Reg16(int a) { return (uint)(Window[a] | Window[a + 1] << 8); }
 		public uint Reg32(int a) { return Reg16(a) | Reg16(a + 2) << 16; }
-		/// <summary>Byte a (0x14..0x1F) of register bank bank.</summary>
+		/// <summary>Byte a (0x14..0x1F) of register bank bank, and the word and dword from there.</summary>
 		public byte Bank(int bank, int a) { return FolBanks[bank, a - 0x14]; }
+		public uint Bank16(int bank, int a) { return (uint)(Bank(bank, a) | Bank(bank, a + 1) << 8); }
+		public uint Bank32(int bank, int a) { return Bank16(bank, a) | Bank16(bank, a + 2) << 16; }
 		#endregion
 
 		#region Bridge registers and PCI configuration
@@ -486,6 +488,77 @@ namespace nsNorriRix.nsHardware.SupportHW
 		{
 			for (int i = 0; i < length; i++)
 				PutU16(data, offset + 2 * i, (ushort)(short)PulseSample(i, length, record, 32767));
+		}
+
+		/// <summary>
+		/// What a peak detector measures on samples [from, from + length) of signal (16-bit
+		/// scale; |sample|, at most 32767, when rectified) against threshold: { positive peak, its
+		/// sample, negative peak, its sample (the first on a tie), rising crossing, falling
+		/// crossing (see Crossing), positive peak found, negative peak found (1 when the peak
+		/// reaches the threshold's magnitude on its side) }. An empty window finds nothing.
+		/// </summary>
+		public static int[] Measure(Func<int, int> signal, int from, int length, int threshold, bool rectify)
+		{
+			int[] m = { 0, 0, 0, 0, -1, -1, 0, 0 };
+			if (length <= 0)
+				return m;
+			m[0] = int.MinValue;
+			m[2] = int.MaxValue;
+			int[] v = new int[length];
+			for (int h = from; h < from + length; h++)
+			{
+				int s = v[h - from] = Rectified(signal, h, rectify);
+				if (s > m[0]) { m[0] = s; m[1] = h; }
+				if (s < m[2]) { m[2] = s; m[3] = h; }
+			}
+			m[4] = Crossing(h => v[h - from], from, length, threshold, true, false);
+			m[5] = Crossing(h => v[h - from], from, length, threshold, false, false);
+			m[6] = m[0] >= Math.Abs(threshold) ? 1 : 0;
+			m[7] = m[2] <= -Math.Abs(threshold) ? 1 : 0;
+			return m;
+		}
+
+		/// <summary>
+		/// The first sample of (from, from + length) of signal (as Measure sees it) at or above
+		/// threshold after one below it (rising), or at or below it after one above it (falling);
+		/// -1 when there is none.
+		/// </summary>
+		public static int Crossing(Func<int, int> signal, int from, int length, int threshold, bool rising, bool rectify)
+		{
+			for (int h = from, p = 0; h < from + length; h++)
+			{
+				int s = Rectified(signal, h, rectify);
+				if (h > from && (rising ? p < threshold && s >= threshold : p > threshold && s <= threshold))
+					return h;
+				p = s;
+			}
+			return -1;
+		}
+
+		static int Rectified(Func<int, int> signal, int h, bool rectify)
+		{
+			int s = signal(h);
+			return rectify ? Math.Min(Math.Abs(s), short.MaxValue) : s;
+		}
+
+		/// <summary>
+		/// The five words of a gate measured by Measure: the positive (high half) and negative
+		/// peak, then found bit 31 and sample of the positive peak, the negative peak, the rising
+		/// and the falling crossing.
+		/// </summary>
+		public static void PutGate(byte[] data, int offset, int[] m)
+		{
+			PutU32(data, offset, (uint)(ushort)m[0] << 16 | (ushort)m[2]);
+			PutU32(data, offset + 4, (m[6] != 0 ? 0x80000000u : 0) | ((uint)m[1] & 0x7FFFFFFF));
+			PutU32(data, offset + 8, (m[7] != 0 ? 0x80000000u : 0) | ((uint)m[3] & 0x7FFFFFFF));
+			PutU32(data, offset + 12, Found(m[4]));
+			PutU32(data, offset + 16, Found(m[5]));
+		}
+
+		/// <summary>A follower's or a crossing's word: found bit 31 and the sample; 0 for -1 (none).</summary>
+		public static uint Found(int sample)
+		{
+			return sample < 0 ? 0 : 0x80000000u | (uint)sample;
 		}
 
 		public static void PutU16(byte[] data, int offset, ushort v)
