@@ -483,13 +483,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 				data[offset + i] = (byte)(sbyte)PulseSample(i, length, record, 127);
 		}
 
-		/// <summary>length signed 16-bit little-endian samples (2 × length bytes) at offset.</summary>
-		public static void PutPulse16(byte[] data, int offset, int length, int record)
-		{
-			for (int i = 0; i < length; i++)
-				PutU16(data, offset + 2 * i, (ushort)(short)PulseSample(i, length, record, 32767));
-		}
-
 		/// <summary>
 		/// What a peak detector measures on samples [from, from + length) of signal (16-bit
 		/// scale; |sample|, at most 32767, when rectified) against threshold: { positive peak, its
