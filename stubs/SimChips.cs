@@ -109,7 +109,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			for (int i = 0; i < 4; i++)
 				m[5 + i] = (byte)(SerialNumber >> (8 * i));
 			m[9] = (byte)Revision;
-			PutWord(m, 12, CustomerNumber);
+			PutU16(m, 12, CustomerNumber);
 			switch (Family)
 			{
 				case "212":
@@ -118,11 +118,11 @@ namespace nsNorriRix.nsHardware.SupportHW
 					// 280..535: the input-range gain DAC tables (64 words each), one code step
 					// per entry of the board's 64 logarithmic ranges.
 					for (int i = 16; i < 280; i += 2)
-						PutWord(m, i, 0);
+						PutU16(m, i, 0);
 					for (int i = 0; i < 64; i++)
 					{
-						PutWord(m, 280 + 2 * i, i * 65);
-						PutWord(m, 408 + 2 * i, i * 65);
+						PutU16(m, 280 + 2 * i, (ushort)(i * 65));
+						PutU16(m, 408 + 2 * i, (ushort)(i * 65));
 					}
 					break;
 				case "4108":
@@ -133,19 +133,19 @@ namespace nsNorriRix.nsHardware.SupportHW
 					// words, the clock skew word.
 					for (int i = 16; i < 20; i += 2)
 					{
-						PutWord(m, i, 0);
-						PutWord(m, i + 68, 0);
-						PutWord(m, i + 136, 0);
-						PutWord(m, i + 204, 0);
+						PutU16(m, i, 0);
+						PutU16(m, i + 68, 0);
+						PutU16(m, i + 136, 0);
+						PutU16(m, i + 204, 0);
 					}
 					for (int block = 288; block < 432; block += 18)
 					{
 						for (int r = 0; r < 4; r++)
 						{
-							PutWord(m, block + 2 * r, 2048);
-							PutWord(m, block + 8 + 2 * r, 0);
+							PutU16(m, block + 2 * r, 2048);
+							PutU16(m, block + 8 + 2 * r, 0);
 						}
-						PutWord(m, block + 16, 0x800);
+						PutU16(m, block + 16, 0x800);
 					}
 					break;
 				case "8XG":
@@ -183,12 +183,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 			m[254] = 1;
 			m[255] = 1;
 			return m;
-		}
-
-		private static void PutWord(byte[] m, int at, int value)
-		{
-			m[at] = (byte)value;
-			m[at + 1] = (byte)(value >> 8);
 		}
 	}
 	#endregion
