@@ -65,7 +65,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			int x = Window[0x97] + 1, y = 1 << ((Window[0x00] >> 6) & 3);
 			int fullLen = (((int)Reg32(0x8C) + 1) / x + 1) * y + (y == 2 ? -26 : y == 4 ? -60 : y == 8 ? -122 : 0);
 			bool ext = (Window[0x00] & 0x08) != 0;
-			List<byte[]> gates = EnabledGates212();
+			List<byte[]> gates = EnabledGates();
 			int off = 0;
 			while (true)
 			{
@@ -123,23 +123,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 				}
 			}
 			done = true;
-		}
-
-		/// <summary>
-		/// The committed gates whose PDMODEEN (0x0E bit 1) is set, detector (0x0F) by detector,
-		/// each detector's in the order committed up to its first disabled one.
-		/// </summary>
-		List<byte[]> EnabledGates212()
-		{
-			List<byte[]> l = new List<byte[]>();
-			for (int pd = 0; pd < 8; pd++)
-				foreach (byte[] g in GateCommits.FindAll(c => c[0x0F] == pd))
-				{
-					if ((g[0x0E] & 2) == 0)
-						break;
-					l.Add(g);
-				}
-			return l;
 		}
 	}
 }

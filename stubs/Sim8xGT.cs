@@ -108,27 +108,23 @@ namespace nsNorriRix.nsHardware.SupportHW
 						PutU32(rec, at, Found(tof[f]));
 						at += 4;
 					}
-					for (int pd = 0; pd < NumPeakDetectors; pd++)
+					int pd = -1, reference = 0, gateEnd = 0;
+					foreach (byte[] g in EnabledGates())
 					{
-						int reference = (int)(Reg8(0x11 + pd / 2) >> (4 * (pd % 2))) & 7;
-						int gateStart = 0, gateEnd = 0;
-						bool first1 = true;
-						foreach (byte[] g in GateCommits)
+						bool firstGate = g[0x0F] != pd;
+						if (firstGate)
 						{
-							if (g[0x0F] != pd)
-								continue;
-							if ((g[0x0E] & 0x02) == 0)
-								break;
-							int len = BitConverter.ToInt32(g, 0x08);
-							int pdoff = BitConverter.ToInt32(g, 0x04) + 1;
-							bool valid = reference == 0 || (reference <= 4 && tof[reference - 1] >= 0);
-							gateStart = first1 ? (reference == 0 ? 2 : (valid ? tof[reference - 1] : 0)) + pdoff - nod : gateEnd + pdoff;
-							gateEnd = gateStart + len;
-							first1 = false;
-							PutGate(rec, at, Measure(Signal8xGT(nch == 1 ? input : (g[0x0E] >> 4) & 1, length, record), gateStart,
-								valid ? len : 0, BitConverter.ToInt16(g, 0x0C), (g[0x0E] & 0x01) != 0));
-							at += 20;
+							pd = g[0x0F];
+							reference = (int)(Reg8(0x11 + pd / 2) >> (4 * (pd % 2))) & 7;
 						}
+						int len = BitConverter.ToInt32(g, 0x08);
+						int pdoff = BitConverter.ToInt32(g, 0x04) + 1;
+						bool valid = reference == 0 || (reference <= 4 && tof[reference - 1] >= 0);
+						int gateStart = firstGate ? (reference == 0 ? 2 : (valid ? tof[reference - 1] : 0)) + pdoff - nod : gateEnd + pdoff;
+						gateEnd = gateStart + len;
+						PutGate(rec, at, Measure(Signal8xGT(nch == 1 ? input : (g[0x0E] >> 4) & 1, length, record), gateStart,
+							valid ? len : 0, BitConverter.ToInt16(g, 0x0C), (g[0x0E] & 0x01) != 0));
+						at += 20;
 					}
 				}
 				int n = Math.Min(at, size - off);

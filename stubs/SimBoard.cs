@@ -453,6 +453,23 @@ namespace nsNorriRix.nsHardware.SupportHW
 			return Records++;
 		}
 
+		/// <summary>
+		/// The committed gates whose PDMODEEN (0x0E bit 1) is set, detector (0x0F) by detector,
+		/// each detector's in the order committed up to its first disabled one.
+		/// </summary>
+		public List<byte[]> EnabledGates()
+		{
+			List<byte[]> l = new List<byte[]>();
+			for (int pd = 0; pd < NumPeakDetectors; pd++)
+				foreach (byte[] g in GateCommits.FindAll(c => c[0x0F] == pd))
+				{
+					if ((g[0x0E] & 2) == 0)
+						break;
+					l.Add(g);
+				}
+			return l;
+		}
+
 		/// <summary>Sample where the pulse of this record peaks: from 1/4 of the length on, moving by 1/16 a record, over 8 records.</summary>
 		public static int PulseCentre(int length, int record)
 		{
