@@ -13,7 +13,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// (committed past the last peak detector) last. The pulse spans the acquired buffer,
 		/// whose length follows from ACQLEN, SAMPLERATE and INTPMODE; times are buffer samples.
 		/// </summary>
-		partial void FillDMA_1G(byte[] data, int size, ref bool done)
+		partial void FillDMA_1G(byte[] data, int size)
 		{
 			int x = (int)Reg8(0xA1) + 1;
 			int y = 1 << (int)(Reg8(0x00) >> 6);
@@ -80,7 +80,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 					pos += 20;
 				}
 			}
-			done = true;
 		}
 
 		static int Sample1G(int index, int bufLen, int rec)
@@ -118,7 +117,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// (INTERVALLEN + HIINTERVALLEN clocks, a pulse in it) with their times, counted in clocks
 		/// from the start of the collection.
 		/// </summary>
-		partial void FillDMA_NanoTrap(byte[] data, int size, ref bool done)
+		partial void FillDMA_NanoTrap(byte[] data, int size)
 		{
 			long interval = Reg32(0x84) | (long)Reg8(0x88) << 32;
 			int len = (int)Math.Min(interval, 1 << 27);
@@ -131,7 +130,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 				PutNanoTrapTime(data, pos, t0 + tMax, PulseSample(tMax, len, rec, 127));
 				PutNanoTrapTime(data, pos + 8, t0 + tMin, PulseSample(tMin, len, rec, 127));
 			}
-			done = true;
 		}
 
 		static void PutNanoTrapTime(byte[] data, int pos, long time, int amplitude)

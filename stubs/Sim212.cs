@@ -57,7 +57,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// the trigger time (high and low dword, µs), the four follower dwords and five dwords per
 		/// enabled committed gate, all measured on the record's pulse.
 		/// </summary>
-		partial void FillDMA_212(byte[] data, int size, ref bool done)
+		partial void FillDMA_212(byte[] data, int size)
 		{
 			bool eight = DeviceID == 0x1028 || DeviceID == 0x9028;
 			int bps = eight ? 1 : 2, spd = eight ? 4 : 2;
@@ -122,7 +122,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 					off += 20;
 				}
 			}
-			done = true;
 		}
 	}
 }

@@ -19,11 +19,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// (SimBoard.PulseSample over the acquisition, record number + channel) and the followers
 		/// and gates report that pulse. With AMODE 0x10 (AL4108_C) the transfer is a raw stream.
 		/// </summary>
-		partial void FillDMA_4108(byte[] data, int size, ref bool done)
+		partial void FillDMA_4108(byte[] data, int size)
 		{
 			int mode = (Window[0xC4] >> 2) & 3;
 			int chans = mode == 0 ? 4 : mode == 1 ? 2 : 1;
-			done = true;
 			if ((Window[0x81] & 0x3F) == 0x10)
 			{
 				Stream4108(data, size, chans);

@@ -51,7 +51,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// negative) whose place and height move from record to record, scaled by the front end's
 		/// step gain (AGAIN/BGAIN, dB); followers and gates report what they find in that pulse.
 		/// </summary>
-		partial void FillDMA_8XG(byte[] data, int size, ref bool done)
+		partial void FillDMA_8XG(byte[] data, int size)
 		{
 			int channels = (Reg8(0xD8) & 0x08) != 0 ? 1 : 2;		// INTERLEAVEW
 			int perDWord = 4 / channels;
@@ -118,7 +118,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 					off += 20;
 				}
 			}
-			done = true;
 		}
 
 		/// <summary>

@@ -69,7 +69,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// the first gate of a detector starts PDOFF + 1 - FOLNEGOFF after its reference (+2 from
 		/// the trigger), each further gate PDOFF + 1 after the previous gate's end.
 		/// </summary>
-		partial void FillDMA_8xGT(byte[] data, int size, ref bool done)
+		partial void FillDMA_8xGT(byte[] data, int size)
 		{
 			int nch = ((Reg8(0x9D) & 0x08) != 0 || (Reg8(0xD8) & 0x08) != 0) ? 1 : 2;
 			int input = (int)(Reg8(0x9D) >> 4) & 1;
@@ -131,7 +131,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 				Array.Copy(rec, 0, data, off, n);
 				off += n;
 			}
-			done = true;
 		}
 		#endregion
 	}

@@ -395,14 +395,14 @@ namespace nsNorriRix.nsHardware.SupportHW
 		#endregion
 
 		#region DMA
-		// One record builder per board family, each in that family's stubs file. A builder that
-		// fills data[0..size) sets done; otherwise the buffer gets synthetic pulses.
-		partial void FillDMA_212(byte[] data, int size, ref bool done);
-		partial void FillDMA_1G(byte[] data, int size, ref bool done);
-		partial void FillDMA_4108(byte[] data, int size, ref bool done);
-		partial void FillDMA_8XG(byte[] data, int size, ref bool done);
-		partial void FillDMA_8xGT(byte[] data, int size, ref bool done);
-		partial void FillDMA_NanoTrap(byte[] data, int size, ref bool done);
+		// One record builder per board family, each in that family's stubs file: it fills
+		// data[0..size).
+		partial void FillDMA_212(byte[] data, int size);
+		partial void FillDMA_1G(byte[] data, int size);
+		partial void FillDMA_4108(byte[] data, int size);
+		partial void FillDMA_8XG(byte[] data, int size);
+		partial void FillDMA_8xGT(byte[] data, int size);
+		partial void FillDMA_NanoTrap(byte[] data, int size);
 
 		public void DMA(byte[] data, int size)
 		{
@@ -411,32 +411,16 @@ namespace nsNorriRix.nsHardware.SupportHW
 				if (size < 0 || size > data.Length)
 					throw new exHardware("DMA transfer larger than its buffer");
 				fifoWords = 0;
-				bool done = false;
 				switch (Family)
 				{
-					case "212": FillDMA_212(data, size, ref done); break;
-					case "1G": FillDMA_1G(data, size, ref done); break;
-					case "4108": FillDMA_4108(data, size, ref done); break;
-					case "8XG": FillDMA_8XG(data, size, ref done); break;
-					case "8xGT": FillDMA_8xGT(data, size, ref done); break;
-					case "NanoTrap": FillDMA_NanoTrap(data, size, ref done); break;
+					case "212": FillDMA_212(data, size); break;
+					case "1G": FillDMA_1G(data, size); break;
+					case "4108": FillDMA_4108(data, size); break;
+					case "8XG": FillDMA_8XG(data, size); break;
+					case "8xGT": FillDMA_8xGT(data, size); break;
+					case "NanoTrap": FillDMA_NanoTrap(data, size); break;
 				}
-				if (!done)
-					FillPulses(data, size);
 			}
-		}
-
-		/// <summary>
-		/// Records of 8-bit pulse samples, as long as the waveform length programmed at WDGLEN
-		/// (0x08), or the whole transfer when that is 0.
-		/// </summary>
-		void FillPulses(byte[] data, int size)
-		{
-			int len = (int)Reg32(0x08);
-			if (len <= 0 || len > size)
-				len = size;
-			for (int off = 0; off < size; off += len)
-				PutPulse8(data, off, Math.Min(len, size - off), NextRecord());
 		}
 		#endregion
 
@@ -491,13 +475,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 			double sigma = Math.Max(1.0, length / 20.0);
 			double d = (index - PulseCentre(length, record)) / sigma;
 			return (int)Math.Round(fullScale * PulseHeight(record) * Math.Exp(-0.5 * d * d));
-		}
-
-		/// <summary>length signed 8-bit samples at offset.</summary>
-		public static void PutPulse8(byte[] data, int offset, int length, int record)
-		{
-			for (int i = 0; i < length; i++)
-				data[offset + i] = (byte)(sbyte)PulseSample(i, length, record, 127);
 		}
 
 		/// <summary>
