@@ -12,7 +12,7 @@ namespace nsNorriRix.Example
 		static int Main(string[] args)
 		{
 			ALBoardDesc[] boards = ListBoards();
-			// Each board family adds one call here, e.g. AL212(BoardNumber(boards, eBoardType.AL212)).
+			// Each board family's run (example/<Family>.cs) opens its board(s) and collects once.
 			AL8XG.Run(boards);
 			AL1G.Run(BoardNumber(boards, eBoardType.AL1G), BoardNumber(boards, eBoardType.AL500));
 			AL4108.Run(boards);
