@@ -146,7 +146,7 @@ namespace nsNorriRix.Tests
 		}
 
 		[Fact]
-		public void ApiCollectionsAverageTriggersAlignedOnTheFollowerUnlessDisabled()
+		public void ApiCollectionsAverageTriggersAlignedOnTheFollower()
 		{
 			API.AL8xGT b = new API.AL8xGT(7, 2);
 			API.AcqParams_AL8xGT ap = Params();
@@ -169,9 +169,6 @@ namespace nsNorriRix.Tests
 			ap.AddGate("IF", new API.Time(0.0), new API.Time(2.0), 0.3, "ABS", API.eEdgeMode.Rising, 0);
 			ap.AddGate("G2", new API.Time(0.0), new API.Time(0.3), 0.3, "IF", 0);
 			Assert.True(b.CollectAllChannels_Sync(ap).Channel[0].Waveform8.Max() > 60);
-
-			ap.DisableAveraging = true;
-			Assert.True(b.CollectAllChannels_Sync(ap).Channel[0].Waveform8.Max() >= 64);
 		}
 
 		[Fact]

@@ -1130,8 +1130,8 @@ namespace nsNorriRix.nsAPI
         /// saturated, over the records of the first one's kind (a full waveform download is not
         /// averaged into gated ones). Aligned averaging first shifts each record so that its
         /// first follower's crossing falls where the group's first record has it. The followers
-        /// and gates of the group's first record are kept. With one record per group, or
-        /// averaging disabled, the first record of each group is returned as it is.
+        /// and gates of the group's first record are kept. With one record per group the record
+        /// is returned as it is.
         /// </summary>
         private nsNorriRix.nsHardware.Result8MultiChannel[] AverageResult(nsNorriRix.nsHardware.Result8MultiChannel[] r, bool aligned, int count)
         {
@@ -1139,7 +1139,7 @@ namespace nsNorriRix.nsAPI
             for (int g = 0; g < avg.Length; g++)
             {
                 nsNorriRix.nsHardware.Result8MultiChannel first = r[g * count];
-                if (count == 1 || this.m_AP.DisableAveraging)
+                if (count == 1)
                 {
                     avg[g] = first;
                     continue;
