@@ -177,6 +177,12 @@ namespace nsNorriRix.Tests
 			Assert.Equal(ra[0].Channel[0].Waveform8.Max() << 8, g1.PPA);
 			Assert.Contains(ra[0].Channel[1].GateResults, g => g.Name == "F1" && g.FEF);
 			b.StopCollection();
+			// averaged in pairs, a full waveform is averaged only with full ones
+			AcqParams_AL8XG ap = Params();
+			ap.MultiTriggerCount = 2;
+			b.StartCollection(ap, 3);
+			Assert.Equal(new[] { 2200, full, 2200 }, b.CollectFreeRunning(3).Select(x => x.Channel[0].Waveform8.Length));
+			b.StopCollection();
 		}
 
 		[Fact]

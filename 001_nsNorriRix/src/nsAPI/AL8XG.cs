@@ -1423,7 +1423,8 @@ namespace nsNorriRix.nsAPI
 
         /// <summary>
         /// Averages each channel's waveform over the multi-trigger group that starts at record
-        /// start: MultiTriggerCount records, at least one. The group's first record takes the
+        /// start: MultiTriggerCount records, at least one, of the first one's kind (a full
+        /// waveform is not averaged into gated ones). The group's first record takes the
         /// averaged waveforms and keeps its own marker, follower and gate results.
         /// </summary>
         private nsNorriRix.nsHardware.Result8MultiChannel AverageResult(
@@ -1440,9 +1441,14 @@ namespace nsNorriRix.nsAPI
                 for (int i = 0; i < avg.Length; i++)
                 {
                     double sum = 0;
+                    int n = 0;
                     for (int k = start; k < start + count; k++)
-                        sum += r[k].Channel[c].Waveform8[i];
-                    avg[i] = RoundAndSaturateByte(sum / count);
+                        if (r[k].Channel[c].FullWaveform == ch.FullWaveform)
+                        {
+                            sum += r[k].Channel[c].Waveform8[i];
+                            n++;
+                        }
+                    avg[i] = RoundAndSaturateByte(sum / n);
                 }
                 ch.Waveform8 = avg;
                 ch.Waveform = avg;
