@@ -170,6 +170,16 @@ namespace nsNorriRix.Tests
 			short[] full = (short[])w.GetLastWaveform(0);
 			Assert.Equal(1200, full.Length);
 			Assert.Equal((short[])w.GetFreeRunningWaveform(3, 0), full.Take(1000));
+
+			// averaged in pairs whose second trigger is a full waveform: that one stays out
+			AL1G b = new AL1G(3);
+			AcqParams_AL1G ap = Params(new AcqParams_AL1G());
+			ap.MultiTriggerCount = 2;
+			int rec = SimBoard.Open(3).Records;
+			b.StartCollection(ap, 2);
+			sbyte[] avg = ((Result8)b.CollectFreeRunning(1)[0]).Waveform8;
+			b.StopCollection();
+			Assert.Equal(Math.Round(127 * SimBoard.PulseHeight(rec)), avg.Max());
 		}
 
 		[Fact]

@@ -1115,9 +1115,11 @@ namespace nsNorriRix.nsAPI
 
 		/// <summary>
 		/// Averages each group of n consecutive records into one, sample by sample, rounded and
-		/// saturated to 8 bits; aligned, each record is first shifted so that its first follower's
-		/// crossing falls where the group's first record has it (records whose follower found
-		/// none are not shifted). The averaged record keeps the first record's results.
+		/// saturated to 8 bits, over the records of the first one's kind (a full waveform is not
+		/// averaged into gated ones); aligned, each record is first shifted so that its first
+		/// follower's crossing falls where the group's first record has it (records whose
+		/// follower found none are not shifted). The averaged record keeps the first record's
+		/// results.
 		/// </summary>
 		private nsHW.ResultBase[] AverageResult(nsHW.ResultBase[] results, bool aligned, int n)
 		{
@@ -1139,6 +1141,8 @@ namespace nsNorriRix.nsAPI
 					for(int k=0; k<n; k++)
 					{
 						nsHW.Result8 r = (nsHW.Result8)results[i*n + k];
+						if(r.FullWaveform != first.FullWaveform)
+							continue;
 						int shift = 0;
 						if(aligned && r.Followers[0].Found && first.Followers[0].Found)
 							shift = r.Followers[0].TOF - first.Followers[0].TOF;
