@@ -194,6 +194,8 @@ namespace nsNorriRix.Tests
 		public void AveragingAlignsAndAveragesTheTriggers()
 		{
 			AL4108 b = Open();
+			b.AddGate("F", 0, 20, 0.25, "ABS", 0);		// the follower the triggers are aligned on
+			b.AddGate("FG", 0, 1, 0.2, "F", 0);
 			b.AddGate("G0", 1, 18, 0.2, "ABS", 0);
 			b.SetMultiTriggerCount(4);
 			b.AlignedAveraging = true;
@@ -249,6 +251,16 @@ namespace nsNorriRix.Tests
 			Assert.Equal(2000, ((short[])b.GetFreeRunningWaveform(0, 0)).Length);
 			Assert.Equal(2100, ((short[])b.GetLastWaveform(0)).Length);	// the root moved to G0's 1 us
 			Assert.All((short[])b.GetPeakResults("G0", eResultType.PP, 0), pp => Assert.True(pp > 50));
+
+			// averaged in pairs whose second trigger is a full waveform: that one stays out
+			Api.AL4108 api = new Api.AL4108(Board);
+			Api.AcqParams_AL4108 ap = ApiParams();
+			ap.MultiTriggerCount = 2;
+			int rec = Sim.Records;
+			api.StartCollection(ap, 2);
+			sbyte[] avg = api.CollectFreeRunning(1)[0].Channel[0].Waveform8;
+			api.StopCollection();
+			Assert.Equal(Math.Round(127 * SimBoard.PulseHeight(rec)), avg.Max());
 		}
 
 		[Fact]

@@ -1448,9 +1448,11 @@ namespace nsNorriRix.nsAPI
 
 		/// <summary>
 		/// Averages each run of count consecutive records into one: per channel the mean of the
-		/// waveforms, rounded and saturated to a byte. With aligned averaging every record is
-		/// first shifted so that its channel 0 peak (largest magnitude) falls where the first
-		/// record's does. Gates, followers and status are the first record's.
+		/// waveforms of the first record's kind (a full waveform is not averaged into gated ones),
+		/// rounded and saturated to a byte. With aligned averaging every record is first shifted
+		/// so that its first follower's crossing falls where the first record has it (records
+		/// whose follower found none are not shifted); a sample is averaged over the waveforms
+		/// that reach it. Gates, followers and status are the first record's.
 		/// </summary>
 		private nsHardware.Result8MultiChannel[] AverageResult(nsHardware.Result8MultiChannel[] r, bool aligned, int count)
 		{
@@ -1458,34 +1460,32 @@ namespace nsNorriRix.nsAPI
 			for (int i = 0; i < rVal.Length; i++)
 			{
 				rVal[i] = r[i * count];
-				int[] peak = new int[count];
-				for (int k = 0; aligned && k < count; k++)
-				{
-					sbyte[] w0 = r[i * count + k].Channel[0].Waveform8;
-					for (int j = 1; j < w0.Length; j++)
-					{
-						if (System.Math.Abs((int)w0[j]) > System.Math.Abs((int)w0[peak[k]]))
-						{
-							peak[k] = j;
-						}
-					}
-				}
 				for (int ch = 0; ch < rVal[i].Channel.Length; ch++)
 				{
-					sbyte[] avg = new sbyte[rVal[i].Channel[ch].Waveform8.Length];
+					nsHardware.Result8 first = rVal[i].Channel[ch];
+					sbyte[] avg = new sbyte[first.Waveform8.Length];
 					for (int j = 0; j < avg.Length; j++)
 					{
 						double sum = 0;
+						int n = 0;
 						for (int k = 0; k < count; k++)
 						{
-							sbyte[] w = r[i * count + k].Channel[ch].Waveform8;
-							int s = System.Math.Min(System.Math.Max(j + peak[k] - peak[0], 0), w.Length - 1);
-							sum += w[s];
+							nsHardware.Result8 rk = r[i * count + k].Channel[ch];
+							if (rk.FullWaveform != first.FullWaveform)
+								continue;
+							int shift = 0;
+							if (aligned && rk.Followers[0].Found && first.Followers[0].Found)
+								shift = rk.Followers[0].TOF - first.Followers[0].TOF;
+							if (j + shift >= 0 && j + shift < rk.Waveform8.Length)
+							{
+								sum += rk.Waveform8[j + shift];
+								n++;
+							}
 						}
-						avg[j] = RoundAndSaturateByte(sum / count);
+						avg[j] = RoundAndSaturateByte(n > 0 ? sum / n : 0);
 					}
-					rVal[i].Channel[ch].Waveform8 = avg;
-					rVal[i].Channel[ch].Waveform = avg;
+					first.Waveform8 = avg;
+					first.Waveform = avg;
 				}
 			}
 			return rVal;
