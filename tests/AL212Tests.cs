@@ -182,6 +182,11 @@ namespace nsNorriRix.Tests
 			Assert.Equal(Rising(i => wf[i], 20, 198, 9830), r.TRE_Samples("G1", ResultBase.eTimeReference.Absolute));
 			Assert.Equal(20, r.Start_Samples("G1", ResultBase.eTimeReference.Absolute));
 			Assert.Equal(200, Api212.FullWFDownloadLength);	// no follower's span after a trigger-referenced gate
+			AcqParams_AL212 late = new AcqParams_AL212();	// the waveform is the root gate's window
+			late.SampleRate = 100.0;
+			late.AddGate("ABS", new Time(0.5), new Time(1.5), 0, "", 0);
+			Assert.Equal(150, ((Result16)Api212.Collect_Sync(late)).Waveform16.Length);
+			Assert.Equal(50u, Api212.board.hardware.FPGA.WDGOFF);
 
 			ResultBase[] rs = Api8200.Collect_Sync(Params(new AcqParams_AL8200()), 2);
 			sbyte[] w8 = ((Result8)rs[1]).Waveform8;

@@ -1146,18 +1146,19 @@ namespace nsNorriRix.nsAPI
 
 		/// <summary>
 		/// Sets the windows of apHW in samples: the acquisition starts AcqStart after the
-		/// trigger; the waveform starts at WaveformStart and runs to the end of channel 0's gate
-		/// tree (its root gate or its furthest gate, whichever is later); the acquisition is as
-		/// long as the waveform's end (the peak detector setup lengthens it to the furthest gate).
+		/// trigger; the waveform is the root gate of channel 0's tree, whose start becomes
+		/// ap.WaveformStart (the time software peak detection and FromWFStart times count from);
+		/// the acquisition is as long as the waveform's end (the peak detector setup lengthens it
+		/// to the furthest gate).
 		/// </summary>
 		protected virtual void SetParamsFromGateTree(AcqParams_AL212HW apHW, AcqParams_AL212 ap)
 		{
 			double mhz = ap.SampleRate.MHz;
 			GateNode tree = ap.ChanParams[0].GateTree;
-			double end = Math.Max(tree.Start.us + tree.Length.us, tree.TreeEnd.us);
+			ap.WaveformStart = tree.Start;
 			apHW.AcqStart = (int)(ap.AcqStart.us * mhz);
-			apHW.WaveformStart = (int)((ap.WaveformStart.us - ap.AcqStart.us) * mhz);
-			apHW.WaveformLength = (int)((end - ap.WaveformStart.us) * mhz);
+			apHW.WaveformStart = (int)((tree.Start.us - ap.AcqStart.us) * mhz);
+			apHW.WaveformLength = (int)(tree.Length.us * mhz);
 			apHW.AcqLength = apHW.WaveformStart + apHW.WaveformLength;
 		}
 
