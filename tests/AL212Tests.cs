@@ -146,6 +146,9 @@ namespace nsNorriRix.Tests
 			Assert.Equal(new uint[] { 50, 95, 1, 1 }, new uint[] { f.TGCAPTW, f.TGCAPH, f.TGCTHRES, f.TGCFOLLOW });
 			Assert.Equal(new[] { 1, 5, 1, 0 }, new int[] { f.ENCSDMODE, f.ENCINC, f.ENCLOWDIR, f.ENCHIDIR });
 			Assert.Equal(2, c.GetIOData());
+			c.SetTriggerSource(eTriggerSource.ManualSoftware);
+			c.CollectWaveformBuffer(0);
+			Assert.Equal(AcqParams.eTriggerMode.ManualSoftware, c.Params.TriggerMode);
 		}
 
 		[Fact]

@@ -106,6 +106,9 @@ namespace nsNorriRix.Tests
 			Assert.Equal(0x15, Sim.Window[0xB0]);		// expression 2 on, falling edge, source LogicExp2
 			Assert.Equal(0x5D, Sim.Window[0xB1]);		// expression 1: C masked, every polarity set
 			Assert.Equal(0x54, Sim.Window[0xB2]);		// expression 2: D polarity cleared
+			b.SetTriggerSource(eTriggerSource.ManualSoftware);
+			b.CollectWaveformBuffer(0);
+			Assert.Equal(0, Sim.Window[0x94] & 7);		// software triggers
 		}
 
 		[Fact]

@@ -95,10 +95,9 @@ namespace nsNorriRix.nsRALBETRA
 		/// <param name="src">eTriggerSource enumerated variable.</param>
 		public void SetTriggerSource(eTriggerSource src) 
 		{ 
-			// The source value is cast straight to the board's trigger mode, so the two enums must
-			// keep the same numbering.
+			// The two enums number ManualSoftware differently, so the value goes by its name.
 			nsAPI.AcqParams.eTriggerMode tm = new nsAPI.AcqParams.eTriggerMode();
-			tm = (nsAPI.AcqParams.eTriggerMode)src;
+			tm = (nsAPI.AcqParams.eTriggerMode)Enum.Parse(typeof(nsAPI.AcqParams.eTriggerMode), src.ToString());
 			ap.TriggerMode = tm;
 		}
 
@@ -108,7 +107,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <returns></returns>
 		public eTriggerSource GetTriggerSource()
 		{
-			return (eTriggerSource)ap.TriggerMode;
+			return (eTriggerSource)Enum.Parse(typeof(eTriggerSource), ap.TriggerMode.ToString());
 		}
 
 		/// <summary>

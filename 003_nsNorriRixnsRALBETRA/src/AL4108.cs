@@ -69,9 +69,8 @@ namespace nsNorriRix.nsRALBETRA
 		public void SetTriggerSource(eTriggerSource src)
 		{
 			nsAPI.AcqParams.eTriggerMode tm=new nsAPI.AcqParams.eTriggerMode();
-			// The enum value is cast straight across, so both enums have to keep the same numeric
-			// values.
-			tm=(nsAPI.AcqParams.eTriggerMode)src;
+			// The two enums number ManualSoftware differently, so the value goes by its name.
+			tm=(nsAPI.AcqParams.eTriggerMode)Enum.Parse(typeof(nsAPI.AcqParams.eTriggerMode), src.ToString());
 			ap.TriggerMode=tm;
 		}
 
@@ -79,7 +78,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <returns>Trigger source.</returns>
 		public eTriggerSource GetTriggerSource()
 		{
-			return (eTriggerSource)ap.TriggerMode;
+			return (eTriggerSource)Enum.Parse(typeof(eTriggerSource), ap.TriggerMode.ToString());
 		}
 
 		/// <summary>This parameter sets the trigger polarity.</summary>

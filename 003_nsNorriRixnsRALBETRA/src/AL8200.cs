@@ -111,16 +111,15 @@ namespace nsNorriRix.nsRALBETRA
     }
     public void SetTriggerSource(eTriggerSource src)
     {
-      // The source value is cast straight to the board's trigger mode, so both enumerations must
-      // keep the same numeric values.
+      // The two enums number ManualSoftware differently, so the value goes by its name.
       nsNorriRix.nsAPI.AcqParams.eTriggerMode tm;			// 0 is external, 1-8 channel, 9 int
-      tm = (nsNorriRix.nsAPI.AcqParams.eTriggerMode) src;
+      tm = (nsNorriRix.nsAPI.AcqParams.eTriggerMode) Enum.Parse(typeof(nsNorriRix.nsAPI.AcqParams.eTriggerMode), src.ToString());
       this.ap.TriggerMode = tm;
     }
     public eTriggerSource GetTriggerSource()
     {
       eTriggerSource ret_val;
-      ret_val = (eTriggerSource)this.ap.TriggerMode;
+      ret_val = (eTriggerSource)Enum.Parse(typeof(eTriggerSource), this.ap.TriggerMode.ToString());
       return ret_val;
     }
     public void SetTriggerPolarity(byte polarity)
