@@ -69,6 +69,7 @@ namespace nsNorriRix.Tests
 				Assert.Equal(n, caps.Channels.Length);
 				Assert.Equal(400.0 / n, caps.SampleRates[0].MHz);
 				Assert.Equal(Sim.NumPeakDetectors * Sim.NumGates, caps.Channels[0].GateCaps[1].Count);
+				Assert.Equal(new[] { "ABS", "Follower" }, caps.Channels[0].GateCaps[0].CanFollow);
 			}
 			Assert.Equal("AL4108_1C", api.BoardType);
 		}

@@ -1391,8 +1391,8 @@ namespace nsNorriRix.nsAPI
 		/// <summary>
 		/// numChannels channels at baseRate MHz and the rates its divisor gives for 2, 4 and 8.
 		/// Every channel runs processed (TGC, coupling, termination); channels 0 and 1 also
-		/// direct, without TGC. The gates: the board's followers, which follow ABS, and its peak
-		/// detectors' gates, which follow ABS or a follower.
+		/// direct, without TGC. The gates: the board's followers and its peak detectors' gates,
+		/// which follow ABS or a follower (the second and fourth follower can follow the one before).
 		/// </summary>
 		private Capabilities MakeCaps(int numChannels, double baseRate)
 		{
@@ -1413,7 +1413,7 @@ namespace nsNorriRix.nsAPI
 			{
 				caps.Channels[c].Mode = (c < 2) ? new ChanModes[] { processed, direct } : new ChanModes[] { processed };
 				caps.Channels[c].GateCaps = new GateCapabilities[] {
-					new GateCapabilities("Follower", pc.NumFollowers, new string[] { "ABS" }),
+					new GateCapabilities("Follower", pc.NumFollowers, new string[] { "ABS", "Follower" }),
 					new GateCapabilities("Gate", pc.NumPeakDetectors * pc.NumGatesPerPeakDetector, new string[] { "ABS", "Follower" }) };
 			}
 			return caps;
