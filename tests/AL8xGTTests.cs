@@ -152,6 +152,12 @@ namespace nsNorriRix.Tests
 			API.AcqParams_AL8xGT ap = Params();
 			API.Result8 one = b.CollectSingleChannel(ap);
 			Assert.Equal(one.Waveform8.Max(), one.PP_Byte("G1"));
+			ap.AddGate("IF", new API.Time(0.0), new API.Time(1.0), 0.3, "ABS", API.eEdgeMode.Rising, 0);
+			ap.AddGate("G2", new API.Time(-0.1), new API.Time(0.3), 0.3, "IF", 0);
+			API.GateResultNode t = b.CollectAllChannels_Sync(ap).Channel[0].GateResultTree;
+			Assert.Equal(t.Gate("IF").TRE - 100, t.Gate("G2").Start);
+			Assert.Equal(0.0, ap.AcqStart.us);		// a gate before its follower's crossing leaves it
+			ap = Params();
 			API.Result8[] three = b.CollectSingleChannel(ap, 3);
 			Assert.Equal(3, three.Length);
 			Assert.NotEqual(three[0].TPP_Samples("G1", API.ResultBase.eTimeReference.Absolute), three[1].TPP_Samples("G1", API.ResultBase.eTimeReference.Absolute));

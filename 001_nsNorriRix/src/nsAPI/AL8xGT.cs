@@ -697,29 +697,21 @@ namespace nsNorriRix.nsAPI
 
         /// <summary>
         /// The root gate of channel 0's tree is the waveform window: WaveformStart becomes its
-        /// start. The acquisition starts at AcqStart, or earlier where the root or a gate of any
-        /// channel starts earlier (AcqStart is set to that), and ends where the last of them ends;
-        /// the hardware counts its waveform start and both lengths in samples from there.
+        /// start. The acquisition starts at AcqStart and ends where the root or the last gate of
+        /// any channel ends; the hardware counts its waveform start and both lengths in samples
+        /// from AcqStart.
         /// </summary>
         protected virtual void SetParamsFromGateTree(nsNorriRix.nsHardware.AcqParams_AL8xGT aphw, AcqParams_AL8xGT ap)
         {
             GateNode root = ap.ChanParams[0].GateTree;
             double mhz = ap.SampleRate.MHz;
-            double start = Math.Min(ap.AcqStart.us, root.Start.us);
             double end = root.Start.us + root.Length.us;
             for (int i = 0; i < ap.ChanParams.Length; i++)
-            {
-                // A tree without gates has no start (TreeStart is then meaningless).
-                if (ap.ChanParams[i].GateTree.Children.Length == 0)
-                    continue;
-                start = Math.Min(start, ap.ChanParams[i].GateTree.TreeStart.us);
                 end = Math.Max(end, ap.ChanParams[i].GateTree.TreeEnd.us);
-            }
-            ap.AcqStart = new Time(start);
             ap.WaveformStart = root.Start;
-            aphw.AcqStart = (int)(start * mhz);
-            aphw.AcqLength = (int)((end - start) * mhz);
-            aphw.WaveformStart = (int)((root.Start.us - start) * mhz);
+            aphw.AcqStart = (int)(ap.AcqStart.us * mhz);
+            aphw.AcqLength = (int)((end - ap.AcqStart.us) * mhz);
+            aphw.WaveformStart = (int)((root.Start.us - ap.AcqStart.us) * mhz);
             aphw.WaveformLength = (int)(root.Length.us * mhz);
         }
 
