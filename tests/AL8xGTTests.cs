@@ -146,7 +146,7 @@ namespace nsNorriRix.Tests
 		}
 
 		[Fact]
-		public void ApiCollectionsAverageTriggersAlignedOnTheFollower()
+		public void ApiCollectionsRunTheGatesAndAverageTriggersAlignedOnTheFollower()
 		{
 			API.AL8xGT b = new API.AL8xGT(7, 2);
 			API.AcqParams_AL8xGT ap = Params();
