@@ -152,7 +152,7 @@ namespace nsNorriRix.Tests
 			API.AcqParams_AL8xGT ap = Params();
 			API.Result8 one = b.CollectSingleChannel(ap);
 			Assert.Equal(one.Waveform8.Max(), one.PP_Byte("G1"));
-			ap.AddGate("IF", new API.Time(0.0), new API.Time(1.0), 0.3, "ABS", API.eEdgeMode.Rising, 0);
+			ap.AddGate("IF", new API.Time(0.0), new API.Time(2.0), 0.3, "ABS", API.eEdgeMode.Rising, 0);
 			ap.AddGate("G2", new API.Time(-0.1), new API.Time(0.3), 0.3, "IF", 0);
 			API.GateResultNode t = b.CollectAllChannels_Sync(ap).Channel[0].GateResultTree;
 			Assert.Equal(t.Gate("IF").TRE - 100, t.Gate("G2").Start);
