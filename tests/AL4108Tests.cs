@@ -69,6 +69,7 @@ namespace nsNorriRix.Tests
 				Assert.Equal(n, caps.Channels.Length);
 				Assert.Equal(400.0 / n, caps.SampleRates[0].MHz);
 				Assert.Equal(Sim.NumPeakDetectors * Sim.NumGates, caps.Channels[0].GateCaps[1].Count);
+				Assert.Equal(new[] { "ABS", "Follower" }, caps.Channels[0].GateCaps[0].CanFollow);
 			}
 			Assert.Equal("AL4108_1C", api.BoardType);
 		}
@@ -106,6 +107,9 @@ namespace nsNorriRix.Tests
 			Assert.Equal(0x15, Sim.Window[0xB0]);		// expression 2 on, falling edge, source LogicExp2
 			Assert.Equal(0x5D, Sim.Window[0xB1]);		// expression 1: C masked, every polarity set
 			Assert.Equal(0x54, Sim.Window[0xB2]);		// expression 2: D polarity cleared
+			b.SetTriggerSource(eTriggerSource.ManualSoftware);
+			b.CollectWaveformBuffer(0);
+			Assert.Equal(0, Sim.Window[0x94] & 7);		// software triggers
 		}
 
 		[Fact]
@@ -194,6 +198,8 @@ namespace nsNorriRix.Tests
 		public void AveragingAlignsAndAveragesTheTriggers()
 		{
 			AL4108 b = Open();
+			b.AddGate("F", 0, 20, 0.25, "ABS", 0);		// the follower the triggers are aligned on
+			b.AddGate("FG", 0, 1, 0.2, "F", 0);
 			b.AddGate("G0", 1, 18, 0.2, "ABS", 0);
 			b.SetMultiTriggerCount(4);
 			b.AlignedAveraging = true;
@@ -249,6 +255,16 @@ namespace nsNorriRix.Tests
 			Assert.Equal(2000, ((short[])b.GetFreeRunningWaveform(0, 0)).Length);
 			Assert.Equal(2100, ((short[])b.GetLastWaveform(0)).Length);	// the root moved to G0's 1 us
 			Assert.All((short[])b.GetPeakResults("G0", eResultType.PP, 0), pp => Assert.True(pp > 50));
+
+			// averaged in pairs whose second trigger is a full waveform: that one stays out
+			Api.AL4108 api = new Api.AL4108(Board);
+			Api.AcqParams_AL4108 ap = ApiParams();
+			ap.MultiTriggerCount = 2;
+			int rec = Sim.Records;
+			api.StartCollection(ap, 2);
+			sbyte[] avg = api.CollectFreeRunning(1)[0].Channel[0].Waveform8;
+			api.StopCollection();
+			Assert.Equal(Math.Round(127 * SimBoard.PulseHeight(rec)), avg.Max());
 		}
 
 		[Fact]

@@ -697,29 +697,21 @@ namespace nsNorriRix.nsAPI
 
         /// <summary>
         /// The root gate of channel 0's tree is the waveform window: WaveformStart becomes its
-        /// start. The acquisition starts at AcqStart, or earlier where the root or a gate of any
-        /// channel starts earlier (AcqStart is set to that), and ends where the last of them ends;
-        /// the hardware counts its waveform start and both lengths in samples from there.
+        /// start. The acquisition starts at AcqStart and ends where the root or the last gate of
+        /// any channel ends; the hardware counts its waveform start and both lengths in samples
+        /// from AcqStart.
         /// </summary>
         protected virtual void SetParamsFromGateTree(nsNorriRix.nsHardware.AcqParams_AL8xGT aphw, AcqParams_AL8xGT ap)
         {
             GateNode root = ap.ChanParams[0].GateTree;
             double mhz = ap.SampleRate.MHz;
-            double start = Math.Min(ap.AcqStart.us, root.Start.us);
             double end = root.Start.us + root.Length.us;
             for (int i = 0; i < ap.ChanParams.Length; i++)
-            {
-                // A tree without gates has no start (TreeStart is then meaningless).
-                if (ap.ChanParams[i].GateTree.Children.Length == 0)
-                    continue;
-                start = Math.Min(start, ap.ChanParams[i].GateTree.TreeStart.us);
                 end = Math.Max(end, ap.ChanParams[i].GateTree.TreeEnd.us);
-            }
-            ap.AcqStart = new Time(start);
             ap.WaveformStart = root.Start;
-            aphw.AcqStart = (int)(start * mhz);
-            aphw.AcqLength = (int)((end - start) * mhz);
-            aphw.WaveformStart = (int)((root.Start.us - start) * mhz);
+            aphw.AcqStart = (int)(ap.AcqStart.us * mhz);
+            aphw.AcqLength = (int)((end - ap.AcqStart.us) * mhz);
+            aphw.WaveformStart = (int)((root.Start.us - ap.AcqStart.us) * mhz);
             aphw.WaveformLength = (int)(root.Length.us * mhz);
         }
 
@@ -1130,8 +1122,8 @@ namespace nsNorriRix.nsAPI
         /// saturated, over the records of the first one's kind (a full waveform download is not
         /// averaged into gated ones). Aligned averaging first shifts each record so that its
         /// first follower's crossing falls where the group's first record has it. The followers
-        /// and gates of the group's first record are kept. With one record per group, or
-        /// averaging disabled, the first record of each group is returned as it is.
+        /// and gates of the group's first record are kept. With one record per group the record
+        /// is returned as it is.
         /// </summary>
         private nsNorriRix.nsHardware.Result8MultiChannel[] AverageResult(nsNorriRix.nsHardware.Result8MultiChannel[] r, bool aligned, int count)
         {
@@ -1139,7 +1131,7 @@ namespace nsNorriRix.nsAPI
             for (int g = 0; g < avg.Length; g++)
             {
                 nsNorriRix.nsHardware.Result8MultiChannel first = r[g * count];
-                if (count == 1 || this.m_AP.DisableAveraging)
+                if (count == 1)
                 {
                     avg[g] = first;
                     continue;
