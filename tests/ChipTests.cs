@@ -80,7 +80,7 @@ namespace nsNorriRix.Tests
 		public void DACChannelOutOfRangeIsRejected()
 		{
 			HW_212 hw = new HW_212(0);
-			Assert.Throws<exInvalidChannel>(() => hw.dacs[9] = 1);
+			Assert.Throws<exInvalidChannel>(() => hw.dacs[8] = 1);
 			Assert.Throws<exInvalidChannel>(() => new HW_4108(2, false).dacs.SetDAC(25, 1));
 		}
 	}

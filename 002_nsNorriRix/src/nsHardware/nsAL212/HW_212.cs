@@ -331,22 +331,21 @@ namespace nsNorriRix.nsHardware.nsAL212  {
             }
 
             public int MaxValue(byte chan) {
-                // Channel 8 passes this check and maps to channel 0 through the modulo below.
-                if (chan > 8)
+                if (chan > 7)
                     throw new exInvalidChannel(chan);
 
                 return adacs[0].MaxValue;
             }
 
             public int MinValue(byte chan) {
-                if (chan > 8)
+                if (chan > 7)
                     throw new exInvalidChannel(chan);
 
                 return adacs[0].MinValue;
             }
 
             public void SetDAC(byte chan,ushort value) {
-                if (chan > 8)
+                if (chan > 7)
                     throw new exInvalidChannel(chan);
 
                 byte whichdac = 0;
@@ -356,7 +355,7 @@ namespace nsNorriRix.nsHardware.nsAL212  {
             }
 
             public ushort ReadDAC(byte chan) {
-                if (chan > 8)
+                if (chan > 7)
                     throw new exInvalidChannel(chan);
 
                 byte whichdac = 0;

@@ -755,7 +755,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 
 		private int GetDacNumber(byte chan)
 		{
-			if(chan > 12)
+			if(chan > 11)
 				throw new exInvalidChannel(chan);
 			byte ret=0;
 			// Channels 0-3, 4-7 and 8-11 map to DAC chips 0, 1 and 2; chan % 4 picks the output
