@@ -129,6 +129,19 @@ namespace nsNorriRix.Tests
 			Assert.Equal(0x24u, Sim.Reg8(33) & 0x24);			// CW/CCW
 			Assert.Equal(1u, Sim.Reg8(50) & 0x05);				// I/O directions
 			Assert.Equal(5, w.GetIOData());
+
+			// trigger levels: the BNC DAC code 2031 - mV / 3.132 (kept to 10 bits), THRESHOLD 256ths of the range
+			w.SetTriggerSource(COM.eTriggerSource.Threshold);
+			w.SetInputRange(0, COM.eVoltageUnits.mV, 1000);
+			// BNC mV, signal mV, BNC DAC code, THRESHOLD
+			foreach (int[] lv in new[] { new[] { -500, 250, 2190, 64 }, new[] { 2000, -250, 1393, 0xC0 } })
+			{
+				w.SetBNCThreshold(0, COM.eVoltageUnits.mV, lv[0]);
+				w.SetSignalThreshold(0, COM.eVoltageUnits.mV, lv[1]);
+				w.CollectWaveformBuffer(0);
+				Assert.Equal(lv[2] >> 2, dac.Output[3]);
+				Assert.Equal((uint)lv[3], Sim.Reg8(176));
+			}
 		}
 
 		[Fact]
@@ -286,6 +299,8 @@ namespace nsNorriRix.Tests
 			b.StartCollection(Params(), 0);
 			Assert.Equal("Already Collecting, Can't start another collection.", Assert.Throws<API.exAPI>(() => b.CollectAllChannels_Sync(Params())).Message);
 			b.StopCollection();
+			// the test A/Ds have channels 0..23
+			Assert.Throws<exInvalidChannel>(() => b.board.hardware.testads.GetADValue(24));
 
 			COM.AL8xGT w = Open();
 			WithPower(new PowerBits { Clear = 0x01 }, () =>

@@ -721,10 +721,7 @@ namespace nsNorriRix.nsAPI
             this.SetParamsFromGateTree(aphw, ap);
             aphw.numChannels = this.ChannelMode;
             aphw.Processing.Enable = true;
-            // Scales millivolts to the signed 16-bit count range over a 10 V span: 2500 mV gives
-            // (int)(2500 * 32768 / 10000) = 8192. Values outside ±10000 mV give counts outside
-            // ±32768.
-            aphw.BNCThreshold = (int)((double)ap.BNCThreshold.mV * 32768.0 / 10000.0);
+            aphw.BNCThreshold = this.board.CalcBNCTriggerRange((int)ap.BNCThreshold.mV);
             // Divisor d gives a rate of BaseRate / (d + 1). Rates above BaseRate give a negative
             // divisor; in that case the interpolation factor below carries the rate instead.
             aphw.SampleRateDivisor = this.GetSampRateDivisor(ap.SampleRate.MHz);
@@ -776,9 +773,7 @@ namespace nsNorriRix.nsAPI
                 cp.InputRange = (int)((7200.0 / apcp.InputRange.V) / 3.3);
                 cp.InputOffset = apcp.InputOffset;
                 cp.ADOffset = apcp.ADOffset;
-                // Threshold counts are scaled to the full 16-bit range of the selected input
-                // range. With a 1000 mV range, 250 mV gives 250 * 32.768 = 8192.
-                cp.SignalThreshold = (int)((double)apcp.SignalThreshold.mV * (32768.0 / (apcp.InputRange.mV)));
+                cp.SignalThreshold = this.board.CalcThresholdTriggerRange((int)apcp.SignalThreshold.mV, apcp.InputRange.mV);
             }
             return aphw;
         }

@@ -1084,7 +1084,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 
 			hardware.dacs["BNCTHRESHOLD"] = (ushort)ap.BNCThreshold;			
 
-			if(ap.TriggerMode == eTriggerMode.A_Threshold)
+			if(ap.TriggerMode == eTriggerMode.A_Threshold || ap.TriggerMode == eTriggerMode.Threshold)
 				hardware.FPGA.THRESHOLD = (byte)ap.ChanParams[0].SignalThreshold;
 			else if(ap.TriggerMode == eTriggerMode.B_Threshold)
 				hardware.FPGA.THRESHOLD = (byte)ap.ChanParams[1].SignalThreshold;

@@ -156,12 +156,11 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 		}
 
 		/// <summary>
-		/// Channels 0-7 go to converter 0, 8-15 to 1, 16 and up to 2; the check lets chan 24
-		/// through to converter 2.
+		/// Channels 0-7 go to converter 0, 8-15 to 1, 16-23 to 2.
 		/// </summary>
 		private int GetADCNumber(byte chan)
 		{
-			if(chan > NUM_CHANNELS) 
+			if(chan >= NUM_CHANNELS) 
 				throw new exInvalidChannel(chan);
 
 			byte Address = 0;
