@@ -84,6 +84,7 @@ namespace nsNorriRix.Tests
 			Assert.Equal(27.0, b.Temperature, 3);
 			Capabilities caps = b.GetCapabilities;
 			Assert.Equal(1000.0, caps.SampleRates[0].MHz, 3);
+			Assert.Equal(333.333, caps.SampleRates[2].MHz, 3);
 			Assert.Equal(24, caps.Channels.Single().GateCaps.Single(g => g.Name == "Gate").Count);
 			Assert.Equal(500.0, new AL500(4).GetCapabilities.SampleRates[0].MHz, 3);
 		}

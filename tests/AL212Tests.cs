@@ -105,8 +105,8 @@ namespace nsNorriRix.Tests
 		public void CapabilitiesListTheRatesEachBoardTakes()
 		{
 			Capabilities c212 = Api212.GetCapabilities, c8200 = Api8200.GetCapabilities;
-			Assert.Equal(new double[] { 200, 100, 66, 50, 40 }, Array.ConvertAll(c212.SampleRates, f => f.MHz));
-			Assert.Equal(new double[] { 200, 100, 66, 50, 40, 400, 800, 1600 }, Array.ConvertAll(c8200.SampleRates, f => f.MHz));
+			Assert.Equal(new double[] { 200, 100, 66.667, 50, 40 }, Array.ConvertAll(c212.SampleRates, f => Math.Round(f.MHz, 3)));
+			Assert.Equal(new double[] { 200, 100, 66.667, 50, 40, 400, 800, 1600 }, Array.ConvertAll(c8200.SampleRates, f => Math.Round(f.MHz, 3)));
 			Assert.Equal(24, c212.Channels[0].GateCaps[0].Count);
 			Assert.Equal(new[] { "A", "B" }, Array.ConvertAll(c212.Channels[0].Mode, m => m.Name));
 		}

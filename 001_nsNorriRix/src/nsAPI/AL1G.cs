@@ -190,9 +190,7 @@ namespace nsNorriRix.nsAPI
 		/// <returns></returns>
 		protected double GetSampRate(int d)
 		{
-			// This is integer division before the conversion to double. A divisor of 2 gives 333,
-			// not 333.33.
-			return	BaseRate/(d+1);
+			return	((double)BaseRate)/(d+1);
 		}
 		
 		/// <summary>

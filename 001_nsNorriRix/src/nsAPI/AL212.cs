@@ -100,16 +100,14 @@ namespace nsNorriRix.nsAPI
 		{
 			// Divides the base rate by the requested rate and subtracts one, truncating. At 50 MHz
 			// the divisor is 200/50 - 1 = 3; at 200 MHz it is 0. A rate that does not divide 200
-			// evenly truncates, so 60 MHz gives (int)(3.33 - 1) = 2, which plays back as 66 MHz
+			// evenly truncates, so 60 MHz gives (int)(3.33 - 1) = 2, which plays back as 66.67 MHz
 			// through GetSampRate.
 			return (int)((BaseRate/sr) - 1);
 		}
 		
 		protected double GetSampRate(int d)
 		{
-			// This is integer division, so the result is always a whole number of MHz. A divisor
-			// of 2 gives 200/3 = 66, not 66.67.
-			return(BaseRate/(d+1));
+			return(((double)BaseRate)/(d+1));
 		}
 	
 		public int EncData
