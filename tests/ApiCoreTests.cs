@@ -150,6 +150,9 @@ namespace nsNorriRix.Tests
 			Assert.Equal(25600 / 65535.0, r.PP_Volts("C").V, 9);
 			Assert.True(r.ParentCrossingValid("C"));
 			Assert.Equal("X Result Not Found", Assert.Throws<Exception>(() => r.PPF("X")).Message);
+			// both starts count in samples: 0.3 us after 0.1 us at 1 GHz is 200 samples, not 199
+			ap.AcqStart = T(0.1); ap.WaveformStart = T(0.3); ap.SampleRate = new Frequency(1000.0);
+			Assert.Equal(70, r.TPP_Samples("C", ResultBase.eTimeReference.FromWFStart));
 		}
 
 		[Fact]

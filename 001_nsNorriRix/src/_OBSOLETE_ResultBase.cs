@@ -218,9 +218,9 @@ namespace nsNorriRix
                 // Acquisition start as a sample count; for example 10 us at 100 MHz is 1000
                 // samples. The cast truncates any fraction.
                 int AcqSampStart = (int)(ap.AcqStart.us * ap.SampleRate.MHz);
-                // Offset in samples from the acquisition start to the waveform start; this is
-                // subtracted in the FromWFStart case.
-                int WFOffset = (int)((ap.WaveformStart.us - ap.AcqStart.us) * ap.SampleRate.MHz);
+                // Offset in samples from the acquisition start to the waveform start, both counted
+                // in samples; this is subtracted in the FromWFStart case.
+                int WFOffset = (int)(ap.WaveformStart.us * ap.SampleRate.MHz) - AcqSampStart;
                 int Result;
                 try
                 {
