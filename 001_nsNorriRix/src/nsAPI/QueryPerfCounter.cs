@@ -19,6 +19,12 @@ namespace nsNorriRix.nsAPI
 		private static extern bool QueryPerformanceFrequency(out long lpFrequency);
 		#endregion
 
+		public QueryPerfCounter()
+		{
+			multiplier = 1;
+			QueryPerformanceFrequency( out frequency );
+		}
+
 		public void Start()
 		{
 			QueryPerformanceCounter( out start );
@@ -29,8 +35,7 @@ namespace nsNorriRix.nsAPI
 		}
 
 		/// <summary>
-		/// Seconds between Start and Stop, scaled by multiplier. multiplier and frequency are never
-		/// set here, so frequency stays 0 and the division by it must be handled before use.
+		/// Seconds between Start and Stop, scaled by multiplier (1, so the result is in seconds).
 		/// </summary>
 		public double Duration
 		{
