@@ -724,15 +724,18 @@ namespace nsNorriRix.nsHardware.SupportHW
 	/// A 93CS56 on the user PROM lines (bit 3 chip select, bit 2 clock, bit 0 data in, bit 1
 	/// data out): on rising clock edges it takes the start bit, the opcode and eight address
 	/// bits; for READ (10) it answers with a dummy 0 and then the words from that address on,
-	/// 16 bits each, most significant first. Word n is bytes 2n (low) and 2n+1 (high).
+	/// 16 bits each, most significant first. Word n is bytes 2n (low) and 2n+1 (high). EWEN
+	/// (00 11xxxxxx) and EWDS (00 00xxxxxx) allow and forbid writing; WRITE (01) takes the 16
+	/// data bits that follow into the word at once, and is ignored while writing is forbidden.
+	/// Selected again, the part shows ready (1) on data out.
 	/// </summary>
 	public class SimMicrowireEEPROM : SimPart
 	{
-		private enum eState { Start, Instruction, Output, Ignore }
+		private enum eState { Start, Instruction, Output, Input, Ignore }
 
 		private readonly int reg;
 		private readonly byte[] memory;
-		private bool cs, clk;
+		private bool cs, clk, writable;
 		private int dataOut = 1;
 		private eState state;
 		private int instruction, bits, address;
@@ -782,7 +785,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 					if (++bits == 10)
 					{
 						address = instruction & 0x7F;
-						state = ((instruction >> 8) == 2) ? eState.Output : eState.Ignore;
+						int sub = (instruction >> 6) & 3;
+						if ((instruction >> 8) == 0 && (sub == 0 || sub == 3))
+							writable = (sub == 3);
+						state = ((instruction >> 8) == 2) ? eState.Output : ((instruction >> 8) == 1) ? eState.Input : eState.Ignore;
 						dataOut = (state == eState.Output) ? 0 : 1;
 						bits = 0;
 					}
@@ -795,6 +801,17 @@ namespace nsNorriRix.nsHardware.SupportHW
 						bits = 0;
 						address = (address + 1) & 0x7F;
 					}
+					break;
+				case eState.Input:
+					instruction = (instruction << 1) | bit;
+					if (++bits < 16)
+						break;
+					if (writable)
+					{
+						memory[2 * address] = (byte)instruction;
+						memory[2 * address + 1] = (byte)(instruction >> 8);
+					}
+					state = eState.Ignore;
 					break;
 			}
 		}

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using nsNorriRix.nsHardware.nsAL1G;
 using nsNorriRix.nsHardware.nsAL212;
@@ -38,16 +39,21 @@ namespace nsNorriRix.Tests
 		[Fact]
 		public void EEPROMByteWrittenIsReadBackByTheNextOpen()
 		{
-			byte old = new HW_212(0).userEEPROM.Data[13];
-			try
+			// the AL212's 24xx64 (board 0) and the AL1G's 93CS56 (board 3)
+			foreach (int n in new[] { 0, 3 })
 			{
-				new HW_212(0).userEEPROM.Data[13] = 0xA5;
-				Assert.Equal(0xA5, new HW_212(0).userEEPROM.Data[13]);
-				Assert.Equal(0xA5, SimBoard.Open(0).UserEEPROM[13]);
-			}
-			finally
-			{
-				new HW_212(0).userEEPROM.Data[13] = old;
+				Func<EEPROMBytes> open = () => n == 0 ? new HW_212(0).userEEPROM.Data : new HW_1G(3).userEEPROM.Data;
+				byte old = open()[13];
+				try
+				{
+					open()[13] = 0xA5;
+					Assert.Equal(0xA5, open()[13]);
+					Assert.Equal(0xA5, SimBoard.Open(n).UserEEPROM[13]);
+				}
+				finally
+				{
+					open()[13] = old;
+				}
 			}
 		}
 

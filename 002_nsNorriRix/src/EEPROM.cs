@@ -168,14 +168,21 @@ namespace nsNorriRix
 			/// lines. Each word is read with its own READ instruction: chip select, start bit 1,
 			/// opcode 10, eight address bits clocked in on the rising clock edge; the part answers
 			/// with a dummy 0 and the sixteen data bits, most significant first. Word n is kept
-			/// in Data[2n] (low byte) and Data[2n+1] (high byte).
+			/// in Data[2n] (low byte) and Data[2n+1] (high byte). Writing a byte of Data programs
+			/// the word that holds it: erase/write enable, WRITE with the sixteen data bits, the
+			/// wait until the part shows ready on its data out, erase/write disable.
 			/// </summary>
 			[Serializable()]
 			public class EEPROM_93CS56
 			{
 				private const int WORDS = 128;
+				/// <summary>
+				/// Polls of the ready line before a write is taken as failed.
+				/// </summary>
+				private const int WRITE_POLLS = 100000;
 				private ISerialEEProm port;
-				public byte[] Data = new byte[2 * WORDS];
+				private byte[] contents = new byte[2 * WORDS];
+				public EEPROMBytes Data;
 
 				public EEPROM_93CS56(ISerialEEProm port)
 				{
@@ -187,18 +194,53 @@ namespace nsNorriRix
 					for (int w = 0; w < WORDS; w++)
 					{
 						ushort v = ReadWord(w);
-						Data[2 * w] = (byte)v;
-						Data[2 * w + 1] = (byte)(v >> 8);
+						contents[2 * w] = (byte)v;
+						contents[2 * w + 1] = (byte)(v >> 8);
 					}
+					Data = new EEPROMBytes(contents, WriteByte);
+				}
+
+				private void WriteByte(int address, byte value)
+				{
+					int w = address / 2;
+					int word = (address % 2 == 0) ? (value | contents[2 * w + 1] << 8) : (contents[2 * w] | value << 8);
+					port.UPEN = 1;
+					// EWEN: start bit, opcode 00, address 11xxxxxx
+					Send(0x4C0, 11, true);
+					// WRITE: start bit, opcode 01, the word address, then the data
+					Send(0x500 | w, 11, false);
+					Send(word, 16, true);
+					// The part programs the word, then shows ready (1) on data out while selected.
+					port.UPCS = 1;
+					for (int i = 0; port.UPDATA == 0; i++)
+						if (i > WRITE_POLLS)
+						{
+							port.UPCS = 0;
+							throw new exHardware("The serial EEPROM did not finish its write");
+						}
+					port.UPCS = 0;
+					// EWDS: start bit, opcode 00, address 00xxxxxx
+					Send(0x400, 11, true);
+					port.UPEN = 0;
+				}
+
+				/// <summary>
+				/// Clocks out the low count bits of bits, most significant first, with the part
+				/// selected; it stays selected unless deselect is set.
+				/// </summary>
+				private void Send(int bits, int count, bool deselect)
+				{
+					port.UPCS = 1;
+					for (int i = count - 1; i >= 0; i--)
+						Clock((byte)((bits >> i) & 1));
+					if (deselect)
+						port.UPCS = 0;
 				}
 
 				private ushort ReadWord(int address)
 				{
-					port.UPCS = 1;
 					// start bit, READ opcode 10, address A7..A0
-					int instruction = (0x6 << 8) | address;
-					for (int i = 10; i >= 0; i--)
-						Clock((byte)((instruction >> i) & 1));
+					Send((0x6 << 8) | address, 11, false);
 					// A part that is there drives the dummy 0 after the last address bit.
 					if (port.UPDATA != 0)
 					{
