@@ -306,6 +306,22 @@ namespace nsNorriRix.nsHardware
             return ng;
         }
 
+        /// <summary>
+        /// Where a peak detector's first gate starts when it follows follower f (0..3): the
+        /// follower's crossing when found, otherwise its programmed offset, which for a second
+        /// follower (f odd) with Reference 0 adds to where the follower before it starts.
+        /// </summary>
+        /// <param name="f">The follower slot, 0..3</param>
+        /// <param name="found">The parsed follower results of the trigger</param>
+        public int FollowerStart(int f, HWFollowerResult[] found)
+        {
+            if (found[f].Found)
+                return found[f].TOF;
+            if ((f % 2) == 1 && Followers[f].Reference == 0)
+                return FollowerStart(f - 1, found) + Followers[f].Offset;
+            return Followers[f].Offset;
+        }
+
         public virtual object Clone()
         {
             return new ProcessingSetup(this);

@@ -540,7 +540,12 @@ namespace nsNorriRix.nsHardware.nsAL1G
 					hwgr.Enabled = true;
 					hwgr.Name = g.GateName;
 					if(k == 0)
-						hwgr.Start = g.Offset + ReferenceStart(ps, ps.PeakDetectors[i].Reference, r) - ps.NegativeOffsetDelay;
+					{
+						// The first gate starts from its detector's follower (FSF1..FSF4), otherwise
+						// from the trigger.
+						int f = (int)ps.PeakDetectors[i].Reference - 1;
+						hwgr.Start = g.Offset + (f >= 0 && f < 4 ? ps.FollowerStart(f, r.Followers) : 0) - ps.NegativeOffsetDelay;
+					}
 					else
 						hwgr.Start = g.Offset + lgr.Start + lgr.Length;
 					hwgr.Length = g.Length;
@@ -556,33 +561,6 @@ namespace nsNorriRix.nsHardware.nsAL1G
 			}
 			SizeOfResult = offset - Offset;
 			return r;
-		}
-
-		/// <summary>
-		/// Where a detector's first gate is timed from: the crossing of its follower, or when
-		/// that follower found none, where its window was set (a second follower set relative to
-		/// the first adds to the first's time); 0 for the trigger.
-		/// </summary>
-		private int ReferenceStart(ProcessingSetup ps, eReference reference, ResultBase r)
-		{
-			int f;
-			switch(reference)
-			{
-				case eReference.FSF1: f = 0; break;
-				case eReference.FSF2: f = 1; break;
-				case eReference.FSF3: f = 2; break;
-				case eReference.FSF4: f = 3; break;
-				default: return 0;
-			}
-			if(r.Followers[f].Found)
-				return r.Followers[f].TOF;
-			if((f == 1 || f == 3) && ps.Followers[f].Reference == 0)
-			{
-				if(r.Followers[f-1].Found)
-					return r.Followers[f-1].TOF + ps.Followers[f].Offset;
-				return ps.Followers[f-1].Offset + ps.Followers[f].Offset;
-			}
-			return ps.Followers[f].Offset;
 		}
 
 		private static uint ReadDWord(byte[] data, int offset)

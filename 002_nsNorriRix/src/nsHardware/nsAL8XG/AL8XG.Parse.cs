@@ -75,7 +75,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 						if (last == null)
 						{
 							int reference = (int)ps.PeakDetectors[i].Reference;
-							int lastStart = (reference == 0) ? 0 : FollowerStart(reference - 1, r.Channel[0], ps);
+							int lastStart = (reference == 0) ? 0 : ps.FollowerStart(reference - 1, r.Channel[0].Followers);
 							hwgr.Start = g.Offset + lastStart - ps.NegativeOffsetDelay;
 						}
 						else
@@ -97,19 +97,6 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 			}
 			SizeOfResult = offset - Offset;
 			return r;
-		}
-
-		/// <summary>
-		/// Where follower f's gates start: its crossing when found, otherwise its programmed
-		/// offset, taken from the follower before it when it follows that one (followers 2 and 4).
-		/// </summary>
-		private int FollowerStart(int f, Result8 r, ProcessingSetup ps)
-		{
-			if (r.Followers[f].Found)
-				return r.Followers[f].TOF;
-			if ((f % 2) == 1 && ps.Followers[f].Reference == 0)
-				return FollowerStart(f - 1, r, ps) + ps.Followers[f].Offset;
-			return ps.Followers[f].Offset;
 		}
 	}
 }

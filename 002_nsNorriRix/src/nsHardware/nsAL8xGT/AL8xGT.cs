@@ -1257,7 +1257,6 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 			if(ap.Processing.Enable)
 			{
 				ProcessingSetup ps = ap.Processing;
-				HWFollowerResult[] fol = r.Channel[0].Followers;
 				for(int j=0; j<4; j++)
 				{
 					foreach(Result8 c in r.Channel)
@@ -1293,14 +1292,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 							int lastStart = 0;
 							int f = (int)ps.PeakDetectors[i].Reference - 1;
 							if(f >= 0 && f < 4)
-							{
-								if(fol[f].Found)
-									lastStart = fol[f].TOF;
-								else if((f == 1 || f == 3) && ps.Followers[f].Reference == 0)
-									lastStart = (fol[f-1].Found ? fol[f-1].TOF : ps.Followers[f-1].Offset) + ps.Followers[f].Offset;
-								else
-									lastStart = ps.Followers[f].Offset;
-							}
+								lastStart = ps.FollowerStart(f, r.Channel[0].Followers);
 							hwgr.Start = g.Offset + lastStart - ps.NegativeOffsetDelay;
 						}
 						else
