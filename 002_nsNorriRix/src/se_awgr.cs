@@ -131,6 +131,19 @@ namespace nsNorriRix
 				Enabled = r.Enabled;
 			}
 
+			/// <summary>
+			/// Makes the four times of flight count from the requested start rather than from the
+			/// hardware's own start, exsamples samples earlier. A time not past exsamples is left
+			/// as it is.
+			/// </summary>
+			public void FromAcqStart(int exsamples)
+			{
+				if (TOFRE > exsamples) TOFRE -= exsamples;
+				if (TOFFE > exsamples) TOFFE -= exsamples;
+				if (TOFPP > exsamples) TOFPP -= exsamples;
+				if (TOFNP > exsamples) TOFNP -= exsamples;
+			}
+
 			public override string ToString()
 			{
 				string s = "";

@@ -550,10 +550,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 						hwgr.Start = g.Offset + lgr.Start + lgr.Length;
 					hwgr.Length = g.Length;
 					hwgr.Threshold = g.Threshold;
-					if(hwgr.TOFRE > exsamples) hwgr.TOFRE -= exsamples;
-					if(hwgr.TOFFE > exsamples) hwgr.TOFFE -= exsamples;
-					if(hwgr.TOFPP > exsamples) hwgr.TOFPP -= exsamples;
-					if(hwgr.TOFNP > exsamples) hwgr.TOFNP -= exsamples;
+					hwgr.FromAcqStart(exsamples);
 					r.Gates[rOffset++] = hwgr;
 					lgr = hwgr;
 					offset += 20;

@@ -790,14 +790,7 @@ namespace nsNorriRix.nsHardware.nsAL4108
 					}
 					hwgr.Length = g.Length;
 					hwgr.Threshold = g.Threshold;
-					if (hwgr.TOFRE > exsamples)
-						hwgr.TOFRE -= exsamples;
-					if (hwgr.TOFFE > exsamples)
-						hwgr.TOFFE -= exsamples;
-					if (hwgr.TOFPP > exsamples)
-						hwgr.TOFPP -= exsamples;
-					if (hwgr.TOFNP > exsamples)
-						hwgr.TOFNP -= exsamples;
+					hwgr.FromAcqStart(exsamples);
 					lgr = hwgr;
 					// a gate on a channel this mode does not have is read past
 					if (g.Channel < r.Channel.Length)

@@ -82,14 +82,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 							hwgr.Start = g.Offset + last.Start + last.Length;
 						hwgr.Length = g.Length;
 						hwgr.Threshold = g.Threshold;
-						if (hwgr.TOFPP > exsamples)
-							hwgr.TOFPP -= exsamples;
-						if (hwgr.TOFNP > exsamples)
-							hwgr.TOFNP -= exsamples;
-						if (hwgr.TOFRE > exsamples)
-							hwgr.TOFRE -= exsamples;
-						if (hwgr.TOFFE > exsamples)
-							hwgr.TOFFE -= exsamples;
+						hwgr.FromAcqStart(exsamples);
 						r.Channel[g.Channel].Gates[next[g.Channel]++] = hwgr;
 						last = hwgr;
 					}

@@ -1298,10 +1298,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 						else
 							hwgr.Start = g.Offset + last.Start + last.Length;
 
-						if(hwgr.TOFPP > exsamples) hwgr.TOFPP -= exsamples;
-						if(hwgr.TOFNP > exsamples) hwgr.TOFNP -= exsamples;
-						if(hwgr.TOFRE > exsamples) hwgr.TOFRE -= exsamples;
-						if(hwgr.TOFFE > exsamples) hwgr.TOFFE -= exsamples;
+						hwgr.FromAcqStart(exsamples);
 
 						int ch = r.Channel.Length == 1 ? 0 : g.Channel;
 						r.Channel[ch].Gates[WhichGateCache[ch]++] = hwgr;
