@@ -505,7 +505,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 			int dmawavelength = fullwaveform ? ap.isDMAFullWaveformLength : ap.isDMAWaveformLength;
 
 			int offset = dmawavelength + Offset;
-			int markerdword = (int)ReadDWord(data, offset);
+			int markerdword = (int)BitConverter.ToUInt32(data, offset);
 			if((markerdword & 0x00ffff00) != 0x00441100)
 				throw new exInvalidMarkerDWord(markerdword.ToString("X8") + " at " + offset.ToString());
 			ResultBase r = BuildNewResult(ap, wavelength, ap.Processing.NumberOfGatesOnChannel(0));
@@ -519,7 +519,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 
 			for(int f=0; f<4; f++)
 			{
-				r.Followers[f].SetData(ReadDWord(data, offset));
+				r.Followers[f].SetData(BitConverter.ToUInt32(data, offset));
 				if(r.Followers[f].TOF > exsamples)
 					r.Followers[f].TOF -= exsamples;
 				offset += 4;
@@ -534,7 +534,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 				for(int k=0; k<ps.PeakDetectors[i].NumberOfEnabledGates; k++)
 				{
 					for(int j=0; j<5; j++)
-						gr[j] = ReadDWord(data, offset + j*4);
+						gr[j] = BitConverter.ToUInt32(data, offset + j*4);
 					HWGateResult hwgr = new HWGateResult(gr);
 					GateSetup g = ps.PeakDetectors[i].Gates[k];
 					hwgr.Enabled = true;
@@ -558,11 +558,6 @@ namespace nsNorriRix.nsHardware.nsAL1G
 			}
 			SizeOfResult = offset - Offset;
 			return r;
-		}
-
-		private static uint ReadDWord(byte[] data, int offset)
-		{
-			return (uint)data[offset+3] << 24 | (uint)data[offset+2] << 16 | (uint)data[offset+1] << 8 | data[offset];
 		}
 
 		public virtual AcqParams_AL1G StartCollection(AcqParams_AL1G ap)

@@ -1213,11 +1213,6 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				return new Result8MultiChannel(2, ap, WaveformLength, 4, NumGates);
 		}
 
-		private static uint GetDWord(byte[] data, int Offset)
-		{
-			return (uint)data[Offset] | (uint)data[Offset+1] << 8 | (uint)data[Offset+2] << 16 | (uint)data[Offset+3] << 24;
-		}
-
 		/// <summary>
 		/// Parses one trigger's record: the waveform (isDMAWaveformLength bytes; on every
 		/// FullWaveFormDownloads-th trigger the whole acquisition, isDMAFullWaveformLength bytes,
@@ -1239,7 +1234,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 			ParseWaveformData(data, Offset, wavelength, fullwaveform ? exsamples * ap.numChannels : 0, r, ap);
 
 			int offset = Offset + dmawavelength;
-			uint marker = GetDWord(data, offset);
+			uint marker = BitConverter.ToUInt32(data, offset);
 			if((marker & 0x00FFFF00) != 0x00446700)
 			{
 				string sError = marker.ToString("X8") + " at " + (offset - Offset).ToString();
@@ -1261,7 +1256,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				{
 					foreach(Result8 c in r.Channel)
 					{
-						c.Followers[j].SetData(GetDWord(data, offset));
+						c.Followers[j].SetData(BitConverter.ToUInt32(data, offset));
 						if(c.Followers[j].TOF > exsamples)
 							c.Followers[j].TOF -= exsamples;
 					}
@@ -1277,7 +1272,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 					{
 						GateSetup g = ps.PeakDetectors[i].Gates[k];
 						for(int w=0; w<5; w++)
-							GateDataCache[w] = GetDWord(data, offset + 4*w);
+							GateDataCache[w] = BitConverter.ToUInt32(data, offset + 4*w);
 						offset += 20;
 						HWGateResult hwgr = new HWGateResult(GateDataCache);
 						hwgr.Enabled = true;
