@@ -140,12 +140,22 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 
 		protected double MeasurePhase(sbyte[] wf0, sbyte[]wf1)
 		{
+			return MeasurePhase(SamplingRate, wf0, wf1, "Calibration_8XG");
+		}
+
+		/// <summary>
+		/// Phase between the two channels' captures of the 60 Hz test signal, in samples; touches
+		/// no register, so Calibration_8xGT measures with it too. Tag names the calling class in
+		/// the exception message.
+		/// </summary>
+		internal static double MeasurePhase(double SamplingRate, sbyte[] wf0, sbyte[]wf1, string Tag)
+		{
 			// Samples per half period of the test signal, e.g. 1000 / (2 * 60) = 8.33.
 			double T = SamplingRate/(2.0*SIGNAL_FREQ);
 			double A = 0,B = 0,C = 0,D = 0;
 
 			if (wf0.Length != wf1.Length)
-				throw new exHardware("<Calibration_8XG> Waveform Lenghts must be the same length");
+				throw new exHardware("<" + Tag + "> Waveform Lenghts must be the same length");
 			int i;
 			for (i = 0; i < wf0.Length; i++)
 			{

@@ -9,7 +9,6 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 	/// </summary>
 	public class Calibration_8xGT
 	{
-		private const double SIGNAL_FREQ = 60.0;
 		private const int NUMBEROFPOINTS = 2000;
 		private double SamplingRate;
 		protected AL8xGT board;
@@ -122,27 +121,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 
 		protected double MeasurePhase(sbyte[] wf0, sbyte[] wf1)
 		{
-			// Samples per half period of the test signal.
-			double T = SamplingRate/(2.0*SIGNAL_FREQ);
-			double A = 0, B = 0, C = 0, D = 0;
-
-			if (wf0.Length != wf1.Length)
-				throw new exHardware("<Calibration_8xGT> Waveform Lenghts must be the same length");
-			for (int i = 0; i < wf0.Length; i++)
-			{
-				A += Math.Cos(i*2.0*Math.PI/T)*wf0[i];
-				B += Math.Sin(i*2.0*Math.PI/T)*wf0[i];
-				C += Math.Cos(i*2.0*Math.PI/T)*wf1[i];
-				D += Math.Sin(i*2.0*Math.PI/T)*wf1[i];
-			}
-			A = 2*A/(wf0.Length*127);
-			B = 2*B/(wf0.Length*127);
-			C = 2*C/(wf1.Length*127);
-			D = 2*D/(wf1.Length*127);
-			double i1 = A*C + B*D;
-			double q = C*B - A*D;
-			// Phase angle between the channels, in samples.
-			return Math.Atan2(q, i1)*T/(Math.PI*2.0);
+			return nsAL8XG.Calibration_8XG.MeasurePhase(SamplingRate, wf0, wf1, "Calibration_8xGT");
 		}
 
 		private static double Mean(sbyte[] wf)
