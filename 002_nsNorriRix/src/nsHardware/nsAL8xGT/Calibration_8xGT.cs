@@ -166,27 +166,41 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 		}
 
 		/// <summary>
-		/// Halves the range of the named offset DAC until the mean of its channel (A for the "A_"
-		/// DACs, else B) with no input signal sits at Target counts; a higher code raises the
-		/// level.
+		/// Halves the range of the named DAC: each step sets it to the middle code and captures both
+		/// channels, with or without the test signal; when Above finds the level too high in those
+		/// captures the upper half is dropped, else the lower. The DAC is left at the low end of
+		/// the last range.
 		/// </summary>
-		public void AdjustOffsets(string DAC, double Target)
+		private void Bisect(string DAC, bool signal, Func<sbyte[], sbyte[], bool> Above)
 		{
 			DACS_8xGT dacs = board.hardware.dacs;
-			bool chanA = DAC.StartsWith("A_");
 			int lo = dacs.MinValue(DAC), hi = dacs.MaxValue(DAC);
 			while (hi - lo > 1)
 			{
 				int mid = (lo + hi)/2;
 				dacs[DAC] = (ushort)mid;
 				sbyte[] wf0, wf1;
-				CollectWaveform(out wf0, out wf1, NUMBEROFPOINTS, false);
-				if (Mean(chanA ? wf0 : wf1) > Target)
+				CollectWaveform(out wf0, out wf1, NUMBEROFPOINTS, signal);
+				if (Above(wf0, wf1))
 					hi = mid;
 				else
 					lo = mid;
 			}
 			dacs[DAC] = (ushort)lo;
+		}
+
+		/// <summary>
+		/// Halves the range of the named offset DAC until the mean of its channel (A for the "A_"
+		/// DACs, else B) with no input signal sits at Target counts; a higher code raises the
+		/// level.
+		/// </summary>
+		public void AdjustOffsets(string DAC, double Target)
+		{
+			bool chanA = DAC.StartsWith("A_");
+			Bisect(DAC, false, delegate(sbyte[] wf0, sbyte[] wf1)
+			{
+				return Mean(chanA ? wf0 : wf1) > Target;
+			});
 		}
 
 		public void AdjustOffsets(string A_DAC, string B_DAC, double Target)
@@ -201,21 +215,11 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 		/// </summary>
 		public void AdjustGain(bool IsChannelA)
 		{
-			DACS_8xGT dacs = board.hardware.dacs;
 			string DAC = IsChannelA ? "A_FINEGAIN" : "B_FINEGAIN";
-			int lo = dacs.MinValue(DAC), hi = dacs.MaxValue(DAC);
-			while (hi - lo > 1)
+			Bisect(DAC, true, delegate(sbyte[] wf0, sbyte[] wf1)
 			{
-				int mid = (lo + hi)/2;
-				dacs[DAC] = (ushort)mid;
-				sbyte[] wf0, wf1;
-				CollectWaveform(out wf0, out wf1, NUMBEROFPOINTS, true);
-				if (Rms(IsChannelA ? wf0 : wf1) > Rms(IsChannelA ? wf1 : wf0))
-					hi = mid;
-				else
-					lo = mid;
-			}
-			dacs[DAC] = (ushort)lo;
+				return Rms(IsChannelA ? wf0 : wf1) > Rms(IsChannelA ? wf1 : wf0);
+			});
 		}
 
 		/// <summary>
