@@ -1389,17 +1389,16 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
                 throw new exHardware("DeviceID does not match an AL8xGT.");
         }
         /// <summary>
-        /// This board picks its image by eFPGAOptions; the base lookups keyed by device ID name the
-        /// same files as the overloads that take an option, for the default image (Base1_0Gig)
-        /// that every 8GT board can take.
+        /// The base lookups keyed by device ID are blocked, because this board picks its image by
+        /// eFPGAOptions. Use the overloads that take an option instead.
         /// </summary>
         protected override string ConfigTagName(ushort DeviceID)
         {
-            return ConfigTagName(eFPGAOptions.Base1_0Gig);
+            throw new exHardware("Can't use this Function for AL8xGT.");
         }
         protected override string RBFResourceName(ushort DeviceID)
         {
-            return RBFResourceName(eFPGAOptions.Base1_0Gig);
+            throw new exHardware("Can't use this Function for AL8xGT.");
         }
 
         /// <summary>
