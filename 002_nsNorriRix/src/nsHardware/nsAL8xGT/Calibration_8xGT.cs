@@ -9,7 +9,6 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 	/// </summary>
 	public class Calibration_8xGT
 	{
-		private const double SIGNAL_FREQ = 60.0;
 		private const int NUMBEROFPOINTS = 2000;
 		private double SamplingRate;
 		protected AL8xGT board;
@@ -122,27 +121,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 
 		protected double MeasurePhase(sbyte[] wf0, sbyte[] wf1)
 		{
-			// Samples per half period of the test signal.
-			double T = SamplingRate/(2.0*SIGNAL_FREQ);
-			double A = 0, B = 0, C = 0, D = 0;
-
-			if (wf0.Length != wf1.Length)
-				throw new exHardware("<Calibration_8xGT> Waveform Lenghts must be the same length");
-			for (int i = 0; i < wf0.Length; i++)
-			{
-				A += Math.Cos(i*2.0*Math.PI/T)*wf0[i];
-				B += Math.Sin(i*2.0*Math.PI/T)*wf0[i];
-				C += Math.Cos(i*2.0*Math.PI/T)*wf1[i];
-				D += Math.Sin(i*2.0*Math.PI/T)*wf1[i];
-			}
-			A = 2*A/(wf0.Length*127);
-			B = 2*B/(wf0.Length*127);
-			C = 2*C/(wf1.Length*127);
-			D = 2*D/(wf1.Length*127);
-			double i1 = A*C + B*D;
-			double q = C*B - A*D;
-			// Phase angle between the channels, in samples.
-			return Math.Atan2(q, i1)*T/(Math.PI*2.0);
+			return nsAL8XG.Calibration_8XG.MeasurePhase(SamplingRate, wf0, wf1, "Calibration_8xGT");
 		}
 
 		private static double Mean(sbyte[] wf)
@@ -187,27 +166,41 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 		}
 
 		/// <summary>
-		/// Halves the range of the named offset DAC until the mean of its channel (A for the "A_"
-		/// DACs, else B) with no input signal sits at Target counts; a higher code raises the
-		/// level.
+		/// Halves the range of the named DAC: each step sets it to the middle code and captures both
+		/// channels, with or without the test signal; when Above finds the level too high in those
+		/// captures the upper half is dropped, else the lower. The DAC is left at the low end of
+		/// the last range.
 		/// </summary>
-		public void AdjustOffsets(string DAC, double Target)
+		private void Bisect(string DAC, bool signal, Func<sbyte[], sbyte[], bool> Above)
 		{
 			DACS_8xGT dacs = board.hardware.dacs;
-			bool chanA = DAC.StartsWith("A_");
 			int lo = dacs.MinValue(DAC), hi = dacs.MaxValue(DAC);
 			while (hi - lo > 1)
 			{
 				int mid = (lo + hi)/2;
 				dacs[DAC] = (ushort)mid;
 				sbyte[] wf0, wf1;
-				CollectWaveform(out wf0, out wf1, NUMBEROFPOINTS, false);
-				if (Mean(chanA ? wf0 : wf1) > Target)
+				CollectWaveform(out wf0, out wf1, NUMBEROFPOINTS, signal);
+				if (Above(wf0, wf1))
 					hi = mid;
 				else
 					lo = mid;
 			}
 			dacs[DAC] = (ushort)lo;
+		}
+
+		/// <summary>
+		/// Halves the range of the named offset DAC until the mean of its channel (A for the "A_"
+		/// DACs, else B) with no input signal sits at Target counts; a higher code raises the
+		/// level.
+		/// </summary>
+		public void AdjustOffsets(string DAC, double Target)
+		{
+			bool chanA = DAC.StartsWith("A_");
+			Bisect(DAC, false, delegate(sbyte[] wf0, sbyte[] wf1)
+			{
+				return Mean(chanA ? wf0 : wf1) > Target;
+			});
 		}
 
 		public void AdjustOffsets(string A_DAC, string B_DAC, double Target)
@@ -222,21 +215,11 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 		/// </summary>
 		public void AdjustGain(bool IsChannelA)
 		{
-			DACS_8xGT dacs = board.hardware.dacs;
 			string DAC = IsChannelA ? "A_FINEGAIN" : "B_FINEGAIN";
-			int lo = dacs.MinValue(DAC), hi = dacs.MaxValue(DAC);
-			while (hi - lo > 1)
+			Bisect(DAC, true, delegate(sbyte[] wf0, sbyte[] wf1)
 			{
-				int mid = (lo + hi)/2;
-				dacs[DAC] = (ushort)mid;
-				sbyte[] wf0, wf1;
-				CollectWaveform(out wf0, out wf1, NUMBEROFPOINTS, true);
-				if (Rms(IsChannelA ? wf0 : wf1) > Rms(IsChannelA ? wf1 : wf0))
-					hi = mid;
-				else
-					lo = mid;
-			}
-			dacs[DAC] = (ushort)lo;
+				return Rms(IsChannelA ? wf0 : wf1) > Rms(IsChannelA ? wf1 : wf0);
+			});
 		}
 
 		/// <summary>
