@@ -42,7 +42,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					if (!chained || tof[f - 1] >= 0)
 					{
 						if (chained) off += tof[f - 1];
-						tof[f] = Measure1G(off, (int)Bank32(f, 0x18), (short)Bank16(f, 0x1C), (mode & 0x80) != 0, bufLen, rec)[(mode & 0x40) != 0 ? 4 : 5];
+						tof[f] = MeasurePulse(off, (int)Bank32(f, 0x18), (short)Bank16(f, 0x1C), (mode & 0x80) != 0, bufLen, rec)[(mode & 0x40) != 0 ? 4 : 5];
 					}
 					PutU32(data, pos, Found(tof[f]));
 					pos += 4;
@@ -73,7 +73,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					else
 						start += lastStart + lastLen;
 					lastPD = pd; lastStart = start; lastLen = len;
-					int[] m = Measure1G(start, len, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, bufLen, rec);
+					int[] m = MeasurePulse(start, len, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, bufLen, rec);
 					if (rtg)
 						RelativeThreshold1G(m, start, len, (c[0x0E] & 0x01) != 0, bufLen, rec, rise, fall);
 					PutGate(data, pos, m);
@@ -88,16 +88,6 @@ namespace nsNorriRix.nsHardware.SupportHW
 		}
 
 		/// <summary>
-		/// SimBoard.Measure over the part of samples [start, start + len) that lies in the acquired
-		/// buffer (sample × 256).
-		/// </summary>
-		static int[] Measure1G(int start, int len, int thr, bool abs, int bufLen, int rec)
-		{
-			int lo = Math.Max(start, 0), hi = Math.Min(start + len, bufLen);
-			return Measure(i => Sample1G(i, bufLen, rec) * 256, lo, hi - lo, thr, abs);
-		}
-
-		/// <summary>
 		/// The crossings of a relative-threshold gate, in place of Measure's: at the table entries
 		/// of its peak amplitude (rising at the rise entry, falling after the peak when the pulse
 		/// has dropped the fall entry below it), reported the gate length plus 5 samples late.
@@ -105,9 +95,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 		static void RelativeThreshold1G(int[] m, int start, int len, bool abs, int bufLen, int rec, ushort[] rise, ushort[] fall)
 		{
 			int a = Math.Min(Math.Abs(m[0] / 256), 127);
-			int[] up = Measure1G(start, len, (short)rise[a], abs, bufLen, rec);
+			int[] up = MeasurePulse(start, len, (short)rise[a], abs, bufLen, rec);
 			int peak = Math.Max(m[1], start);
-			int[] down = Measure1G(peak, start + len - peak, m[0] + (short)fall[a], abs, bufLen, rec);
+			int[] down = MeasurePulse(peak, start + len - peak, m[0] + (short)fall[a], abs, bufLen, rec);
 			m[4] = up[4] < 0 ? -1 : up[4] + len + 5;
 			m[5] = down[5] < 0 ? -1 : down[5] + len + 5;
 		}

@@ -55,7 +55,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int start = (int)Bank32(f, 0x14);
 					if ((f == 1 || f == 3) && (m & 1) == 0)
 						start += tof[f - 1] >= 0 ? tof[f - 1] : 0;
-					tof[f] = Measure4108(start, (int)Bank32(f, 0x18), (m >> 4) & 3, (short)Bank16(f, 0x1C), (m & 0x80) != 0, acqLen, rec)[(m & 0x40) != 0 ? 4 : 5];
+					tof[f] = MeasurePulse(start, (int)Bank32(f, 0x18), (short)Bank16(f, 0x1C), (m & 0x80) != 0, acqLen, rec + ((m >> 4) & 3))[(m & 0x40) != 0 ? 4 : 5];
 					PutU32(data, off + 4 * f, Found(tof[f]));
 				}
 				off += 16;
@@ -78,20 +78,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 						start += prevEnd;
 					int len = (int)BitConverter.ToUInt32(c, 0x08);
 					prevEnd = start + len;
-					PutGate(data, off, Measure4108(start, open ? len : 0, (c[0x0E] >> 4) & 3, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, acqLen, rec));
+					PutGate(data, off, MeasurePulse(start, open ? len : 0, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, acqLen, rec + ((c[0x0E] >> 4) & 3)));
 					off += 20;
 				}
 			}
-		}
-
-		/// <summary>
-		/// SimBoard.Measure on channel chan over the part of samples start .. start+len that lies
-		/// in the acquisition (sample × 256).
-		/// </summary>
-		static int[] Measure4108(int start, int len, int chan, short thres, bool rectify, int acqLen, int rec)
-		{
-			int lo = Math.Max(start, 0), hi = Math.Min(start + len, acqLen);
-			return Measure(i => PulseSample(i, acqLen, rec + chan, 127) << 8, lo, hi - lo, thres, rectify);
 		}
 
 		/// <summary>

@@ -506,6 +506,16 @@ namespace nsNorriRix.nsHardware.SupportHW
 		}
 
 		/// <summary>
+		/// Measure on the pulse of this record (PulseSample over length samples, sample × 256)
+		/// over the part of samples [start, start + len) that lies in 0 .. length.
+		/// </summary>
+		static int[] MeasurePulse(int start, int len, int threshold, bool rectify, int length, int record)
+		{
+			int lo = Math.Max(start, 0), hi = Math.Min(start + len, length);
+			return Measure(i => PulseSample(i, length, record, 127) << 8, lo, hi - lo, threshold, rectify);
+		}
+
+		/// <summary>
 		/// The first sample of (from, from + length) of signal (as Measure sees it) at or above
 		/// threshold after one below it (rising), or at or below it after one above it (falling);
 		/// -1 when there is none.
