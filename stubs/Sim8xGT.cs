@@ -1,6 +1,7 @@
 // Plain stand-in: the DMA records and calibration words of the simulated AL8xGT boards (a
 // simulated board, not the real device).
 using System;
+using System.Collections.Generic;
 
 namespace nsNorriRix.nsHardware.SupportHW
 {
@@ -80,6 +81,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			int wdgoff = (int)Reg32(0x04), wdglen = (int)Reg32(0x08), every = (int)Reg8(0x0C);
 			bool processing = (Reg8(0x00) & 0x02) != 0;
 			int nod = (int)Bank16(6, 0x14);
+			List<byte[]> gates = EnabledGates();
 
 			for (int off = 0; off < size; )
 			{
@@ -109,7 +111,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 						at += 4;
 					}
 					int pd = -1, reference = 0, gateEnd = 0;
-					foreach (byte[] g in EnabledGates())
+					foreach (byte[] g in gates)
 					{
 						bool firstGate = g[0x0F] != pd;
 						if (firstGate)
