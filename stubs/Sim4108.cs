@@ -1,5 +1,6 @@
 // Plain stand-in: the DMA data of a simulated AL4108 (a simulated board, not the real device).
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace nsNorriRix.nsHardware.SupportHW
@@ -30,7 +31,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			}
 			int acqLen = (int)Reg32(0x8C);
 			int wfOff = (int)Reg32(0x04), wfLen = (int)Reg32(0x08), every = Window[0x0C];
-			int gates = GateCommits.FindAll(delegate(byte[] w) { return (w[0x0E] & 0x02) != 0; }).Count;
+			List<byte[]> gates = EnabledCommits();
 			for (int off = 0; ; )
 			{
 				int n = wfLen, first = wfOff;
@@ -40,7 +41,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					first = 0;
 				}
 				int w = (n * chans + 3) & ~3;
-				if (off + w + 20 + 20 * gates > size)
+				if (off + w + 20 + 20 * gates.Count > size)
 					break;
 				int rec = NextRecord();
 				for (int i = 0; i < n * chans; i++)
@@ -62,10 +63,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 				int negOff = (int)Bank16(6, 0x14);
 				int pd = -1, prevEnd = 0;
 				bool open = false;
-				foreach (byte[] c in GateCommits)
+				foreach (byte[] c in gates)
 				{
-					if ((c[0x0E] & 0x02) == 0)
-						continue;
 					int start = (int)(BitConverter.ToUInt32(c, 0x04) + 1);
 					if (c[0x0F] != pd)
 					{	// first gate of a peak detector: from the trigger or its follower's crossing

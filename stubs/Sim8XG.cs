@@ -61,7 +61,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			int acqLength = (int)Reg32(0x8C) / sr * ipf - (ipf == 2 ? 27 : ipf == 4 ? 63 : 0);
 			int wfOffset = (int)Reg32(0x04), wfLength = (int)Reg32(0x08), fullEvery = (int)Reg8(0x0C);
 			bool processing = (Reg8(0x00) & 0x02) != 0;				// PDENABLE
-			List<byte[]> gates = GateCommits.FindAll(g => (g[0x0E] & 0x02) != 0);
+			List<byte[]> gates = EnabledCommits();
 			for (int off = 0; off < size; )
 			{
 				int record = NextRecord();

@@ -454,6 +454,15 @@ namespace nsNorriRix.nsHardware.SupportHW
 			return l;
 		}
 
+		/// <summary>
+		/// The committed gates whose PDMODEEN (0x0E bit 1) is set, in the order committed (not
+		/// grouped by detector nor cut at a disabled gate, as EnabledGates does).
+		/// </summary>
+		public List<byte[]> EnabledCommits()
+		{
+			return GateCommits.FindAll(c => (c[0x0E] & 0x02) != 0);
+		}
+
 		/// <summary>Sample where the pulse of this record peaks: from 1/4 of the length on, moving by 1/16 a record, over 8 records.</summary>
 		public static int PulseCentre(int length, int record)
 		{
