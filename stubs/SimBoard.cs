@@ -153,8 +153,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// </summary>
 		public static SimBoard Open(long BoardNumber)
 		{
-			int gen = Count(44) > 0 ? 44 : 35;
-			List<SimBoard> l = Boards().FindAll(delegate(SimBoard b) { return b.Driver == gen; });
+			List<SimBoard> all = Boards();
+			int gen = all.Exists(delegate(SimBoard b) { return b.Driver == 44; }) ? 44 : 35;
+			List<SimBoard> l = all.FindAll(delegate(SimBoard b) { return b.Driver == gen; });
 			if (BoardNumber < 0 || BoardNumber >= l.Count)
 				throw new exHardware("No board number " + BoardNumber + " on the PCI bus");
 			return l[(int)BoardNumber];
