@@ -1,5 +1,6 @@
 // Plain stand-in: the DMA data of a simulated AL4108 (a simulated board, not the real device).
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace nsNorriRix.nsHardware.SupportHW
@@ -30,7 +31,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 			}
 			int acqLen = (int)Reg32(0x8C);
 			int wfOff = (int)Reg32(0x04), wfLen = (int)Reg32(0x08), every = Window[0x0C];
-			int gates = GateCommits.FindAll(delegate(byte[] w) { return (w[0x0E] & 0x02) != 0; }).Count;
+			List<byte[]> gates = EnabledCommits();
 			for (int off = 0; ; )
 			{
 				int n = wfLen, first = wfOff;
@@ -40,7 +41,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					first = 0;
 				}
 				int w = (n * chans + 3) & ~3;
-				if (off + w + 20 + 20 * gates > size)
+				if (off + w + 20 + 20 * gates.Count > size)
 					break;
 				int rec = NextRecord();
 				for (int i = 0; i < n * chans; i++)
@@ -55,17 +56,15 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int start = (int)Bank32(f, 0x14);
 					if ((f == 1 || f == 3) && (m & 1) == 0)
 						start += tof[f - 1] >= 0 ? tof[f - 1] : 0;
-					tof[f] = Measure4108(start, (int)Bank32(f, 0x18), (m >> 4) & 3, (short)Bank16(f, 0x1C), (m & 0x80) != 0, acqLen, rec)[(m & 0x40) != 0 ? 4 : 5];
+					tof[f] = MeasurePulse(start, (int)Bank32(f, 0x18), (short)Bank16(f, 0x1C), (m & 0x80) != 0, acqLen, rec + ((m >> 4) & 3))[(m & 0x40) != 0 ? 4 : 5];
 					PutU32(data, off + 4 * f, Found(tof[f]));
 				}
 				off += 16;
 				int negOff = (int)Bank16(6, 0x14);
 				int pd = -1, prevEnd = 0;
 				bool open = false;
-				foreach (byte[] c in GateCommits)
+				foreach (byte[] c in gates)
 				{
-					if ((c[0x0E] & 0x02) == 0)
-						continue;
 					int start = (int)(BitConverter.ToUInt32(c, 0x04) + 1);
 					if (c[0x0F] != pd)
 					{	// first gate of a peak detector: from the trigger or its follower's crossing
@@ -78,20 +77,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 						start += prevEnd;
 					int len = (int)BitConverter.ToUInt32(c, 0x08);
 					prevEnd = start + len;
-					PutGate(data, off, Measure4108(start, open ? len : 0, (c[0x0E] >> 4) & 3, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, acqLen, rec));
+					PutGate(data, off, MeasurePulse(start, open ? len : 0, BitConverter.ToInt16(c, 0x0C), (c[0x0E] & 0x01) != 0, acqLen, rec + ((c[0x0E] >> 4) & 3)));
 					off += 20;
 				}
 			}
-		}
-
-		/// <summary>
-		/// SimBoard.Measure on channel chan over the part of samples start .. start+len that lies
-		/// in the acquisition (sample × 256).
-		/// </summary>
-		static int[] Measure4108(int start, int len, int chan, short thres, bool rectify, int acqLen, int rec)
-		{
-			int lo = Math.Max(start, 0), hi = Math.Min(start + len, acqLen);
-			return Measure(i => PulseSample(i, acqLen, rec + chan, 127) << 8, lo, hi - lo, thres, rectify);
 		}
 
 		/// <summary>

@@ -153,8 +153,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// </summary>
 		public static SimBoard Open(long BoardNumber)
 		{
-			int gen = Count(44) > 0 ? 44 : 35;
-			List<SimBoard> l = Boards().FindAll(delegate(SimBoard b) { return b.Driver == gen; });
+			List<SimBoard> all = Boards();
+			int gen = all.Exists(delegate(SimBoard b) { return b.Driver == 44; }) ? 44 : 35;
+			List<SimBoard> l = all.FindAll(delegate(SimBoard b) { return b.Driver == gen; });
 			if (BoardNumber < 0 || BoardNumber >= l.Count)
 				throw new exHardware("No board number " + BoardNumber + " on the PCI bus");
 			return l[(int)BoardNumber];
@@ -454,6 +455,15 @@ namespace nsNorriRix.nsHardware.SupportHW
 			return l;
 		}
 
+		/// <summary>
+		/// The committed gates whose PDMODEEN (0x0E bit 1) is set, in the order committed (not
+		/// grouped by detector nor cut at a disabled gate, as EnabledGates does).
+		/// </summary>
+		public List<byte[]> EnabledCommits()
+		{
+			return GateCommits.FindAll(c => (c[0x0E] & 0x02) != 0);
+		}
+
 		/// <summary>Sample where the pulse of this record peaks: from 1/4 of the length on, moving by 1/16 a record, over 8 records.</summary>
 		public static int PulseCentre(int length, int record)
 		{
@@ -503,6 +513,16 @@ namespace nsNorriRix.nsHardware.SupportHW
 			m[6] = m[0] >= Math.Abs(threshold) ? 1 : 0;
 			m[7] = m[2] <= -Math.Abs(threshold) ? 1 : 0;
 			return m;
+		}
+
+		/// <summary>
+		/// Measure on the pulse of this record (PulseSample over length samples, sample × 256)
+		/// over the part of samples [start, start + len) that lies in 0 .. length.
+		/// </summary>
+		static int[] MeasurePulse(int start, int len, int threshold, bool rectify, int length, int record)
+		{
+			int lo = Math.Max(start, 0), hi = Math.Min(start + len, length);
+			return Measure(i => PulseSample(i, length, record, 127) << 8, lo, hi - lo, threshold, rectify);
 		}
 
 		/// <summary>
