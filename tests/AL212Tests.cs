@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Threading;
 using nsNorriRix.nsAPI;
+using nsNorriRix.nsHardware.SupportHW;
 using nsNorriRix.nsRALBETRA;
 using Xunit;
 using AL212 = nsNorriRix.nsAPI.AL212;
@@ -72,13 +73,6 @@ namespace nsNorriRix.Tests
 			for (int i = from; i < to; i++)
 				if (wf(i) > wf(m)) m = i;
 			return m;
-		}
-
-		static int Rising(Func<int, int> wf, int from, int to, int threshold)
-		{
-			for (int i = from + 1; i < to; i++)
-				if (wf(i - 1) < threshold && wf(i) >= threshold) return i;
-			return -1;
 		}
 
 		[Fact]
@@ -158,7 +152,7 @@ namespace nsNorriRix.Tests
 			c.RisingEdgeMode = true;
 			FollowerTree(c);
 			short[] wf = (short[])c.CollectWaveformBuffer(0);
-			int cross = Rising(i => wf[i], 10, 180, 6553), peak = ArgMax(i => wf[i], cross, cross + 50);
+			int cross = SimBoard.Crossing(i => wf[i], 10, 170, 6553, true, false), peak = ArgMax(i => wf[i], cross, cross + 50);
 			ArrayList sf = c.GetGateResults("SF", 0), g1 = c.GetGateResults("G1", 0);
 			Assert.True((bool)sf[0] && (bool)sf[8]);
 			Assert.Equal(cross / 100.0, (double)sf[2], 6);
@@ -182,7 +176,7 @@ namespace nsNorriRix.Tests
 			Assert.True(r.PPF("G1"));
 			Assert.Equal(wf[peak], r.PP_Short("G1"));
 			Assert.Equal(peak / 100.0, r.TPP_Time("G1", ResultBase.eTimeReference.Absolute).us, 6);
-			Assert.Equal(Rising(i => wf[i], 20, 198, 9830), r.TRE_Samples("G1", ResultBase.eTimeReference.Absolute));
+			Assert.Equal(SimBoard.Crossing(i => wf[i], 20, 178, 9830, true, false), r.TRE_Samples("G1", ResultBase.eTimeReference.Absolute));
 			Assert.Equal(20, r.Start_Samples("G1", ResultBase.eTimeReference.Absolute));
 			Assert.Equal(200, Api212.FullWFDownloadLength);	// no follower's span after a trigger-referenced gate
 			AcqParams_AL212 late = new AcqParams_AL212();	// the waveform is the root gate's window
