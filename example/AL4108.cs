@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using nsNorriRix.nsAPI;
 
 namespace nsNorriRix.Example
 {
@@ -11,9 +10,8 @@ namespace nsNorriRix.Example
 	/// </summary>
 	static class AL4108
 	{
-		public static void Run(ALBoardDesc[] boards)
+		public static void Run(int n)
 		{
-			int n = Array.FindIndex(boards, b => b.BoardType == eBoardType.AL4108);
 			if (n < 0)
 			{
 				Console.WriteLine("No AL4108 found");

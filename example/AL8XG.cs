@@ -10,10 +10,8 @@ namespace nsNorriRix.Example
 	/// </summary>
 	static class AL8XG
 	{
-		public static void Run(ALBoardDesc[] boards)
+		public static void Run(int n82, int n83)
 		{
-			int n82 = Array.FindIndex(boards, b => b.BoardType == eBoardType.AL82G);
-			int n83 = Array.FindIndex(boards, b => b.BoardType == eBoardType.AL83G);
 			if (n82 >= 0)
 				Collect(new nsAPI.AL82G(n82, 2), 1000.0);
 			if (n83 >= 0)

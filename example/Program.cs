@@ -13,9 +13,9 @@ namespace nsNorriRix.Example
 		{
 			ALBoardDesc[] boards = ListBoards();
 			// Each board family's run (example/<Family>.cs) opens its board(s) and collects once.
-			AL8XG.Run(boards);
+			AL8XG.Run(BoardNumber(boards, eBoardType.AL82G), BoardNumber(boards, eBoardType.AL83G));
 			AL1G.Run(BoardNumber(boards, eBoardType.AL1G), BoardNumber(boards, eBoardType.AL500));
-			AL4108.Run(boards);
+			AL4108.Run(BoardNumber(boards, eBoardType.AL4108));
 			AL212.Run(BoardNumber(boards, eBoardType.AL212), BoardNumber(boards, eBoardType.AL8200));
 			AL8xGT.Run(BoardNumber(boards, eBoardType.AL8xGT1));
 			return 0;
