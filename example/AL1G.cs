@@ -27,12 +27,7 @@ namespace nsNorriRix.Example
 			board.AddGate("G1", 0.05, 0.9, 0.1, "ABS", 0);
 			short[] wf = (short[])board.CollectWaveformBuffer(0);
 			ArrayList g = board.GetGateResults("G1", 0);
-			Console.WriteLine("{0} (board {1}, serial {2}) at {3} MHz: {4} samples", board.BoardType, number, board.SerialNumber, MHz, wf.Length);
-			Console.Write("  samples:");
-			for (int i = 0; i < wf.Length; i += wf.Length / 10)
-				Console.Write(" [{0}] {1}", i, wf[i]);
-			Console.WriteLine();
-			Console.WriteLine("  gate G1: peak {0} at {1} us", g[1], g[2]);
+			Program.PrintWaveformAndGate(board.BoardType, number, board.SerialNumber, MHz, wf, g);
 		}
 	}
 }

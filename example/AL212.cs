@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using nsNorriRix.nsRALBETRA;
 
 namespace nsNorriRix.Example
@@ -20,7 +19,7 @@ namespace nsNorriRix.Example
 				b.SetInputRange(0, eVoltageUnits.mV, 1000);
 				b.AddGate("ABS", 0, 2, 0, "", 0);
 				b.AddGate("G1", 0.2, 1.5, 0.3, "ABS", 0);
-				Print(b.BoardType, al212, b.SerialNumber, (short[])b.CollectWaveformBuffer(0), b.GetGateResults("G1", 0));
+				Program.PrintWaveformAndGate(b.BoardType, al212, b.SerialNumber, 100, (short[])b.CollectWaveformBuffer(0), b.GetGateResults("G1", 0));
 			}
 			if (al8200 >= 0)
 			{
@@ -30,18 +29,8 @@ namespace nsNorriRix.Example
 				b.SetInputRange(0, eVoltageUnits.mV, 1000);
 				b.AddGate("ABS", 0, 2, 0, "", 0);
 				b.AddGate("G1", 0.2, 1.5, 0.3, "ABS", 0);
-				Print(b.BoardType, al8200, b.SerialNumber, (short[])b.CollectWaveformBuffer(0), b.GetGateResults("G1", 0));
+				Program.PrintWaveformAndGate(b.BoardType, al8200, b.SerialNumber, 100, (short[])b.CollectWaveformBuffer(0), b.GetGateResults("G1", 0));
 			}
-		}
-
-		static void Print(string type, int number, string serial, short[] wf, ArrayList g)
-		{
-			Console.WriteLine("{0} (board {1}, serial {2}) at 100 MHz: {3} samples", type, number, serial, wf.Length);
-			Console.Write("  samples:");
-			for (int i = 0; i < wf.Length; i += wf.Length / 10)
-				Console.Write(" [{0}] {1}", i, wf[i]);
-			Console.WriteLine();
-			Console.WriteLine("  gate G1: peak {0} at {1} us", g[1], g[2]);
 		}
 	}
 }

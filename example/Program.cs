@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using nsNorriRix.nsAPI;
 
 namespace nsNorriRix.Example
@@ -39,6 +40,20 @@ namespace nsNorriRix.Example
 		static int BoardNumber(ALBoardDesc[] boards, eBoardType type)
 		{
 			return Array.FindIndex(boards, b => b.BoardType == type);
+		}
+
+		/// <summary>
+		/// Prints samples of a board's waveform a tenth of its length apart and gate G1's peak and
+		/// time, as the AL1G and AL212 family runs collect them through the COM wrappers.
+		/// </summary>
+		internal static void PrintWaveformAndGate(string type, int number, string serial, double MHz, short[] wf, ArrayList g)
+		{
+			Console.WriteLine("{0} (board {1}, serial {2}) at {3} MHz: {4} samples", type, number, serial, MHz, wf.Length);
+			Console.Write("  samples:");
+			for (int i = 0; i < wf.Length; i += wf.Length / 10)
+				Console.Write(" [{0}] {1}", i, wf[i]);
+			Console.WriteLine();
+			Console.WriteLine("  gate G1: peak {0} at {1} us", g[1], g[2]);
 		}
 	}
 }
