@@ -207,7 +207,7 @@ namespace nsNorriRix.nsAPI
             for (int f = maxFactor; f > 1; f /= 2)
                 rates.Add(new Frequency((double)(BaseRate * f)));
             for (int d = 1; d <= 256; d *= 2)
-                rates.Add(new Frequency((double)BaseRate / d));
+                rates.Add(new Frequency(this.GetSampRate(d - 1)));
             caps.SampleRates = (Frequency[])rates.ToArray(typeof(Frequency));
             caps.Channels = new ChanCaps[numChannels];
             for (int c = 0; c < numChannels; c++)
