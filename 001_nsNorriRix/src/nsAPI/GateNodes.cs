@@ -31,13 +31,8 @@ namespace nsNorriRix.nsAPI
 		/// ChanParams, the master tree that channel trees merge into, and the placeholder that the
 		/// tree searches fill in.
 		/// </summary>
-		public GateNode()
+		public GateNode() : this(new Time(), new Time())
 		{
-			ID = "ABS";
-			Alias = ID;
-			Threshold = 0;
-			Mode = eEdgeMode.Falling;
-			RectifyPeakData = false;
 		}
 		/// <summary>
 		/// A node with ID "ABS" is treated as the absolute root: tree start/end and peak processing
