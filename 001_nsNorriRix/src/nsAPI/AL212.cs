@@ -1151,12 +1151,7 @@ namespace nsNorriRix.nsAPI
 		/// </summary>
 		protected virtual void SetParamsFromGateTree(AcqParams_AL212HW apHW, AcqParams_AL212 ap)
 		{
-			double mhz = ap.SampleRate.MHz;
-			GateNode tree = ap.ChanParams[0].GateTree;
-			ap.WaveformStart = tree.Start;
-			apHW.AcqStart = (int)(ap.AcqStart.us * mhz);
-			apHW.WaveformStart = (int)((tree.Start.us - ap.AcqStart.us) * mhz);
-			apHW.WaveformLength = (int)(tree.Length.us * mhz);
+			ap.SetWaveformFromGateTree(apHW);
 			apHW.AcqLength = apHW.WaveformStart + apHW.WaveformLength;
 		}
 

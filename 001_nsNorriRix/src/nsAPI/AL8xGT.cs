@@ -708,11 +708,8 @@ namespace nsNorriRix.nsAPI
             double end = root.Start.us + root.Length.us;
             for (int i = 0; i < ap.ChanParams.Length; i++)
                 end = Math.Max(end, ap.ChanParams[i].GateTree.TreeEnd.us);
-            ap.WaveformStart = root.Start;
-            aphw.AcqStart = (int)(ap.AcqStart.us * mhz);
+            ap.SetWaveformFromGateTree(aphw);
             aphw.AcqLength = (int)((end - ap.AcqStart.us) * mhz);
-            aphw.WaveformStart = (int)((root.Start.us - ap.AcqStart.us) * mhz);
-            aphw.WaveformLength = (int)(root.Length.us * mhz);
         }
 
         protected virtual nsNorriRix.nsHardware.AcqParams_AL8xGT AP_To_HW(AcqParams_AL8xGT ap)

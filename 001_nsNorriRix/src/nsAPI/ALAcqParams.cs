@@ -233,6 +233,21 @@ namespace nsNorriRix.nsAPI
 				ChanParams[Channel].GateTree.Add(ID, ID, Start, Length, Threshold, mode, Follows, Channel, Rectify);
 			}
 		}
+		/// <summary>
+		/// Sets hw's windows in samples from the root gate of channel 0's tree, whose start becomes
+		/// WaveformStart (the time software peak detection and FromWFStart times count from): the
+		/// acquisition starts AcqStart after the trigger, and the waveform is the root gate, counted
+		/// from AcqStart. The acquisition length is left to the caller.
+		/// </summary>
+		internal void SetWaveformFromGateTree(nsHardware.AcqParams hw)
+		{
+			double mhz = SampleRate.MHz;
+			GateNode root = ChanParams[0].GateTree;
+			WaveformStart = root.Start;
+			hw.AcqStart = (int)(AcqStart.us * mhz);
+			hw.WaveformStart = (int)((root.Start.us - AcqStart.us) * mhz);
+			hw.WaveformLength = (int)(root.Length.us * mhz);
+		}
 		public enum eTriggerMode
 		{
 			Software = 0,

@@ -1429,11 +1429,7 @@ namespace nsNorriRix.nsAPI
 		private void SetParamsFromGateTree(nsHardware.AcqParams_AL4108 hw, AcqParams_AL4108 ap)
 		{
 			double sr = ap.SampleRate.MHz;
-			GateNode root = ap.ChanParams[0].GateTree;
-			ap.WaveformStart = root.Start;
-			hw.AcqStart = (int)(ap.AcqStart.us * sr);
-			hw.WaveformStart = (int)((root.Start.us - ap.AcqStart.us) * sr);
-			hw.WaveformLength = (int)(root.Length.us * sr);
+			ap.SetWaveformFromGateTree(hw);
 			int end = hw.WaveformStart + hw.WaveformLength;
 			for (int c = 0; c < ap.ChanParams.Length; c++)
 			{
