@@ -1132,26 +1132,9 @@ namespace nsNorriRix.nsAPI
 				avg.FullWaveform = first.FullWaveform;
 				avg.Followers = first.Followers;
 				avg.Gates = first.Gates;
+				double[] mean = RecordAverage.Mean(results, i*n, n, aligned);
 				for(int j=0; j<avg.Waveform8.Length; j++)
-				{
-					double sum = 0;
-					int count = 0;
-					for(int k=0; k<n; k++)
-					{
-						nsHW.Result8 r = (nsHW.Result8)results[i*n + k];
-						if(r.FullWaveform != first.FullWaveform)
-							continue;
-						int shift = 0;
-						if(aligned && r.Followers[0].Found && first.Followers[0].Found)
-							shift = r.Followers[0].TOF - first.Followers[0].TOF;
-						if(j + shift >= 0 && j + shift < r.Waveform8.Length)
-						{
-							sum += r.Waveform8[j + shift];
-							count++;
-						}
-					}
-					avg.Waveform8[j] = RoundAndSaturateByte(count > 0 ? sum / count : 0);
-				}
+					avg.Waveform8[j] = RoundAndSaturateByte(mean[j] / 256);	// the mean is on the 16-bit scale
 				ret[i] = avg;
 			}
 			return ret;

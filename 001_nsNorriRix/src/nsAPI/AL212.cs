@@ -1161,10 +1161,12 @@ namespace nsNorriRix.nsAPI
 		/// results of its kind (full waveform or not) go into it. Aligned, each waveform is first
 		/// shifted so that its first follower's crossing falls on the first result's (results
 		/// whose follower found none are not shifted); a sample is averaged over the waveforms
-		/// that reach it.
+		/// that reach it. With one result per run the results are returned as they are.
 		/// </summary>
 		private nsHardware.ResultBase[] AverageResult(nsHardware.ResultBase[] results, bool aligned, int multi)
 		{
+			if (multi == 1)
+				return results;
 			nsHardware.ResultBase[] averaged = new nsHardware.ResultBase[results.Length / multi];
 			for (int n = 0; n < averaged.Length; n++)
 			{
@@ -1181,29 +1183,10 @@ namespace nsNorriRix.nsAPI
 				r.EncoderValue = first.EncoderValue;
 				r.HighTime = first.HighTime;
 				r.LowTime = first.LowTime;
-				double[] sum = new double[length];
-				int[] count = new int[length];
-				for (int k = n * multi; k < (n + 1) * multi; k++)
-				{
-					nsHardware.ResultBase rk = results[k];
-					if (rk.FullWaveform != first.FullWaveform)
-						continue;
-					int shift = 0;
-					if (aligned && first.Followers[0].Found && rk.Followers[0].Found)
-						shift = first.Followers[0].TOF - rk.Followers[0].TOF;
-					for (int i = 0; i < length; i++)
-					{
-						int j = i - shift;
-						if (j >= 0 && j < rk.Waveform.Length)
-						{
-							sum[i] += rk[j];
-							count[i]++;
-						}
-					}
-				}
+				double[] mean = RecordAverage.Mean(results, n * multi, multi, aligned);
 				int scale = (first is nsHardware.Result8) ? 256 : 1;	// round 8-bit samples on their own scale
 				for (int i = 0; i < length; i++)
-					r[i] = (short)(count[i] == 0 ? 0 : scale * Math.Round(sum[i] / count[i] / scale));
+					r[i] = (short)(scale * Math.Round(mean[i] / scale));
 				averaged[n] = r;
 			}
 			return averaged;

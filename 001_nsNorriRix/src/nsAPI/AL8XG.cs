@@ -1437,19 +1437,10 @@ namespace nsNorriRix.nsAPI
             for (int c = 0; c < ret.Channel.Length; c++)
             {
                 nsNorriRix.nsHardware.Result8 ch = ret.Channel[c];
+                double[] mean = RecordAverage.Mean(r, start, count, c, false);
                 sbyte[] avg = new sbyte[ch.Waveform8.Length];
                 for (int i = 0; i < avg.Length; i++)
-                {
-                    double sum = 0;
-                    int n = 0;
-                    for (int k = start; k < start + count; k++)
-                        if (r[k].Channel[c].FullWaveform == ch.FullWaveform)
-                        {
-                            sum += r[k].Channel[c].Waveform8[i];
-                            n++;
-                        }
-                    avg[i] = RoundAndSaturateByte(sum / n);
-                }
+                    avg[i] = RoundAndSaturateByte(mean[i] / 256);    // the mean is on the 16-bit scale
                 ch.Waveform8 = avg;
                 ch.Waveform = avg;
             }

@@ -1139,27 +1139,9 @@ namespace nsNorriRix.nsAPI
                     a.Gates = first.Channel[c].Gates;
                     a.Status = first.Channel[c].Status;
                     a.FullWaveform = first.Channel[c].FullWaveform;
-                    double[] sum = new double[a.Waveform8.Length];
-                    int[] n = new int[sum.Length];
-                    for (int k = 0; k < count; k++)
-                    {
-                        nsNorriRix.nsHardware.Result8 rk = r[g * count + k].Channel[c];
-                        if (rk.FullWaveform != first.Channel[c].FullWaveform)
-                            continue;
-                        int shift = 0;
-                        if (aligned && rk.Followers[0].Found && first.Channel[c].Followers[0].Found)
-                            shift = rk.Followers[0].TOF - first.Channel[c].Followers[0].TOF;
-                        for (int i = 0; i < sum.Length; i++)
-                        {
-                            if (i + shift >= 0 && i + shift < rk.Waveform8.Length)
-                            {
-                                sum[i] += rk.Waveform8[i + shift];
-                                n[i]++;
-                            }
-                        }
-                    }
-                    for (int i = 0; i < sum.Length; i++)
-                        a.Waveform8[i] = n[i] > 0 ? this.RoundAndSaturateByte(sum[i] / n[i]) : (sbyte)0;
+                    double[] mean = RecordAverage.Mean(r, g * count, count, c, aligned);
+                    for (int i = 0; i < a.Waveform8.Length; i++)
+                        a.Waveform8[i] = this.RoundAndSaturateByte(mean[i] / 256);    // the mean is on the 16-bit scale
                 }
             }
             return avg;

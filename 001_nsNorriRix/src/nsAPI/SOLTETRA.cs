@@ -1448,10 +1448,13 @@ namespace nsNorriRix.nsAPI
 		/// rounded and saturated to a byte. With aligned averaging every record is first shifted
 		/// so that its first follower's crossing falls where the first record has it (records
 		/// whose follower found none are not shifted); a sample is averaged over the waveforms
-		/// that reach it. Gates, followers and status are the first record's.
+		/// that reach it. Gates, followers and status are the first record's. With one record per
+		/// run the records are returned as they are.
 		/// </summary>
 		private nsHardware.Result8MultiChannel[] AverageResult(nsHardware.Result8MultiChannel[] r, bool aligned, int count)
 		{
+			if (count == 1)
+				return r;
 			nsHardware.Result8MultiChannel[] rVal = new nsHardware.Result8MultiChannel[r.Length / count];
 			for (int i = 0; i < rVal.Length; i++)
 			{
@@ -1459,27 +1462,10 @@ namespace nsNorriRix.nsAPI
 				for (int ch = 0; ch < rVal[i].Channel.Length; ch++)
 				{
 					nsHardware.Result8 first = rVal[i].Channel[ch];
+					double[] mean = RecordAverage.Mean(r, i * count, count, ch, aligned);
 					sbyte[] avg = new sbyte[first.Waveform8.Length];
 					for (int j = 0; j < avg.Length; j++)
-					{
-						double sum = 0;
-						int n = 0;
-						for (int k = 0; k < count; k++)
-						{
-							nsHardware.Result8 rk = r[i * count + k].Channel[ch];
-							if (rk.FullWaveform != first.FullWaveform)
-								continue;
-							int shift = 0;
-							if (aligned && rk.Followers[0].Found && first.Followers[0].Found)
-								shift = rk.Followers[0].TOF - first.Followers[0].TOF;
-							if (j + shift >= 0 && j + shift < rk.Waveform8.Length)
-							{
-								sum += rk.Waveform8[j + shift];
-								n++;
-							}
-						}
-						avg[j] = RoundAndSaturateByte(n > 0 ? sum / n : 0);
-					}
+						avg[j] = RoundAndSaturateByte(mean[j] / 256);	// the mean is on the 16-bit scale
 					first.Waveform8 = avg;
 					first.Waveform = avg;
 				}
