@@ -207,7 +207,7 @@ namespace nsNorriRix.nsAPI
             for (int f = maxFactor; f > 1; f /= 2)
                 rates.Add(new Frequency((double)(BaseRate * f)));
             for (int d = 1; d <= 256; d *= 2)
-                rates.Add(new Frequency((double)BaseRate / d));
+                rates.Add(new Frequency(this.GetSampRate(d - 1)));
             caps.SampleRates = (Frequency[])rates.ToArray(typeof(Frequency));
             caps.Channels = new ChanCaps[numChannels];
             for (int c = 0; c < numChannels; c++)
@@ -708,11 +708,8 @@ namespace nsNorriRix.nsAPI
             double end = root.Start.us + root.Length.us;
             for (int i = 0; i < ap.ChanParams.Length; i++)
                 end = Math.Max(end, ap.ChanParams[i].GateTree.TreeEnd.us);
-            ap.WaveformStart = root.Start;
-            aphw.AcqStart = (int)(ap.AcqStart.us * mhz);
+            ap.SetWaveformFromGateTree(aphw);
             aphw.AcqLength = (int)((end - ap.AcqStart.us) * mhz);
-            aphw.WaveformStart = (int)((root.Start.us - ap.AcqStart.us) * mhz);
-            aphw.WaveformLength = (int)(root.Length.us * mhz);
         }
 
         protected virtual nsNorriRix.nsHardware.AcqParams_AL8xGT AP_To_HW(AcqParams_AL8xGT ap)
@@ -1142,27 +1139,9 @@ namespace nsNorriRix.nsAPI
                     a.Gates = first.Channel[c].Gates;
                     a.Status = first.Channel[c].Status;
                     a.FullWaveform = first.Channel[c].FullWaveform;
-                    double[] sum = new double[a.Waveform8.Length];
-                    int[] n = new int[sum.Length];
-                    for (int k = 0; k < count; k++)
-                    {
-                        nsNorriRix.nsHardware.Result8 rk = r[g * count + k].Channel[c];
-                        if (rk.FullWaveform != first.Channel[c].FullWaveform)
-                            continue;
-                        int shift = 0;
-                        if (aligned && rk.Followers[0].Found && first.Channel[c].Followers[0].Found)
-                            shift = rk.Followers[0].TOF - first.Channel[c].Followers[0].TOF;
-                        for (int i = 0; i < sum.Length; i++)
-                        {
-                            if (i + shift >= 0 && i + shift < rk.Waveform8.Length)
-                            {
-                                sum[i] += rk.Waveform8[i + shift];
-                                n[i]++;
-                            }
-                        }
-                    }
-                    for (int i = 0; i < sum.Length; i++)
-                        a.Waveform8[i] = n[i] > 0 ? this.RoundAndSaturateByte(sum[i] / n[i]) : (sbyte)0;
+                    double[] mean = RecordAverage.Mean(r, g * count, count, c, aligned);
+                    for (int i = 0; i < a.Waveform8.Length; i++)
+                        a.Waveform8[i] = this.RoundAndSaturateByte(mean[i] / 256);    // the mean is on the 16-bit scale
                 }
             }
             return avg;
