@@ -170,6 +170,13 @@ namespace nsNorriRix.Tests
 			API.GateResultNode t = b.CollectAllChannels_Sync(ap).Channel[0].GateResultTree;
 			Assert.Equal(t.Gate("IF").TRE - 100, t.Gate("G2").Start);
 			Assert.Equal(0.0, ap.AcqStart.us);		// a gate before its follower's crossing leaves it
+			ap = new API.AcqParams_AL8xGT();
+			ap.SampleRate = new API.Frequency(1000.0);
+			ap.AcqStart = new API.Time(0.1);				// the waveform starts 200 samples after it
+			ap.AddGate("ABS", new API.Time(0.3), new API.Time(2.0), 0, "", 0);
+			ap.AddGate("G1", new API.Time(0.3), new API.Time(2.0), 0.3, "ABS", 0);
+			API.Result8 late = b.CollectAllChannels_Sync(ap).Channel[0];
+			Assert.Equal(Array.IndexOf(late.Waveform8, late.Waveform8.Max()), late.TPP_Samples("G1", API.ResultBase.eTimeReference.FromWFStart));
 			ap = Params();
 			API.Result8[] three = b.CollectSingleChannel(ap, 3);
 			Assert.Equal(3, three.Length);

@@ -709,7 +709,7 @@ namespace nsNorriRix.nsAPI
             for (int i = 0; i < ap.ChanParams.Length; i++)
                 end = Math.Max(end, ap.ChanParams[i].GateTree.TreeEnd.us);
             ap.SetWaveformFromGateTree(aphw);
-            aphw.AcqLength = (int)((end - ap.AcqStart.us) * mhz);
+            aphw.AcqLength = (int)(end * mhz) - aphw.AcqStart;
         }
 
         protected virtual nsNorriRix.nsHardware.AcqParams_AL8xGT AP_To_HW(AcqParams_AL8xGT ap)

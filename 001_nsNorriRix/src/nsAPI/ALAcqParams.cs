@@ -245,7 +245,7 @@ namespace nsNorriRix.nsAPI
 			GateNode root = ChanParams[0].GateTree;
 			WaveformStart = root.Start;
 			hw.AcqStart = (int)(AcqStart.us * mhz);
-			hw.WaveformStart = (int)((root.Start.us - AcqStart.us) * mhz);
+			hw.WaveformStart = (int)(root.Start.us * mhz) - hw.AcqStart;
 			hw.WaveformLength = (int)(root.Length.us * mhz);
 		}
 		public enum eTriggerMode
