@@ -329,12 +329,11 @@ namespace nsNorriRix.nsAPI
 				{
 					if (pd.Reference == pdRef && pd.EndingOffset + 2 < start)
 					{
-						// start is reduced even when the detector then turns out to be full. The
-						// next detector in the loop therefore sees the already reduced value.
-						start -= pd.EndingOffset;
+						// start is reduced only when the detector has room for another gate.
 						//next check to see if there is room 
 						if (numG < pd.Gates.Length)
 						{
+							start -= pd.EndingOffset;
 							return pd;
 						}
 					}
@@ -508,6 +507,7 @@ namespace nsNorriRix.nsAPI
 					}
 					catch{throw new exAPI("Can't set up peak detectors");}
 				}
+				catch(exAPI){throw;}
 				catch{}
 			}
 			
@@ -687,7 +687,7 @@ namespace nsNorriRix.nsAPI
 		/// <summary>
 		/// Collects one trigger asynchronously; the result comes back through
 		/// ResultsReturnedEvent, a failure through ErrorEvent. Returns at once when a collection
-		/// runs, and setup errors only clear the collecting flag.
+		/// runs; a setup error clears the collecting flag and goes to ErrorEvent.
 		/// </summary>
 		public void Collect_Async(AcqParams_AL212 ap)
 		{
@@ -703,17 +703,19 @@ namespace nsNorriRix.nsAPI
 				CollectDataDelegate d = new CollectDataDelegate(board.CollectData);
 				d.BeginInvoke(m_APHW, new System.AsyncCallback(CallbackMethod), d);
 			}
-			catch
+			catch(Exception e)
 			{
 				Collecting = false;
+				this.Error_Fire(e.Message);
 			}
+
 		}
 		public ResultBase[] Collect_Sync(AcqParams_AL212 ap, int triggers)
 		{
+			if (Collecting)
+				throw new exAPI("API-Already Collecting, Can't start another collection.");
 			try
 			{
-				if (Collecting)
-					throw new exAPI("Already Collecting, Can't start another collection.");
 				
 				Collecting = true;
 				m_AP = ap;
