@@ -310,12 +310,12 @@ namespace nsNorriRix.nsAPI
 
         public Result8MultiChannel CollectAllChannels_Sync(AcqParams_AL8xGT ap)
         {
+            if (this.Collecting)
+            {
+                throw new exAPI("Already Collecting, Can't start another collection.");
+            }
             try
             {
-                if (this.Collecting)
-                {
-                    throw new exAPI("Already Collecting, Can't start another collection.");
-                }
                 this.Collecting = true;
                 this.m_AP = ap;
                 this.SWGateTree = m_AP.ChanParams[0].GateTree;
@@ -360,8 +360,8 @@ namespace nsNorriRix.nsAPI
 
         /// <summary>
         /// If a collection is already running, this returns without any notice. A setup exception
-        /// clears Collecting and is not reported; the result or error arrives later through the
-        /// events.
+        /// clears Collecting and is reported through ErrorEvent; the result or a collection error
+        /// arrives later through the events.
         /// </summary>
         public void CollectAllChannels_Async(AcqParams_AL8xGT ap)
         {
@@ -381,20 +381,21 @@ namespace nsNorriRix.nsAPI
                 // EndInvoke on it.
                 del.BeginInvoke(this.m_APHW, new AsyncCallback(CallbackMethod), del);
             }
-            catch
+            catch (System.Exception e)
             {
                 this.Collecting = false;
+                this.Error_Fire(e.Message);
             }
         }
 
         public Result8 CollectSingleChannel(AcqParams_AL8xGT ap)
         {
+            if (this.Collecting)
+            {
+                throw new exAPI("Already Collecting, Can't start another collection.");
+            }
             try
             {
-                if (this.Collecting)
-                {
-                    throw new exAPI("Already Collecting, Can't start another collection.");
-                }
                 this.Collecting = true;
                 this.m_AP = ap;
                 this.SWGateTree = m_AP.ChanParams[0].GateTree;
@@ -419,13 +420,14 @@ namespace nsNorriRix.nsAPI
 
         public Result8[] CollectSingleChannel(AcqParams_AL8xGT ap, int triggers)
         {
+            if (this.Collecting)
+            {
+                throw new exAPI("Already Collecting, Can't start another collection.");
+            }
             try
             {
-                if (this.Collecting)
-                {
-                    throw new exAPI("Already Collecting, Can't start another collection.");
-                }
                 this.Collecting = true;
+
                 this.m_AP = ap;
                 this.SWGateTree = m_AP.ChanParams[0].GateTree;
                 this.m_APHW = this.AP_To_HW(this.m_AP);
@@ -808,10 +810,9 @@ namespace nsNorriRix.nsAPI
                 }
                 if ((pds.Reference == r) && (((pds.EndingOffset + 2) < start)))
                 {
-                    start = start - pds.EndingOffset;
-
                     if (num_gates < pds.Gates.Length)
                     {
+                        start = start - pds.EndingOffset;
                         return pds;
                     }
                 }
@@ -966,8 +967,7 @@ namespace nsNorriRix.nsAPI
                 throw new exAPI("Can't set up peak detectors");
             }
             // The outer catch silently skips a follower whose subtree cannot be read. A
-            // peak-detector allocation failure inside it is also swallowed here, so that
-            // follower's gates are dropped without an error.
+            // peak-detector allocation failure inside it is passed on as exAPI.
             for (int fi = 0; fi < followers.Length; fi++)
             {
                 try
@@ -1008,6 +1008,10 @@ namespace nsNorriRix.nsAPI
                         throw new exAPI("Can't set up peak detectors");
 
                     }
+                }
+                catch (exAPI)
+                {
+                    throw;
                 }
                 catch
                 { }
