@@ -272,13 +272,13 @@ namespace nsNorriRix.nsAPI
 
 		public Result8MultiChannel CollectAllChannels_Sync(AcqParams_AL4108 ap)
 		{
+			// Collecting is a plain flag, not a lock. Every exit path after it is set clears it.
+			if (Collecting)
+			{
+				throw new exAPI("Already Collecting, Can't start another collection.");
+			}
 			try
 			{
-				// Collecting is a plain flag, not a lock. Every exit path clears it.
-				if (Collecting)
-				{
-					throw new exAPI("Already Collecting, Can't start another collection.");
-				}
 				Collecting = true;
 
 				m_AP = ap;
@@ -333,7 +333,7 @@ namespace nsNorriRix.nsAPI
 				if (Collecting)
 				{
 					// A second asynchronous request while busy is dropped silently. Setup errors
-					// also only clear the flag, and nothing is reported.
+					// clear the flag and are reported through ErrorEvent.
 					return;
 				}
 
@@ -354,20 +354,21 @@ namespace nsNorriRix.nsAPI
 					colMultiAsync
 					);
 			}
-			catch	
+			catch (Exception ex)
 			{
 				Collecting = false;
+				Error_Fire(ex.Message);
 			}
 		}
 
 		public Result8 CollectSingleChannel(AcqParams_AL4108 ap)
 		{
+			if (Collecting)
+			{
+				throw new exAPI("Already Collecting, Can't start another collection.");
+			}
 			try
 			{
-				if (Collecting)
-				{
-					throw new exAPI("Already Collecting, Can't start another collection.");
-				}
 				Collecting = true;
 
 				m_AP = ap;
@@ -397,12 +398,12 @@ namespace nsNorriRix.nsAPI
 
 		public Result8[] CollectSingleChannel(AcqParams_AL4108 ap, int triggers)
 		{
+			if (Collecting)
+			{
+				throw new exAPI("Already Collecting, Can't start another collection.");
+			}
 			try
 			{
-				if (Collecting)
-				{
-					throw new exAPI("Already Collecting, Can't start another collection.");
-				}
 				Collecting = true;
 
 				m_AP = ap;
@@ -861,9 +862,9 @@ namespace nsNorriRix.nsAPI
 							// This rewrites the caller's location relative to the detector's
 							// EndingOffset, so the gate offset written afterwards is relative, not
 							// absolute.
-							start = start - result.EndingOffset;	
 							if (numUsed<result.Gates.Length)
 							{
+								start = start - result.EndingOffset;
 								return result;
 							}
 						}
