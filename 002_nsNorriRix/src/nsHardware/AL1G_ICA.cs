@@ -396,9 +396,9 @@ namespace nsNorriRix.nsHardware
         }
         public AcqParams_AL81G_RTG(AcqParams_AL81G_RTG ap) : base(ap)
         {
-            // Shares the source's processing object instead of copying it, so a clone and its
-            // original change together.
-            RTG_Processing = ap.RTG_Processing;
+            // Copies the source's processing object, so a clone and its original change
+            // independently.
+            RTG_Processing = new RTG_ProcessingSetup(ap.RTG_Processing);
             Processing = RTG_Processing;
         }
         #endregion
