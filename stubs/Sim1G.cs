@@ -65,7 +65,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					int start = BitConverter.ToInt32(c, 0x04) + 1;
 					if (pd != lastPD)
 					{
-						int r = pd < 6 ? (c[0x11 + pd / 2] >> (4 * (pd % 2))) & 7 : (pd == 6 ? c[0x15] & 7 : c[0x14] >> 4 & 7);
+						int r = pd < 6 ? (c[0x11 + pd / 2] >> (4 * (pd % 2))) & 7 : (pd == 6 ? c[0x14] & 7 : c[0x14] >> 4 & 7)
+;
 						if (r >= 1 && r <= 4)
 							start += tof[r - 1] >= 0 ? tof[r - 1] : (int)Bank32(r - 1, 0x14);
 						start -= nod;

@@ -477,7 +477,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 			get{ _ENCREAD.Set(1);return (uint)_ENCCP.Get();}
 			// Only zero is accepted, and it is applied through the clear-count bit rather than by
 			// writing the position register; any other value throws.
-			set{ if(0 == value){_ENCCLRCNT.Set(value);}else{ throw new exFPGARegister("Encoder Current Position Register can only be set to zero"); }}
+			set{ if(0 == value){_ENCCLRCNT.Set(1);}else{ throw new exFPGARegister("Encoder Current Position Register can only be set to zero"); }}
 		}
 
 		protected TRegister _ENCTRIGCOUNT;
@@ -938,9 +938,9 @@ namespace nsNorriRix.nsHardware.nsAL1G
 			_GPRS4    = new TRegister(P, 0x0013, eREG_SIZE.RBW_BYTE, 0x000007, 0);
 			//FOL 3-4 GPRS 6-7
 			_GPRS7	  = new TRegister(P, 0x0014, eREG_SIZE.RBW_BYTE, 0x000070, 4);
-			// GPRS6 is at 0x15 while GPRS7 is at 0x14, and FOLOFF below also starts at 0x14, so
+			// GPRS6 and GPRS7 are at 0x14, and FOLOFF below also starts at 0x14, so
 			// these overlap in address.
-			_GPRS6    = new TRegister(P, 0x0015, eREG_SIZE.RBW_BYTE, 0x000007, 0);
+			_GPRS6    = new TRegister(P, 0x0014, eREG_SIZE.RBW_BYTE, 0x000007, 0);
 			//FOL Generic Registers
 			_FOLOFF   = new TRegLong(P, 0x0014);
 			_FOLLEN   = new TRegLong(P, 0x0018);
