@@ -363,7 +363,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 				int v1 = gainVals[index];
 				int v2;
 				if(index +1 == 64)
-					v2 = gainVals[0];
+					v2 = gainVals[index];
 				else
 					v2 = gainVals[index+1];
 				ret = (short)((v1 * (GainRes - gain % GainRes) + v2 * (gain % GainRes))*64/16384);
