@@ -113,7 +113,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					if (g[0x0F] != pd)
 					{	// the first gate of a detector starts from its reference (GPRS)
 						pd = g[0x0F];
-						int r = (Window[pd < 6 ? 0x11 + pd / 2 : 0x1B - pd] >> (pd % 2 * 4)) & 7;
+						int r = (Window[0x11 + pd / 2] >> (pd % 2 * 4)) & 7;
+
 						end = (r >= 1 && r <= 4 ? (folTOF[r - 1] >= 0 ? folTOF[r - 1] : folStart[r - 1]) : 0) - negOffset;
 					}
 					start = end + BitConverter.ToInt32(g, 0x04) + 1;

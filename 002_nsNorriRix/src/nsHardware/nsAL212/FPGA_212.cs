@@ -379,7 +379,7 @@ namespace nsNorriRix.nsHardware.nsAL212
             get { _ENCREAD.Set(1); return _ENCCP.Get(); }
             set
             {
-                if (value == 0) _ENCCLRCNT.Set(value);
+                if (value == 0) _ENCCLRCNT.Set(1);
                 else throw new exFPGARegister("Encoder Current Position Register can only be set to zero");
             }}
         public ushort ENCTRIGCOUNT { get { return (ushort)_ENCTRIGCOUNT.Get(); } }
@@ -641,7 +641,7 @@ namespace nsNorriRix.nsHardware.nsAL212
             _GPRS5 = new TRegister(P, 0x13, eREG_SIZE.RBW_BYTE, 0x070, 4);
             _GPRS4 = new TRegister(P, 0x13, eREG_SIZE.RBW_BYTE, 0x007, 0);
             _GPRS7 = new TRegister(P, 0x14, eREG_SIZE.RBW_BYTE, 0x070, 4);
-            _GPRS6 = new TRegister(P, 0x15, eREG_SIZE.RBW_BYTE, 0x007, 0);
+            _GPRS6 = new TRegister(P, 0x14, eREG_SIZE.RBW_BYTE, 0x007, 0);
             // FOLOFF and FOLNEGOFF overlap at 0x14. Which one responds depends on the bank chosen
             // through RSSEL.
             _FOLOFF = new TRegLong(P, 0x14);
@@ -767,7 +767,7 @@ namespace nsNorriRix.nsHardware.nsAL212
             _TCRLE1E = new TRegister(P, 0xb0, eREG_SIZE.RBW_BYTE, 0x20, 5);
             _TCRLE2E = new TRegister(P, 0xb0, eREG_SIZE.RBW_BYTE, 0x10, 4);
             _TCRPOL = new TRegister(P, 0xb0, eREG_SIZE.RBW_BYTE, 0x08, 3);
-            _TCRSRC = new TRegister(P, 0xb0, eREG_SIZE.RBW_BYTE, 0x00, 0);
+            _TCRSRC = new TRegister(P, 0xb0, eREG_SIZE.RBW_BYTE, 0x07, 0);
 
             _ETSRATE = new TRegByte(P, 0xbc);
             _ETSINC = new TRegByte(P, 0xbd);
