@@ -8,6 +8,7 @@ namespace nsNorriRix.nsHardware.nsAL4108 {
     /// </summary>
     public class AL4108_C : AL4108 {
         public HW_4108_C AL4108_C_hardware;
+        private volatile bool armAbort;
 
         #region Constructors
         public AL4108_C()
@@ -16,11 +17,9 @@ namespace nsNorriRix.nsHardware.nsAL4108 {
         public AL4108_C(long BoardNumber)
             : this(BoardNumber, true) {
         }
-        /// <summary>
-        /// LoadRBF is not passed on; the base class always receives true.
-        /// </summary>
         public AL4108_C(long BoardNumber, bool LoadRBF)
-            : base(BoardNumber, true) {
+            : base(BoardNumber, LoadRBF) {
+
         }
         #endregion
         #region overrides
@@ -80,6 +79,7 @@ namespace nsNorriRix.nsHardware.nsAL4108 {
             if (FirstCall) {
                 // Arm runs on its own thread because it must wait until the DMA transfer started
                 // below reports busy.
+                armAbort = false;
                 t = new Thread(new ThreadStart(this.Arm));
                 t.Start();
             }
@@ -91,8 +91,10 @@ namespace nsNorriRix.nsHardware.nsAL4108 {
             }
             catch {
                 // Any failure during the transfer is rethrown as a timeout carrying a register
-                // dump, so the original exception is lost. In that case the arming thread is not
-                // joined.
+                // dump, so the original exception is lost. In that case the arming thread is told
+                // to stop and is joined first.
+                armAbort = true;
+                if (t != null) t.Join();
                 throw new exDMATimeout("\n" + hardware.FPGA.DumpRegs(true));
             }
             if (t != null) t.Join();
@@ -110,8 +112,9 @@ namespace nsNorriRix.nsHardware.nsAL4108 {
         private void Arm() {
             byte stat = hardware.FPGA.P.PLXReadByte(0xA8);
             // This polls bit 0 of register 0xA8 with no timeout, so it spins for as long as that
-            // bit stays clear.
+            // bit stays clear, unless the transfer has failed.
             while ((stat & 0x01) == 0) {      // loop until BUSY is asserted (0x'xxxx'xxx0')
+                if (armAbort) return;
                 Thread.Sleep(1);
                 stat = hardware.FPGA.P.PLXReadByte(0xA8);
             }
