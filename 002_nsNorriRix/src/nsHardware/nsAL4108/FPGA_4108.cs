@@ -643,12 +643,12 @@ namespace nsNorriRix.nsHardware.nsAL4108
             // same.
             get { _ENCREAD.Set(1); return _ENCCP.Get(); }
             // The current position cannot be loaded with an arbitrary value. Only zero is
-            // accepted, and it goes to the ENCCLRCNT bit at offset 32 rather than to the position
+            // accepted, and it sets the ENCCLRCNT bit at offset 32 rather than writing the position
             // register. Any other value throws exFPGARegister.
             set
             {
                 if(value == 0)
-                    _ENCCLRCNT.Set(value);
+                    _ENCCLRCNT.Set(1);
                 else
                     throw new exFPGARegister("Encoder Current Position Register can only be set to zero");
             }
