@@ -14,7 +14,7 @@ namespace nsNorriRix.nsHardware.nsAL500
 		{
 		}
 		
-		public AL500(long BoardNumber, bool LoadRBF) : base(BoardNumber, true)
+		public AL500(long BoardNumber, bool LoadRBF) : base(BoardNumber, LoadRBF)
 		{
 		}
 
