@@ -585,7 +585,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
         public uint ENCCP
         {
             get { _ENCREAD.Set(1); return _ENCCP.Get(); }
-            set { if(value == 0) { _ENCCLRCNT.Set(value); } else { throw new exFPGARegister("Encoder Current Position Register can only be set to zero"); } }
+            set { if(value == 0) { _ENCCLRCNT.Set(1); } else { throw new exFPGARegister("Encoder Current Position Register can only be set to zero"); } }
         }
         /// <summary>
         /// Also sets ENCREAD first, so the trigger count is read together with the position.
@@ -602,7 +602,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
         public byte ENCHIDIR
         {
             get { return (byte)_ENCHIDIR.Get(); }
-            set { if(value == 0) { _ENCHIDIR.Set(0); _ENCHIDIR2.Set(0); } else { _ENCHIDIR2.Set(1); _ENCHIDIR.Set(1); } }
+            set { if(value == 0) { _ENCHIDIR.Set(0); ENCHIDIR2 = 0; } else { ENCHIDIR2 = 1; _ENCHIDIR.Set(1); } }
         }
         /// <summary>
         /// Same paired handling as ENCHIDIR, for the LOW direction bits 0 and 3.
@@ -610,7 +610,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
         public byte ENCLOWDIR
         {
             get { return (byte)_ENCLOWDIR.Get(); }
-            set { if(value == 0) { _ENCLOWDIR.Set(0); _ENCLOWDIR2.Set(0); } else { _ENCLOWDIR2.Set(1); _ENCLOWDIR.Set(1); } }
+            set { if(value == 0) { _ENCLOWDIR.Set(0); ENCLOWDIR2 = 0; } else { ENCLOWDIR2 = 1; _ENCLOWDIR.Set(1); } }
         }
         public ushort ENCDATA
         {
@@ -1321,10 +1321,9 @@ namespace nsNorriRix.nsHardware.nsAL8XG
             FCCCONF = 0x01;
             TimeSpan time = new TimeSpan(80000);
             Thread.Sleep(time);
-            // The loop stops at Length - 1, so the last byte of the array returned by GetRBFArray
-            // is never written. With an empty array the loop does not run and only the final state
-            // check decides success.
-            for (int i = 0; i < tempRBF.Length - 1; i++)
+            // The loop writes every byte of the array returned by GetRBFArray. With an empty array
+            // the loop does not run and only the final state check decides success.
+            for (int i = 0; i < tempRBF.Length; i++)
             {
                 // The ready state is checked before every byte, so a load that stalls midway fails
                 // on the next byte instead of writing blindly.
