@@ -938,7 +938,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				hardware.FPGA.FOL3CHAN = proc.Followers[2].Channel;
 
 				//Follower 4 definition should follow follower 1.
-				if(proc.Followers[1].Reference == 0)
+				if(proc.Followers[3].Reference == 0)
 					hardware.FPGA.FOL4OFF = (uint)(proc.Followers[3].Offset + Gran);
 				else
 					hardware.FPGA.FOL4OFF = (uint)proc.Followers[3].Offset;
