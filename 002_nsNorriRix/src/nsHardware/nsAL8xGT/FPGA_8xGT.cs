@@ -597,7 +597,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
             get { _ENCREAD.Set(1); return _ENCCP.Get(); }
             set
             {
-                if (value == 0) _ENCCLRCNT.Set(value);
+                if (value == 0) _ENCCLRCNT.Set(1);
                 else throw new exFPGARegister("Encoder Current Position Register" +
                     " can only be set to zero");
             }
@@ -615,15 +615,15 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
             {
                 // The two direction bits are written in the opposite order for clear and for set.
                 // To clear, the primary bit goes first; to set, the serial-I/O copy goes first.
-                // The direct register write here does not trigger an IOUPDATE.
+                // The serial-I/O copy is written through its property, which triggers an IOUPDATE.
                 if (value == 0)
                 {
                     _ENCHIDIR.Set(0);
-                    _ENCHIDIR2.Set(0);
+                    ENCHIDIR2 = 0;
                 }
                 else
                 {
-                    _ENCHIDIR2.Set(1);
+                    ENCHIDIR2 = 1;
                     _ENCHIDIR.Set(1);
                 }
             }
@@ -637,11 +637,11 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
                 if (value == 0)
                 {
                     _ENCLOWDIR.Set(0);
-                    _ENCLOWDIR2.Set(0);
+                    ENCLOWDIR2 = 0;
                 }
                 else
                 {
-                    _ENCLOWDIR2.Set(1);
+                    ENCLOWDIR2 = 1;
                     _ENCLOWDIR.Set(1);
                 }
             }
@@ -1498,10 +1498,10 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
             // 80000 ticks is 8 milliseconds. This is the pause after raising the configure bit and
             // before the first data byte is written.
             Thread.Sleep(new TimeSpan(80000L));
-            // The loop stops at Length - 1, so the last byte of the image is never written. The
+            // The loop writes every byte of the image. The
             // status is checked before each write, so one bad status stops the load with no
             // further data sent.
-            for (int i = 0; i < RBFArray.Length - 1; i++)
+            for (int i = 0; i < RBFArray.Length; i++)
             {
                 if ((FCC & notValid) != Error)
                     throw new exFPGALoadFailed("FPGA Load Failed during Loading.");
