@@ -230,8 +230,8 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 		
 		/// <summary>
 		/// Programs, polls PLLSTATUS until lock, the timer expiring or 50000 reads, and programs
-		/// again; if no lock was seen, it programs and polls once more. A lock failure does not
-		/// throw.
+		/// again; if no lock was seen, it programs and polls once more. If that still gives no
+		/// lock, it throws exPLLLock.
 		/// </summary>
 		protected virtual void ProgrammPLLLoop(eBoardStyle BoardStyle)
 		{
@@ -261,6 +261,11 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				for(;(PLLLocked == false )&& (FPGA.TIMER >  -1 )&& cnt < MaxLoops  ;cnt++)
 				{
 					PLLLocked = (FPGA.PLLSTATUS == (byte)1);
+				}
+				if(PLLLocked == false)
+				{
+					throw new exPLLLock();
+
 				}
 			}
 		}
