@@ -299,12 +299,13 @@ namespace nsNorriRix.nsRALBETRA
 			if(mIsCollecting){return new short[0];}
 			try
 			{
-				// Must run before Collect_Sync because it widens gate 0 of ap in place; xStart is
+				// Must run before Collect_Sync because it widens gate 0 of a copy of ap; xStart is
 				// the count of extra leading samples it adds, which are cut off below.
-				int xStart = AdjustGateTreeForAveraging(ap.ChanParams[0].GateTree);
+				AcqParams_AL1G apc = (AcqParams_AL1G)ap.Clone();
+				int xStart = AdjustGateTreeForAveraging(apc.ChanParams[0].GateTree);
 				mIsCollecting = true;
-				ChanParams_AL1G[] chParams = (ChanParams_AL1G[])ap.ChanParams;
-				Result8 res = (Result8)board.Collect_Sync(ap);
+				ChanParams_AL1G[] chParams = (ChanParams_AL1G[])apc.ChanParams;
+				Result8 res = (Result8)board.Collect_Sync(apc);
 				mResults = res;
 				
 				// Example: 1000 samples with xStart 20 gives a 980-sample array starting at sample
@@ -741,17 +742,17 @@ namespace nsNorriRix.nsRALBETRA
 						ap1.ChanParams[i].GateTree);
 					if(ap1.MultiTriggerCount > 0)
 					{
-						// Only the channel-0 tree is widened, once for each channel with a gate
-						// tree, and it is widened again each time.
-						AdjustGateTreeForAveraging(ap1.ChanParams[0].GateTree);
+						// Each channel's own gate tree is widened once.
+						AdjustGateTreeForAveraging(ap1.ChanParams[i].GateTree);
 					}
 					SetupWFGate(ap1.ChanParams[i].GateTree);
 				}
 			}
 			board.StartCollection(ap1, trigsBetweenWFs);
-			// Clears the flag on the clone once the board has it, so a counter reset is sent only
-			// with this start.
+			// Clears the flag on the clone and on ap once the board has it, so a counter reset is
+			// sent only with this start.
 			ap1.EncTrigger.ClearCounters = false;
+			ap.EncTrigger.ClearCounters = false;
 		}
 
 		/// <summary>
@@ -785,9 +786,12 @@ namespace nsNorriRix.nsRALBETRA
 					FreeRunResults.Add((Result8)Results[i]);
 				}
 
-				// Throws on an empty batch because index -1 is used; the exception is rethrown as
-				// SystemException.
-				mResults = (Result8)Results[Results.Length - 1];
+				// An empty batch leaves mResults as it was.
+				if(Results.Length > 0)
+				{
+					mResults = (Result8)Results[Results.Length - 1];
+				}
+
 				return Results.Length;
 			}
 			catch(Exception e)
@@ -837,7 +841,7 @@ namespace nsNorriRix.nsRALBETRA
 				// When the WF gate follows a gate other than ABS, its offset is the edge sample of
 				// the parent plus WF's own start in samples; the edge used depends on
 				// RisingEdgeMode.
-				if(ap.ChanParams[0].GateTree.Parent("WF") != "ABS")
+				if(ap1.ChanParams[chan].GateTree.Parent("WF") != "ABS")
 				{
 					string parent = 
 						ap1.ChanParams[chan].GateTree.Parent("WF");
