@@ -243,10 +243,6 @@ namespace nsNorriRix.nsRALBETRA
 			if(mIsCollecting==true) return new short[0];
 			try
 			{
-				// This adjusts ap itself, not a copy, so under averaging the channel 0 gate tree
-				// stays moved for later calls. The returned sample count is the number of leading
-				// samples cut from the waveform below.
-				int length=AdjustGateTreeForAveraging(ap.ChanParams[0].GateTree);
 				mIsCollecting=true;
 				nsAPI.ChanParams_AL4108[] cp=(nsAPI.ChanParams_AL4108[])ap.ChanParams;
 				for(int i=0;i<ap.ChanParams.Length;i++)
@@ -256,7 +252,12 @@ namespace nsNorriRix.nsRALBETRA
 					cp[i].ADOffset=(short)0;
 					cp[i].Source=0;
 				}
-				nsAPI.Result8MultiChannel r=board.CollectAllChannels_Sync(ap);
+				// This adjusts a copy of ap, so under averaging the channel 0 gate tree in ap is
+				// left as set. The returned sample count is the number of leading samples cut from
+				// the waveform below.
+				nsAPI.AcqParams_AL4108 acq=(nsAPI.AcqParams_AL4108)ap.Clone();
+				int length=AdjustGateTreeForAveraging(acq.ChanParams[0].GateTree);
+				nsAPI.Result8MultiChannel r=board.CollectAllChannels_Sync(acq);
 				// Kept so that GetGateResults, GetGateResults1 and AcquisitionStart report on this
 				// shot.
 				mResults=r;
@@ -572,21 +573,18 @@ namespace nsNorriRix.nsRALBETRA
 				if(ap1.ChanParams[i].GateTree!=null)
 				{
 					AdjustGatesForFreeRunning(ap1.ChanParams[i].GateTree);
-					// Averaging always adjusts the channel 0 tree, even while channel i is being
-					// processed. So with more than one channel that has gates, the channel 0 tree
-					// is adjusted more than once.
+					// Averaging adjusts each channel's own tree once.
 					if(ap1.MultiTriggerCount>0)
 					{
-						AdjustGateTreeForAveraging(ap1.ChanParams[0].GateTree);
+						AdjustGateTreeForAveraging(ap1.ChanParams[i].GateTree);
 					}
 					SetupWFGate(ap1.ChanParams[i].GateTree);
 				}
 			}
 			board.StartCollection(ap1,trigsBetweenWFs);
-			// The clear request is dropped after start so that it does not repeat. It is dropped
-			// only on ap1; ap still holds it if EncClearCounters was called, so the next
-			// StartCollection clears again.
+			// The clear request is dropped after start, on ap1 and ap, so that it does not repeat.
 			ap1.EncTrigger.ClearCounters=false;
+			ap.EncTrigger.ClearCounters=false;
 		}
 
 		/// <summary>This method stops a freerunning collection</summary>
@@ -610,9 +608,12 @@ namespace nsNorriRix.nsRALBETRA
 				{
 					FreeRunResults.Add(r[i]);
 				}
-				// If the board returns no results, r.Length-1 is -1 and the index throws, which
-				// the catch turns into a SystemException.
-				mResults=r[r.Length-1];
+				// If the board returns no results, mResults keeps the previous result and 0 is
+				// returned.
+				if(r.Length>0)
+				{
+					mResults=r[r.Length-1];
+				}
 				return r.Length;
 			}
 			catch(Exception e)
@@ -661,7 +662,8 @@ namespace nsNorriRix.nsRALBETRA
 				// offset plus the edge time of its parent gate on this trigger. The offset comes
 				// from ap and the parent from ap1. E.g. 1 us at 100 MHz with an edge at sample 40
 				// gives an adjust of 140.
-				if(ap.ChanParams[0].GateTree.Parent("WF")!="ABS")
+				if(ap1.ChanParams[chan].GateTree.Parent("WF")!="ABS")
+
 				{
 					string gateID=ap1.ChanParams[chan].GateTree.Parent("WF");
 					int edgeTime;
