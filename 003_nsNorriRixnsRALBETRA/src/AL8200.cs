@@ -207,17 +207,18 @@ namespace nsNorriRix.nsRALBETRA
       try
       {
 		// Under multi-trigger averaging this widens the first gate in the tree by the samples
-		// needed before its start, and returns that widening as a sample count. Because the tree
-		// in ap itself is edited, repeated calls keep adjusting the same stored gates.
-		int SampleShift = AdjustGateTreeForAveraging(this.ap.ChanParams[0].GateTree); // added so returned waveform doesnt have 'empty' data 
+		// needed before its start, and returns that widening as a sample count. The tree of a
+		// clone is edited, so the stored gates in ap stay as the user set them.
+		nsAPI.AcqParams_AL212 apc = (nsAPI.AcqParams_AL212) this.ap.Clone();
+		int SampleShift = AdjustGateTreeForAveraging(apc.ChanParams[0].GateTree); // added so returned waveform doesnt have 'empty' data 
         this.mIsCollecting= true;
-        nsAPI.ChanParams_AL212 [] ChanParams212 = (nsAPI.ChanParams_AL212 []) this.ap.ChanParams;
+        nsAPI.ChanParams_AL212 [] ChanParams212 = (nsAPI.ChanParams_AL212 []) apc.ChanParams;
         // The AD offset of channel 0 is zeroed before every single collection, whatever the caller
         // set.
         ChanParams212[0].ADOffset = 0;
         // Collect_Sync blocks until the board returns a result. The result is kept in mResults so
         // that GetGateResults and AcquisitionStart can read the same acquisition afterwards.
-        nsAPI.Result8 res = (nsAPI.Result8) this.board.Collect_Sync(this.ap);
+        nsAPI.Result8 res = (nsAPI.Result8) this.board.Collect_Sync(apc);
         mResults = res;
         // The first SampleShift samples cover the extra lead-in added for averaging and are
         // dropped. For example, 2 us of lead-in at 50 MHz gives 100 samples, so the waveform
@@ -468,8 +469,9 @@ namespace nsNorriRix.nsRALBETRA
       }
       board.StartCollection(this.ap1, trigsBetweenWFs);
       // The clear request travels with the parameters passed to StartCollection. It is reset on
-      // the clone only, so ap keeps its own flag until it is changed there.
+      // both the clone and ap, so it applies to this start only.
       ap1.EncTrigger.ClearCounters = false;
+      ap.EncTrigger.ClearCounters = false;
     }
     public void StopCollection()
     {
@@ -487,9 +489,10 @@ namespace nsNorriRix.nsRALBETRA
           // cover every batch since the last clear.
           this.FreeRunResults.Add((nsAPI.Result8)results[i]);
         }
-        // The last result of the batch becomes mResults. An empty batch fails this index, and the
-        // failure is rethrown as SystemException.
-        this.mResults = (nsAPI.Result8) results[results.Length-1];
+        // The last result of the batch becomes mResults. An empty batch leaves mResults as it
+        // was.
+        if (results.Length > 0)
+          this.mResults = (nsAPI.Result8) results[results.Length-1];
         return results.Length;
       }
       catch (Exception exc)
