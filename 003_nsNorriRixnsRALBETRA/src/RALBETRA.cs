@@ -189,21 +189,24 @@ namespace nsNorriRix.nsRALBETRA
 			}
 			try
 			{
-				// With MultiTriggerCount above zero this widens the root gate of channel 0 in ap
-				// itself, not in a copy, and returns how many samples the waveform gate now sits
+				// With MultiTriggerCount above zero this widens the root gate of channel 0 in a
+				// copy of ap, and returns how many samples the waveform gate now sits
 				// before the requested start.
-				int GateAdjustment = AdjustGateTreeForAveraging(ap.ChanParams[0].GateTree);
+				AcqParams_AL8xGT apc = (AcqParams_AL8xGT)ap.Clone();
+				int GateAdjustment = AdjustGateTreeForAveraging(apc.ChanParams[0].GateTree);
 				// Cleared again on both the success and the exception path, so a failed collection
 				// does not block later calls.
 				mIsCollecting = true;
 				ChanParams_AL8xGT[] cpa = (ChanParams_AL8xGT[])ap.ChanParams;
+				ChanParams_AL8xGT[] cpc = (ChanParams_AL8xGT[])apc.ChanParams;
 				for (int i = 0; i < ap.ChanParams.Length; i++)
 				{
 					// ADOffset is reset to zero on every channel before each single-shot
 					// collection.
 					cpa[i].ADOffset = 0;
+					cpc[i].ADOffset = 0;
 				}
-				Result8MultiChannel res = board.CollectAllChannels_Sync(ap);
+				Result8MultiChannel res = board.CollectAllChannels_Sync(apc);
 				// Kept so GetGateResults, GetGateResults1 and AcquisitionStart read this shot's
 				// data.
 				mResults = res;
@@ -466,8 +469,8 @@ namespace nsNorriRix.nsRALBETRA
 					AdjustGatesForFreeRunning(ap1.ChanParams[i].GateTree);
 					if (ap1.MultiTriggerCount > 0)
 					{
-						// Always adjusts channel 0's tree, whichever channel the loop is on.
-						AdjustGateTreeForAveraging(ap1.ChanParams[0].GateTree);
+						// Adjusts the tree of the channel the loop is on.
+						AdjustGateTreeForAveraging(ap1.ChanParams[i].GateTree);
 					}
 					// Runs after the start shifts, so the waveform gate is set up on the adjusted
 					// tree.
@@ -476,9 +479,10 @@ namespace nsNorriRix.nsRALBETRA
 			}
 
 			board.StartCollection(ap1, trigsBetweenWFs);
-			// Resets the flag only on ap1, after the board has taken it. ap keeps whatever
-			// EncClearCounters set.
+			// Resets the flag on ap1 and ap after the board has taken it, so a clear goes with
+			// this start only.
 			ap1.EncTrigger.ClearCounters = false;
+			ap.EncTrigger.ClearCounters = false;
 		}
 
 		//stop the free running collection
@@ -500,9 +504,9 @@ namespace nsNorriRix.nsRALBETRA
 				{
 					FreeRunResults.Add(res[i]);
 				}
-				// An empty result array makes this index -1 and fails, which is reported as a
-				// SystemException.
-				mResults = res[res.Length - 1];
+				// An empty result array leaves mResults as it was.
+				if (res.Length > 0)
+					mResults = res[res.Length - 1];
 				return res.Length;
 			}
 			catch (Exception ex)
@@ -556,7 +560,8 @@ namespace nsNorriRix.nsRALBETRA
 				// When WF follows a gate other than ABS, the offset is the WF start plus the
 				// parent's edge sample. For example, 2 us at 100 MHz plus edge sample 50 gives
 				// 250.
-				if (ap.ChanParams[0].GateTree.Parent("WF") != "ABS")
+				if (ap1.ChanParams[chan].GateTree.Parent("WF") != "ABS")
+
 				{
 					int WF_Start_Sample;
 
