@@ -329,10 +329,10 @@ namespace nsNorriRix.nsAPI
 				} 
 				// If it is in use, check to see if the reference is consistant,
 				// and if there is a gate in the can run at the current offset
-				if(nextPD.Reference==Reference && (nextPD.EndingOffset+2)<start)
+				if(nextPD.Reference==Reference && (nextPD.EndingOffset+2)<start && used<nextPD.Gates.Length)
 				{
 					start -= nextPD.EndingOffset;
-					if(used<nextPD.Gates.Length) return nextPD;
+					return nextPD;
 				}
 			}
 			// Temporary exception, should never hit this unless they want a lot of gates
@@ -732,12 +732,12 @@ namespace nsNorriRix.nsAPI
 		public ResultBase[] Collect_Sync(AcqParams_AL1G ap, int triggers)
 		{
 			nsHW.ResultBase[] results;
+			if(Collecting)
+			{
+				throw new exAPI("Already Collecting, can't start another collect.");
+			}
 			try
 			{
-				if(Collecting)
-				{
-					throw new exAPI("Already Collecting, can't start another collect.");
-				}
 				Collecting = true;
 				// The FIR filter runs only in the software path, so a multi-trigger count of at
 				// least 1 is forced. This changes the caller's object.
@@ -796,8 +796,9 @@ namespace nsNorriRix.nsAPI
 		}
 		/// <summary>
 		/// Collects one trigger asynchronously: the result comes through ResultsReturnedEvent, a
-		/// failure through ErrorEvent. A call while collecting, or a setup failure, returns without
-		/// notice.
+		/// failure through ErrorEvent, as is a setup failure. A call while collecting returns
+		/// without notice.
+
 		/// </summary>
 		public void Collect_Async(AcqParams_AL1G ap)
 		{
@@ -813,10 +814,12 @@ namespace nsNorriRix.nsAPI
 				CollectDataDelegate del = new CollectDataDelegate(board.CollectData);
 				del.BeginInvoke(m_APHW, new AsyncCallback(CallbackMethod), del);
 			}
-			catch
+			catch(Exception e)
 			{
 				Collecting = false;
+				Error_Fire(e.Message);
 			}
+
 		}
 		/// <summary>
 		/// Same as above, just wont perform averaging
