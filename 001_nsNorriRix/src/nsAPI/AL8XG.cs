@@ -363,13 +363,13 @@ namespace nsNorriRix.nsAPI
         /// </returns>
         public Result8MultiChannel CollectAllChannels_Sync(AcqParams_AL8XG ap)
         {
+            // Collecting guards against overlapping collections on one board. Every exit path
+            // after it is set, including failures, resets it.
+            if (this.Collecting)
+                throw new exAPI(
+                    "Already Collecting, Can't start another collection.");
             try
             {
-                // Collecting guards against overlapping collections on one board. Every exit path,
-                // including failures, resets it.
-                if (this.Collecting)
-                    throw new exAPI(
-                        "Already Collecting, Can't start another collection.");
                 this.Collecting = true;
                 this.m_AP = ap;
                 this.SWGateTree = this.m_AP.ChanParams[0].GateTree;
@@ -446,9 +446,10 @@ namespace nsNorriRix.nsAPI
                     new AsyncCallback(this.CallbackMethod),
                     aes);
             }
-            catch
+            catch (Exception ex)
             {
                 this.Collecting = false;
+                this.Error_Fire(ex.Message);
             }
 
         }
@@ -465,11 +466,11 @@ namespace nsNorriRix.nsAPI
         /// </returns>
         public Result8 CollectSingleChannel(AcqParams_AL8XG ap)
         {
+            if (this.Collecting)
+                throw new exAPI(
+                    "Already Collecting, Can't start another collection.");
             try
             {
-               if (this.Collecting)
-                    throw new exAPI(
-                        "Already Collecting, Can't start another collection.");
                 this.Collecting = true;
                 this.m_AP = ap;
                 this.SWGateTree = this.m_AP.ChanParams[0].GateTree;
@@ -507,11 +508,11 @@ namespace nsNorriRix.nsAPI
         /// </returns>
         public Result8 [] CollectSingleChannel(AcqParams_AL8XG ap, int triggers)
         {
+            if (this.Collecting)
+                throw new exAPI(
+                    "Already Collecting, Can't start another collection.");
             try
             {
-               if (this.Collecting)
-                    throw new exAPI(
-                        "Already Collecting, Can't start another collection.");
                 this.Collecting = true;
                 this.m_AP = ap;
                 this.SWGateTree = this.m_AP.ChanParams[0].GateTree;
@@ -1025,13 +1026,12 @@ namespace nsNorriRix.nsAPI
                 // start is rewritten in place to be relative to that ending offset. For example,
                 // with start 900 and ending offset 500, start becomes 400.
                 if ((pds.Reference == r) &&
-                    (pds.EndingOffset + 2 < start))
+                    (pds.EndingOffset + 2 < start) &&
+                    (NumberOfEnabledGates < pds.Gates.Length))
                 {
                     start =
                         start - pds.EndingOffset;
-                    if (NumberOfEnabledGates <
-                        pds.Gates.Length)
-                        return pds;
+                    return pds;
                 }
             }
             // The method throws when no detector is empty or shareable. In that case the whole
@@ -1233,9 +1233,10 @@ namespace nsNorriRix.nsAPI
 
             for (int i = 0; i < Followers.Length; i++)
             {
-                // An exception raised while placing one follower's gates is caught by this outer
-                // block. That follower's gates are skipped, and the remaining followers are still
-                // processed.
+                // A follower whose subtree cannot be read is skipped by this outer block, and the
+                // remaining followers are still processed. A peak-detector allocation failure is
+                // passed on as exAPI.
+
                 try
                 {
                     string par =
@@ -1289,6 +1290,10 @@ namespace nsNorriRix.nsAPI
                         throw new exAPI(
                             "Can't set up peak detectors");
                     }
+                }
+                catch (exAPI)
+                {
+                    throw;
                 }
                 catch
                 { }
