@@ -652,10 +652,11 @@ namespace nsNorriRix.nsRALBETRA
 				}
 			}
 			board.StartCollection(this.ap1, trigsBetweenWFs);
-			// ClearCounters is cleared on ap1 only after the board has been started with it, so
-			// the clear request reaches the board once. It stays set in ap until the caller
-			// changes it.
+			// ClearCounters is cleared on ap1 and ap after the board has been started with it, so
+			// the clear request reaches the board once.
 			this.ap1.EncTrigger.ClearCounters=false;//clear counters is only on for start
+			this.ap.EncTrigger.ClearCounters=false;
+
 			//NOTE: In encoder triggering the board needs to see a read of register 6C first then to automatically
 			//NOTE: perform the next read, so do not read between StartCollection and the first CollectFreeRunning.
 		}
@@ -717,14 +718,14 @@ namespace nsNorriRix.nsRALBETRA
 			try
 			{
 				// Results are appended to those already held; only ClearResults empties the list.
-				// A call that returns no results makes the last-element index negative and ends in
-				// the exception path.
+				// A call that returns no results leaves mResults as it was.
 				nsAPI.ResultBase[] results = board.CollectFreeRunning(triggerCount);
 				for (int i=0;i<results.Length;i++)
 					this.FreeRunResults.Add(results[i]);
 				// mResults becomes the newest result, so the single-gate result methods report the
 				// last trigger of this batch.
-				mResults = (nsAPI.Result16)results[results.Length -1];
+				if (results.Length > 0)
+					mResults = (nsAPI.Result16)results[results.Length -1];
 				return (results.Length);
 			}
 			catch (Exception ex)
@@ -772,7 +773,8 @@ namespace nsNorriRix.nsRALBETRA
 			    // The WF gate's position is measured from its parent's edge only when it does not
 			    // hang off ABS. The sample where that edge fell is taken from rising or falling
 			    // edge times, depending on the board's edge mode.
-			    if (ap.ChanParams[0].GateTree.Parent("WF") !="ABS")
+			    if (ap1.ChanParams[chan].GateTree.Parent("WF") !="ABS")
+
 				{
 					string parent = ap1.ChanParams[chan].GateTree.Parent("WF");
 					int s;
