@@ -184,6 +184,15 @@ namespace nsNorriRix.Tests
 			late.AddGate("ABS", new Time(0.5), new Time(1.5), 0, "", 0);
 			Assert.Equal(150, ((Result16)Api212.Collect_Sync(late)).Waveform16.Length);
 			Assert.Equal(50u, Api212.board.hardware.FPGA.WDGOFF);
+			AcqParams_AL212 five = new AcqParams_AL212();	// G1..G4 fill detector 0, so G5 opens detector 1 from the trigger
+			five.SampleRate = 100.0;
+			five.AddGate("ABS", new Time(0.0), new Time(2.0), 0, "", 0);
+			for (int g = 0; g < 4; g++)
+				five.AddGate("G" + (g + 1), new Time(0.05 + 0.3 * g), new Time(0.05), 0.3, "ABS", 0);
+			five.AddGate("G5", new Time(1.1), new Time(0.8), 0.3, "ABS", 0);
+			ResultBase r5 = Api212.Collect_Sync(five);
+			short[] w5 = ((Result16)r5).Waveform16;
+			Assert.Equal(w5[ArgMax(i => w5[i], 110, 190)], r5.PP_Short("G5"));
 
 			ResultBase[] rs = Api8200.Collect_Sync(Params(new AcqParams_AL8200()), 2);
 			sbyte[] w8 = ((Result8)rs[1]).Waveform8;
@@ -266,6 +275,9 @@ namespace nsNorriRix.Tests
 				Api212.Collect_Async(ap);
 				Assert.True(done.WaitOne(10000));
 				Assert.Contains("Invalid Trigger Mode", error);
+				ap.SampleRate = 300.0;	// refused while setting up, before any collection starts
+				Api212.Collect_Async(ap);
+				Assert.Equal("Invalid SampleRate", error);
 			}
 			finally
 			{
@@ -328,10 +340,16 @@ namespace nsNorriRix.Tests
 			ap.ChanParams[0].InputRange = new Voltage(6.0);
 			Assert.Equal("API-Invalid InputRange", Assert.Throws<exAPI>(() => Api212.Collect_Sync(ap)).Message);
 			ap.ChanParams[0].InputRange = new Voltage(1.0);
+			AcqParams_AL212 crowded = Params(new AcqParams_AL212());	// more gates on follower F than detectors
+			crowded.AddGate("F", new Time(0.1), new Time(1.7), 0.2, "ABS", 0);
+			for (int g = 0; g < 20; g++)
+				crowded.AddGate("H" + g, new Time(0.0), new Time(0.5), 0.3, "F", 0);
+			Assert.Equal("API-Can't set up peak detectors", Assert.Throws<exAPI>(() => Api212.Collect_Sync(crowded)).Message);
 			Api212.StartCollection(ap, 0);
 			try
 			{
 				Assert.Contains("Already Collecting", Assert.Throws<exAPI>(() => Api212.Collect_Sync(ap)).Message);
+				Assert.Contains("Already Collecting", Assert.Throws<exAPI>(() => Api212.Collect_Sync(ap)).Message);	// the refusal left the running collection marked
 			}
 			finally
 			{

@@ -313,6 +313,7 @@ namespace nsNorriRix.Tests
 			AL4108 b = Open();
 			b.StartCollection(0);
 			Assert.Contains("Already Collecting", Assert.Throws<SystemException>(() => b.CollectWaveformBuffer(0)).Message);
+			Assert.Contains("Already Collecting", Assert.Throws<SystemException>(() => b.CollectWaveformBuffer(0)).Message);	// the refusal left the running collection marked
 			b.StopCollection();
 			Assert.Equal(2000, ((short[])b.CollectWaveformBuffer(0)).Length);
 		}

@@ -305,6 +305,7 @@ namespace nsNorriRix.Tests
 
 			b.StartCollection(Params(), 0);
 			Assert.Equal("Already Collecting, Can't start another collection.", Assert.Throws<API.exAPI>(() => b.CollectAllChannels_Sync(Params())).Message);
+			Assert.Equal("Already Collecting, Can't start another collection.", Assert.Throws<API.exAPI>(() => b.CollectAllChannels_Sync(Params())).Message);	// the refusal left the running collection marked
 			b.StopCollection();
 			// the test A/Ds have channels 0..23
 			Assert.Throws<exInvalidChannel>(() => b.board.hardware.testads.GetADValue(24));
