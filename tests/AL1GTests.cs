@@ -11,7 +11,7 @@ using HW = nsNorriRix.nsHardware;
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 8: the AL1G family on the simulated AL1G (board 3) and AL500 (board 4), the
+	/// The AL1G family on the simulated AL1G (board 3) and AL500 (board 4), the
 	/// ALSASA (an AL500 ID) and the ALNanoTrap (an AL1G ID of the NanoTrap family).
 	/// </summary>
 	public class AL1GTests

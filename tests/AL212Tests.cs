@@ -11,7 +11,7 @@ using AL8200 = nsNorriRix.nsAPI.AL8200;
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 7: the AL212 (board 0 of the stand-in) and the AL8200 (board 1), through the COM
+	/// The AL212 (board 0 of the stand-in) and the AL8200 (board 1), through the COM
 	/// wrappers and the API classes down to the simulated board.
 	/// </summary>
 	public class AL212Tests

@@ -11,7 +11,7 @@ using Api = nsNorriRix.nsAPI;
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 9: the AL4108 (board 2 of the default list) through nsRALBETRA.AL4108 and
+	/// The AL4108 (board 2 of the default list) through nsRALBETRA.AL4108 and
 	/// nsAPI.AL4108, and the streaming AL4108_C at the hardware layer.
 	/// </summary>
 	public class AL4108Tests

@@ -10,7 +10,7 @@ using HW = nsNorriRix.nsHardware.nsAL8XG;
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 10: the AL82G (board 5 of the default list) and AL83G (board 6) through nsAPI.AL82G
+	/// The AL82G (board 5 of the default list) and AL83G (board 6) through nsAPI.AL82G
 	/// and AL83G, and their calibration at the hardware layer.
 	/// </summary>
 	public class AL8XGTests

@@ -11,7 +11,7 @@ using Xunit;
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 11: the AL8xGT (simulated board 7, AL81GT) through nsRALBETRA.AL8xGT and nsAPI.AL8xGT.
+	/// The AL8xGT (simulated board 7, AL81GT) through nsRALBETRA.AL8xGT and nsAPI.AL8xGT.
 	/// The pulse moves from trigger to trigger, so the checks compare results with the waveform
 	/// they came with.
 	/// </summary>

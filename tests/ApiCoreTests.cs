@@ -9,7 +9,7 @@ using HW = nsNorriRix.nsHardware;
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 6: the API jobs that need no board (gate trees, parameter copies, software peak
+	/// The API jobs that need no board (gate trees, parameter copies, software peak
 	/// detection, result reading, raw result words).
 	/// </summary>
 	public class ApiCoreTests

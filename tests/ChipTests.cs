@@ -9,7 +9,7 @@ using Xunit;
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 4: the chip drivers over the boards' bus masters and the simulated chips behind them.
+	/// The chip drivers over the boards' bus masters and the simulated chips behind them.
 	/// Default boards: 0 = AL212 (bit-banged I2C), 2 = AL4108 (I2C engine), 3 = AL1G (Microwire).
 	/// </summary>
 	public class ChipTests

@@ -13,7 +13,7 @@ using Xunit;
 namespace nsNorriRix.Tests
 {
 	/// <summary>
-	/// Issue 3: board enumeration, the register layer over the board's window, FPGA image loading.
+	/// Board enumeration, the register layer over the board's window, FPGA image loading.
 	/// </summary>
 	public class HardwareBaseTests
 	{
