@@ -600,11 +600,11 @@ namespace nsNorriRix.nsAPI
 		protected virtual ResultBase ResultBaseFromHW(nsHW.ResultBase rHW)
 		{
 			// Build new result of the appropriate type
-			ResultBase vrt = BuildNewResult(m_AP, rHW.Waveform.Length);
-			vrt.Status = rHW.Status;
+			ResultBase r = BuildNewResult(m_AP, rHW.Waveform.Length);
+			r.Status = rHW.Status;
 			
 			// Set Waveform
-			vrt.SetWaveform(rHW.Waveform);
+			r.SetWaveform(rHW.Waveform);
 
 			// Setup follower list
 				
@@ -643,7 +643,7 @@ namespace nsNorriRix.nsAPI
 							gres.FEF = rHW.Followers[j].Found;
 						}
 						// Add gate to results
-						vrt.GateResultTree.Add(parent, gres);
+						r.GateResultTree.Add(parent, gres);
 					}
 				}
 			}
@@ -658,9 +658,9 @@ namespace nsNorriRix.nsAPI
 				// Parents are looked up in channel 0's tree, whatever channel the gate ran on.
 				string parent = m_AP.ChanParams[0].GateTree.Parent(res.Name);
 				// This is a gate on the leaf of the tree (not a container)
-				vrt.GateResultTree.Add(parent, gres);
+				r.GateResultTree.Add(parent, gres);
 			}
-			return vrt;
+			return r;
 		}
 		/// <summary>
 		/// The event that subscribing classes implement -- called when results are returned asynchronously

@@ -814,9 +814,9 @@ namespace nsNorriRix.nsHardware.nsAL212
 		protected virtual void ProgramTGC(AcqParams_AL212 ap)
 		{
 			bool chan = (ap.ChanParams[0].InputChannel == eInputChannel.A) ? true : false;
-			bool ova = ap.ChanParams[0].TGC.GainProfile.Length > 0;
+			bool hasProfile = ap.ChanParams[0].TGC.GainProfile.Length > 0;
 
-			short[] gain = (ap.ChanParams[0].TGC.ApplyFilter && ova != false) ? 
+			short[] gain = (ap.ChanParams[0].TGC.ApplyFilter && hasProfile != false) ? 
 				hardware.CorrectedGains((short)ap.ChanParams[0].InputRange, ap.ChanParams[0].TGC.GainProfile) :
 				ap.ChanParams[0].TGC.GainProfile;
 			short[] gainOffset = new short[gain.Length];

@@ -44,22 +44,22 @@ namespace nsNorriRix.nsHardware.nsAL81G_RTG
             AcqParams_AL81G_RTG alap = (AcqParams_AL81G_RTG)ap;
             // The relative gate is routed to the slot just past the regular peak detectors. The
             // switch only handles values 0 to 7, so any other count sets no reference register.
-            int RTG_DESTEEMATIONLINE = alap.RTG_Processing.PeakDetectors.Length;
+            int RTG_Slot = alap.RTG_Processing.PeakDetectors.Length;
             if (alap.RTG_Processing.RTG_PeakDetector.RelThresholdGate.Enable)
             {
-                for (UInt16 Nanpad = 0; Nanpad < 128; Nanpad++)
+                for (UInt16 n = 0; n < 128; n++)
                 {
                     // Loads a 128-entry table: entry n is the threshold times n times 256,
                     // truncated to 16 bits. For example, a rise threshold of 0.5 at n = 2 gives
                     // 256. The fall entries use -n, so a positive fall threshold gives negative
                     // values before the cast.
-                    AL81G_RTG_hardware.AL81G_RTG_FPGA.RISETHRES = (UInt16)(alap.RTG_Processing.RTG_PeakDetector.RelThresholdGate.Rise_Threshold * Nanpad * 256);
-                    AL81G_RTG_hardware.AL81G_RTG_FPGA.FALLTHRES = (UInt16)(alap.RTG_Processing.RTG_PeakDetector.RelThresholdGate.Fall_Threshold * -Nanpad * 256);
+                    AL81G_RTG_hardware.AL81G_RTG_FPGA.RISETHRES = (UInt16)(alap.RTG_Processing.RTG_PeakDetector.RelThresholdGate.Rise_Threshold * n * 256);
+                    AL81G_RTG_hardware.AL81G_RTG_FPGA.FALLTHRES = (UInt16)(alap.RTG_Processing.RTG_PeakDetector.RelThresholdGate.Fall_Threshold * -n * 256);
                     // The write of 143 to PDTRANS is repeated after every pair of threshold
                     // writes.
                     hardware.FPGA.PDTRANS = 143;
                 }
-                switch (RTG_DESTEEMATIONLINE)
+                switch (RTG_Slot)
                 {
                     case 0:
                         hardware.FPGA.GPRS0 = (byte)alap.RTG_Processing.RTG_PeakDetector.Reference;
@@ -94,7 +94,7 @@ namespace nsNorriRix.nsHardware.nsAL81G_RTG
                 hardware.FPGA.PDMODEEN =(byte)( alap.RTG_Processing.RTG_PeakDetector.RelThresholdGate.Enable ? 1 : 0);
                 // The final PDTRANS write selects the relative gate's slot, after the loop's 143
                 // writes.
-                hardware.FPGA.PDTRANS = (byte)RTG_DESTEEMATIONLINE;
+                hardware.FPGA.PDTRANS = (byte)RTG_Slot;
             }
             else
             {
@@ -102,7 +102,7 @@ namespace nsNorriRix.nsHardware.nsAL81G_RTG
                 hardware.FPGA.PDMODEEN = 0;
                 // Even when the gate is disabled, the slot is still written so PDTRANS holds a
                 // defined value.
-                hardware.FPGA.PDTRANS = (byte)RTG_DESTEEMATIONLINE;
+                hardware.FPGA.PDTRANS = (byte)RTG_Slot;
             }
             hardware.FPGA.WDGOFF = WDGOFF;
             hardware.FPGA.WDGLEN = WDGLEN;

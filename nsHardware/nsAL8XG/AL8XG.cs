@@ -631,35 +631,35 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 			// Figure out the extraStart for the triggerpoints at the beginning of the waveform.  this
 			// is 0 in interpolated mode (all other times).  
 			int isExtraStart = ap.isExtraStartSamples_SR;
-			int wipa;
-			ushort wipd;	// Finedelay variable
+			int delay;
+			ushort fdelay;	// Finedelay variable
 			bool prepost;
 			uint cpd, calen;
 			// For transition from Post mode to Pre mode
 			if (isai>=Constants.PrePostBoundary_AR)
 			{
 				prepost = false;
-				wipa = isai-Constants.PrePostBoundary_AR;
+				delay = isai-Constants.PrePostBoundary_AR;
 				// Splits the offset into a remainder within a block, which is sent to the fine
 				// delay, and whole blocks, which are sent to CPOSTDELAY. Example with BlockSize=32
-				// and wipa=70: wipd=6, cpd=2.
-				wipd = (ushort)(wipa%Constants.BlockSize);
-				cpd = (uint)(wipa/Constants.BlockSize);
+				// and delay=70: fdelay=6, cpd=2.
+				fdelay = (ushort)(delay%Constants.BlockSize);
+				cpd = (uint)(delay/Constants.BlockSize);
 				// Block count rounded up with one extra block of slack, plus 16*sr samples of
-				// margin. Example with isAcqLen=100, wipd=6, BlockSize=32, sr=1: (100+6+63+16)/32
+				// margin. Example with isAcqLen=100, fdelay=6, BlockSize=32, sr=1: (100+6+63+16)/32
 				// = 5.
-				calen = (uint)((isAcqLen+wipd+(Constants.BlockSize*2-1)+(16*sr))/Constants.BlockSize);
+				calen = (uint)((isAcqLen+fdelay+(Constants.BlockSize*2-1)+(16*sr))/Constants.BlockSize);
 			}
 			else
 			{
 				// for negative post delay and prepost transition for pre mode
 				prepost = true;
-				wipa = Constants.PrePostBoundary_AR-1-isai;
-				wipd = (ushort)(wipa%Constants.BlockSize);
-				cpd = (uint)(wipa/Constants.BlockSize);
+				delay = Constants.PrePostBoundary_AR-1-isai;
+				fdelay = (ushort)(delay%Constants.BlockSize);
+				cpd = (uint)(delay/Constants.BlockSize);
 				// In pre-trigger mode, 256 more samples of margin are added before the block count
 				// is taken.
-				calen = (uint)((isAcqLen+wipd+(Constants.BlockSize*2-1)+(16*sr)+256)/Constants.BlockSize);
+				calen = (uint)((isAcqLen+fdelay+(Constants.BlockSize*2-1)+(16*sr)+256)/Constants.BlockSize);
 				// The acquisition must extend at least two blocks past the backward delay, and
 				// never be fewer than three blocks.
 				if (calen<=cpd+1)
@@ -680,7 +680,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 				hardware.FPGA.PRETRIGGER = 0;
 			hardware.FPGA.ACQLEN = (uint)(isAcqLen + Constants.ALengthCorrection_AR); 
 			hardware.FPGA.CACQLEN = calen;
-			ProgramFineDelay(wipd);
+			ProgramFineDelay(fdelay);
 			hardware.FPGA.CPOSTDELAY = cpd;
 			// Problem with number of waveforms being 0xfff, which is the standard 'no limit', but causes the code to hang because
 			// it is greater than the granularity.  Due to the 'extra check for granularity, it was hard to fix this.  This is
