@@ -735,7 +735,7 @@ namespace nsNorriRix.nsAPI
 
 				// The hardware is asked for triggers × multi waveforms, and averaging reduces
 				// these to one result per group of multi.
-				nsHardware.ResultBase[] results = board.CollectData(m_APHW, ((int)triggers*multi));
+				nsHardware.ResultBase[] results = board.CollectData(m_APHW, (triggers*multi));
 				nsHardware.ResultBase[] averagedResult = AverageResult(results, m_AP.AlignedAveraging, multi);
 
 				nsHardware.ResultBase[] r2 = new nsHardware.ResultBase[averagedResult.Length];

@@ -923,7 +923,7 @@ namespace nsNorriRix.nsAPI
 				if (i<follower.Length)
 				{
 
-					GateNode mf = follower[i] as GateNode;
+					GateNode mf = follower[i];
 					try
 					{
 						string p = this.master.Parent(follower[i].ID);

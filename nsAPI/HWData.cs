@@ -127,8 +127,8 @@ namespace nsNorriRix
         }
         public long mHz_long
         {
-            get { return (long)_Freq; }
-            set { _Freq = (long)(value); }
+            get { return _Freq; }
+            set { _Freq = value; }
         }
 
         public double Hz

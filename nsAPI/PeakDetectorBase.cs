@@ -119,13 +119,13 @@ namespace nsNorriRix.nsAPI
 									{
 										if ( preClean.FollowerCrossingFound )
 										{
-											refTime = refTime + (double)preClean.FollowerTime.us;
+											refTime = refTime + preClean.FollowerTime.us;
 											valid = true;
 											break;
 										}
 										else
 										{
-											refTime = refTime + (double)preClean.FollowerTime.us;
+											refTime = refTime + preClean.FollowerTime.us;
 											// The offset is still added when the crossing is
 											// missing, but the gate is marked invalid.
 											valid = false;

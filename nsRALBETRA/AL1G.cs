@@ -188,7 +188,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <returns>desired value.</returns>
 		public double GetSamplingRate(eFrequencyUnits u)
 		{
-			eFrequencyUnits FU = (eFrequencyUnits)u;
+			eFrequencyUnits FU = u;
 			switch(FU)
 			{
 				case eFrequencyUnits.GHz:
@@ -212,7 +212,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <param name="rate">desired rate.</param>
 		public void SetSamplingRate(eFrequencyUnits u, double rate)
 		{
-			eFrequencyUnits FU = (eFrequencyUnits)u;
+			eFrequencyUnits FU = u;
 			switch(FU)
 			{
 				case eFrequencyUnits.GHz:
@@ -504,7 +504,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <returns>desired value.</returns>
 		public double GetInputRange(short chan, eVoltageUnits u)
 		{
-			eVoltageUnits VU = (eVoltageUnits)u;
+			eVoltageUnits VU = u;
 			switch(VU)
 			{
 				case eVoltageUnits.uV:
@@ -525,7 +525,7 @@ namespace nsNorriRix.nsRALBETRA
 		public void SetInputRange(short chan, eVoltageUnits u, double v)
 		{
 			Voltage vs = new Voltage();
-			eVoltageUnits VU = (eVoltageUnits)u;
+			eVoltageUnits VU = u;
 			switch(VU)
 			{
 				case eVoltageUnits.uV:
@@ -1012,7 +1012,7 @@ namespace nsNorriRix.nsRALBETRA
 		public void SetSignalThreshold(int chan, 
 			eVoltageUnits vUnit, double thresh)
 		{
-			eVoltageUnits VU = (eVoltageUnits)vUnit;
+			eVoltageUnits VU = vUnit;
 			switch(VU)
 			{
 				case eVoltageUnits.mV:
@@ -1038,7 +1038,7 @@ namespace nsNorriRix.nsRALBETRA
 		public double GetSignalThreshold(int chan, 
 			eVoltageUnits vUnit)
 		{
-			eVoltageUnits VU = (eVoltageUnits)vUnit;
+			eVoltageUnits VU = vUnit;
 			switch(VU)
 			{
 				case eVoltageUnits.mV:
@@ -1098,7 +1098,7 @@ namespace nsNorriRix.nsRALBETRA
 		public void SetBNCThreshold(int chan, 
 			eVoltageUnits vUnit, double thresh)
 		{
-			eVoltageUnits VU = (eVoltageUnits)vUnit;
+			eVoltageUnits VU = vUnit;
 			switch(VU)
 			{
 				case eVoltageUnits.mV:
@@ -1124,7 +1124,7 @@ namespace nsNorriRix.nsRALBETRA
 		public double GetBNCThreshold(int chan, 
 			eVoltageUnits vUnit)
 		{
-			eVoltageUnits VU = (eVoltageUnits)vUnit;
+			eVoltageUnits VU = vUnit;
 			switch(VU)
 			{
 				case eVoltageUnits.mV:

@@ -125,7 +125,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <returns></returns>
 		public byte GetTriggerPolarity() 
 		{ 
-			return (byte)ap.TriggerPol;
+			return ap.TriggerPol;
 		}
 
 		/// <summary>
@@ -136,7 +136,7 @@ namespace nsNorriRix.nsRALBETRA
 		public double GetSamplingRate(eFrequencyUnits u) 
 		{
 			// Any unit not listed falls back to MHz, both when reading and when setting.
-			eFrequencyUnits fu = (eFrequencyUnits)u;
+			eFrequencyUnits fu = u;
 			double result=0;
 			switch(fu)
 			{
@@ -166,7 +166,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <param name="rate">value</param>
 		public void SetSamplingRate(eFrequencyUnits u, double rate) 
 		{
-			eFrequencyUnits fu = (eFrequencyUnits)u;
+			eFrequencyUnits fu = u;
 			switch(fu)
 			{
 				case eFrequencyUnits.GHz:
@@ -348,7 +348,7 @@ namespace nsNorriRix.nsRALBETRA
 				short[] wfm = new short[r.Waveform.Length];
 				for (int i=0;i<r.Waveform.Length;i++) 
 				{ 
-					wfm[i]=(short)r[i]; 
+					wfm[i]=r[i]; 
 				}
                 // The busy flag is cleared on both the success path and the failure path, so a
                 // failed collect does not block later calls.
@@ -387,7 +387,7 @@ namespace nsNorriRix.nsRALBETRA
 				result.Add(mResults.FEF(GateID));
 				// The start in samples divided by the rate in MHz gives microseconds. For example,
 				// 500 samples at 100 MHz is 5 us.
-				result.Add((double)(mResults.Start_Samples(GateID, nsAPI.ResultBase.eTimeReference.Absolute) / mResults.ap.SampleRate.MHz));
+				result.Add(mResults.Start_Samples(GateID, nsAPI.ResultBase.eTimeReference.Absolute) / mResults.ap.SampleRate.MHz);
 				if ((GateID.IndexOf("SF") >= 0) )//handle floating gates follower gates as special case.
 				{
 					result[0] = result[8];
@@ -423,7 +423,7 @@ namespace nsNorriRix.nsRALBETRA
 				gr.TFE = mResults.TFE_Time(GateID, nsAPI.ResultBase.eTimeReference.FromGateStart).us;
 				gr.REF = mResults.REF(GateID);
 				gr.FEF = mResults.FEF(GateID);
-				gr.AbsStart = (double)(mResults.Start_Samples(GateID, nsAPI.ResultBase.eTimeReference.Absolute) / mResults.ap.SampleRate.MHz);
+				gr.AbsStart = mResults.Start_Samples(GateID, nsAPI.ResultBase.eTimeReference.Absolute) / mResults.ap.SampleRate.MHz;
 				return gr;
 			}
 			catch
@@ -442,7 +442,7 @@ namespace nsNorriRix.nsRALBETRA
 		/// <returns>scalar value in requested units</returns>
 		public double GetInputRange(short chan, eVoltageUnits u) 
 		{
-			eVoltageUnits vu = (eVoltageUnits)u;
+			eVoltageUnits vu = u;
 			switch(vu)
 			{
 				case eVoltageUnits.uV:
@@ -463,7 +463,7 @@ namespace nsNorriRix.nsRALBETRA
 		public void SetInputRange(short chan, eVoltageUnits u, double v) 
 		{ 
 			nsAPI.Voltage vltg = new nsAPI.Voltage();
-			eVoltageUnits vu = (eVoltageUnits)u;
+			eVoltageUnits vu = u;
 			switch(vu)
 			{
 				case eVoltageUnits.uV:
@@ -535,21 +535,21 @@ namespace nsNorriRix.nsRALBETRA
 					nsAPI.Result16 r = (nsAPI.Result16)this.FreeRunResults[i];
 					if (type == eResultType.TPP)
 					{
-						results[i] = (double)r.TPP_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
+						results[i] = r.TPP_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					else if (type == eResultType.TRE)
 					{
-						results[i] = (double)r.TRE_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
+						results[i] = r.TRE_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					// This test is a separate if, not an else-if, so the TNP and TFE branches are
 					// checked again after TPP or TRE has been set.
 					if (type == eResultType.TNP)
 					{
-						results[i] = (double)r.TNP_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
+						results[i] = r.TNP_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 					else if (type == eResultType.TFE)
 					{
-						results[i] = (double)r.TFE_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
+						results[i] = r.TFE_Time(gateID, nsAPI.ResultBase.eTimeReference.Absolute).us;
 					}
 				}
 			}
@@ -577,11 +577,11 @@ namespace nsNorriRix.nsRALBETRA
 					nsAPI.Result16 r = (nsAPI.Result16)this.FreeRunResults[i];
 					if (type == eResultType.PP)
 					{
-						results[i] = (short)r.PP_Short(gateID);
+						results[i] = r.PP_Short(gateID);
 					}
 					else if (type == eResultType.NP)
 					{
-						results[i] = (short)r.NP_Short(gateID);
+						results[i] = r.NP_Short(gateID);
 					}
 				}
 			}
@@ -609,19 +609,19 @@ namespace nsNorriRix.nsRALBETRA
 					nsAPI.Result16 r = (nsAPI.Result16)this.FreeRunResults[i];
 					if (type == eResultType.PPF)
 					{
-						results[i] = (bool)r.PPF(gateID);
+						results[i] = r.PPF(gateID);
 					}
 					else if (type == eResultType.NPF)
 					{
-						results[i] = (bool)r.NPF(gateID);
+						results[i] = r.NPF(gateID);
 					}
 					else if (type == eResultType.REF)
 					{
-						results[i] = (bool)r.REF(gateID);
+						results[i] = r.REF(gateID);
 					}
 					else if (type == eResultType.FEF)
 					{
-						results[i] = (bool)r.FEF(gateID);
+						results[i] = r.FEF(gateID);
 					}
 				}
 			}
@@ -751,7 +751,7 @@ namespace nsNorriRix.nsRALBETRA
                     short[] wfm = new short[r.Waveform.Length];
                     for (int ii = 0; ii < r.Waveform.Length; ii++)
                     {
-                        wfm[ii] = (short)r[ii];
+                        wfm[ii] = r[ii];
                     }
                     return wfm;
                 }
@@ -799,7 +799,7 @@ namespace nsNorriRix.nsRALBETRA
 					// Indexes that fall outside the stored waveform leave zeros in the output, so
 					// the returned array always has the full tree length.
 					if ((i+start) >= 0 & (i+start) < r.Waveform.Length)
-						wf[i] = (short)r[i+start];
+						wf[i] = r[i+start];
 				}
 				return wf;
 			}

@@ -86,7 +86,7 @@ namespace nsNorriRix
 						case eREG_SIZE.BYTE:
 							SR.Set_byte(Address, (byte)(V & 0xff)); break;
 						case eREG_SIZE.LONG: 
-							SR.Set_uint(Address, (uint)(V & 0xffffffff)); break;
+							SR.Set_uint(Address, V & 0xffffffff); break;
 
 						case eREG_SIZE.RBW_BYTE:
 							uint temp = SR.Get_byte(Address);
@@ -106,7 +106,7 @@ namespace nsNorriRix
 							temp = SR.Get_uint(Address);
 							temp &= ~Mask;
 							temp |= ((V << Shift) & Mask);
-							SR.Set_uint(Address, (uint)temp);
+							SR.Set_uint(Address, temp);
 							break;
 
 						default:

@@ -459,13 +459,13 @@ namespace nsNorriRix.nsHardware.nsAL1G
 		protected TRegister _ENCLLP;
 		public uint ENCLLP
 		{
-			get{ return (uint)_ENCLLP.Get();}
+			get{ return _ENCLLP.Get();}
 			set{ _ENCLLP.Set(value);}
 		}
 		protected TRegister _ENCULP;
 		public uint ENCULP
 		{
-			get{ return (uint)_ENCULP.Get();}
+			get{ return _ENCULP.Get();}
 			set{ _ENCULP.Set(value);}
 		}
 
@@ -474,7 +474,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 		{
 			// Setting the ENCREAD bit before reading latches the current position, so every read
 			// of ENCCP first writes the encoder control byte.
-			get{ _ENCREAD.Set(1);return (uint)_ENCCP.Get();}
+			get{ _ENCREAD.Set(1);return _ENCCP.Get();}
 			// Only zero is accepted, and it is applied through the clear-count bit rather than by
 			// writing the position register; any other value throws.
 			set{ if(0 == value){_ENCCLRCNT.Set(1);}else{ throw new exFPGARegister("Encoder Current Position Register can only be set to zero"); }}
@@ -522,7 +522,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 		protected TRegister _FPGAVERSION;
 		public uint FPGAVERSION
 		{ 
-			get{ return (uint)_FPGAVERSION.Get();}
+			get{ return _FPGAVERSION.Get();}
 		}
 
 		protected TRegister _ACR;
@@ -612,25 +612,25 @@ namespace nsNorriRix.nsHardware.nsAL1G
 		protected TRegister _CPOSTDELAY;
 		public uint CPOSTDELAY
 		{ 
-			get{ return (uint)_CPOSTDELAY.Get();}
+			get{ return _CPOSTDELAY.Get();}
 			set{ _CPOSTDELAY.Set(value);}
 		}
 		protected TRegister _CACQLEN;
 		public uint CACQLEN
 		{ 
-			get{ return (uint)_CACQLEN.Get();}
+			get{ return _CACQLEN.Get();}
 			set{ _CACQLEN.Set(value);}
 		}
 		protected TRegister _ACQLEN;
 		public uint ACQLEN
 		{ 
-			get{ return (uint)_ACQLEN.Get();}
+			get{ return _ACQLEN.Get();}
 			set{ _ACQLEN.Set(value);}
 		}
 		protected TRegister _NUMWF;
 		public uint NUMWF
 		{ 
-			get{ return (uint)_NUMWF.Get();}
+			get{ return _NUMWF.Get();}
 			set{ _NUMWF.Set(value);}
 		}
 		protected TRegister _ATC;
@@ -662,7 +662,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 		protected TRegister _MTHOLDOFF;
 		public uint MTHOLDOFF
 		{ 
-			get{ return (uint)_MTHOLDOFF.Get();}
+			get{ return _MTHOLDOFF.Get();}
 			set{ _MTHOLDOFF.Set(value);}
 		}
 		protected TRegister _MTCNT;
@@ -822,7 +822,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 
 		protected TRegister _DATA;
 		public uint DATA
-		{ get{ return (uint)_DATA.Get();} }
+		{ get{ return _DATA.Get();} }
 
 		//FCC Registers
 		protected TRegister _FCC;

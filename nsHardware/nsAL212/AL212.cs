@@ -573,9 +573,9 @@ namespace nsNorriRix.nsHardware.nsAL212
 			else
 				hardware.FPGA.PRETRIGGER = 0;
 			hardware.FPGA.ACQLEN = (uint)(alength + Constants.ALengthCorrection_AR);
-			hardware.FPGA.CACQLEN = (uint)cacqLength;
-			hardware.FPGA.FPOSTDELAY = (byte)postdelay;
-			hardware.FPGA.CPOSTDELAY = (uint)cpretrigger;
+			hardware.FPGA.CACQLEN = cacqLength;
+			hardware.FPGA.FPOSTDELAY = postdelay;
+			hardware.FPGA.CPOSTDELAY = cpretrigger;
 			hardware.FPGA.NUMWF = (uint)Constants.AmountOfMemory / (cacqLength + 1);
 
 			hardware.FPGA.WDGOFF = (uint)(WFStart+exsamples);
@@ -825,7 +825,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 				gainOffset[i] = CalcFastOffset(chan, gain[i]);
 			}
 
-			hardware.FPGA.SetTGC((short)ap.ChanParams[0].InputRange, gain, CalcFastOffset((bool)chan, (short)ap.ChanParams[0].InputRange), gainOffset, ap.ChanParams[0].TGC.Mode, (ushort)ap.ChanParams[0].TGC.GateStart, (ushort)ap.ChanParams[0].TGC.Holdoff);
+			hardware.FPGA.SetTGC((short)ap.ChanParams[0].InputRange, gain, CalcFastOffset(chan, (short)ap.ChanParams[0].InputRange), gainOffset, ap.ChanParams[0].TGC.Mode, (ushort)ap.ChanParams[0].TGC.GateStart, (ushort)ap.ChanParams[0].TGC.Holdoff);
 			hardware.FPGA.TGCDUALPROFILE = 0; // No dual profile gates on the 12200 or 20290 cards
 			hardware.FPGA.TGCPROFILESELECT = 0; // chanA selects default gain profile
 		}

@@ -1409,7 +1409,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 			// Converts a fraction of a sample into IODELAY taps at the current sampling rate,
 			// centred on half a sample and rounded. The sign selects the channel.
 			double iodcalcmodifier = 216000/Constants.SamplingRate;
-			int IODelay = (int)(((double)fSampleDelay-.5)*iodcalcmodifier + 0.5);
+			int IODelay = (int)((fSampleDelay-.5)*iodcalcmodifier + 0.5);
 			if (IODelay<0)
 				hardware.FPGA.IODELAYB = (ushort)(-IODelay);
 			else

@@ -62,7 +62,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 			// 3.
 			board.hardware.FPGA.CACQLEN = (uint)(length/1024 + 2);
 			// Each transfer word holds two samples per channel.
-			board.hardware.FPGA.MAXDMATFERCNT = (int)(length/2);
+			board.hardware.FPGA.MAXDMATFERCNT = length/2;
 			board.hardware.FPGA.NUMWF = 2;
 			board.hardware.FPGA.FPOSTDELAY = 0;
 			board.hardware.FPGA.SAMPLERATE = 0;

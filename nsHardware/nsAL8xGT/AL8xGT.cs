@@ -414,7 +414,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 			// Converts millivolts to the BNC threshold DAC count; higher voltages give lower
 			// counts. For example, 0 mV gives 2031 and 1000 mV gives 2031 - 319 = 1712. The result
 			// is clamped to 0..4095.
-			SigCon = (2031 - (int)((double)mV/(double)3.132));
+			SigCon = (2031 - (int)((double)mV/3.132));
 			if(SigCon < 0)  SigCon = 0; if(SigCon > 4095) SigCon = 4095;
 
 			return SigCon;
@@ -1053,22 +1053,22 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				//Set the Gain!
 				hardware.FPGA.AGAIN = (byte)chana.StepGain;
 				hardware.dacs["A_INPUTOFFSET"] = (ushort)(chana.In_Offset + ChAInputOffset);
-				hardware.dacs["A_FINEGAIN"] = (ushort)chana.Gain;
+				hardware.dacs["A_FINEGAIN"] = chana.Gain;
 				hardware.dacs["A_FINEOFFSET"] = (ushort)(chana.AD_Offset + ChAADOffset);
 				
 				hardware.FPGA.BGAIN = (byte)chanb.StepGain;
 				hardware.dacs["B_INPUTOFFSET"] = (ushort)(chanb.In_Offset + ChBInputOffset);
-				hardware.dacs["B_FINEGAIN"] = (ushort)chanb.Gain;
+				hardware.dacs["B_FINEGAIN"] = chanb.Gain;
 				hardware.dacs["B_FINEOFFSET"] = (ushort)(chanb.AD_Offset + ChBADOffset);
 			}
 			else if(ap.InputChannel == eInputChannel.A)
 			{
 				hardware.FPGA.AGAIN = (byte)chana.StepGain;
 				hardware.dacs["A_INPUTOFFSET"] = (ushort)(chana.In_Offset + ChAInputOffset);				
-				hardware.dacs["A_FINEGAIN"] = (ushort)chana.Gain;
+				hardware.dacs["A_FINEGAIN"] = chana.Gain;
 				// Interleaved mode samples one input on both A/D halves, so both fine gains and
 				// offsets take the selected channel's calibration.
-				hardware.dacs["B_FINEGAIN"] = (ushort)chana.Gain; //Dangerous! Make sure A625 is acquiring.
+				hardware.dacs["B_FINEGAIN"] = chana.Gain; //Dangerous! Make sure A625 is acquiring.
 				hardware.dacs["A_FINEOFFSET"] = (ushort)(chana.AD_Offset + ChAADOffset);
 				hardware.dacs["B_FINEOFFSET"] = (ushort)(chana.AD_Offset + ChAADOffset);
 			}
@@ -1076,8 +1076,8 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 			{
 				hardware.FPGA.BGAIN = (byte)chanb.StepGain;
 				hardware.dacs["B_INPUTOFFSET"] = (ushort)(chanb.In_Offset + ChBInputOffset);
-				hardware.dacs["B_FINEGAIN"] = (ushort)chanb.Gain;
-				hardware.dacs["A_FINEGAIN"] = (ushort)chanb.Gain; //Dangerous! Make sure A625 is acquiring.
+				hardware.dacs["B_FINEGAIN"] = chanb.Gain;
+				hardware.dacs["A_FINEGAIN"] = chanb.Gain; //Dangerous! Make sure A625 is acquiring.
 				hardware.dacs["B_FINEOFFSET"] = (ushort)(chanb.AD_Offset + ChBADOffset);
 				hardware.dacs["A_FINEOFFSET"] = (ushort)(chanb.AD_Offset + ChBADOffset);
 			}
@@ -1661,7 +1661,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 				Delay += BWhole;				// 1G digital clock is 216ps.
 			}
 
-			double PeriodDivOffSteps = 216000.0 / (double)Constants.SamplingRate;
+			double PeriodDivOffSteps = 216000.0 / Constants.SamplingRate;
 
 			//Apply delay for interleaved mode.
 			int InterleavedDelay = (int)((Delay -  0.5) * PeriodDivOffSteps + 0.5);

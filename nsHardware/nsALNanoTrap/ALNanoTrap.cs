@@ -145,8 +145,8 @@ namespace nsNorriRix
 					}
 					// Waits for the whole run before reading back. For example, 128 clocks × 16 ns
 					// × 10 triggers = 20480 ns, and dividing by 100 turns ns into 100 ns ticks.
-					long sleeptime = (long)ValidAP.IntervalLength * 16 * numTriggers; //  16 ns per clock cycle to wait in ns
-					Thread.Sleep(new System.TimeSpan((long)(sleeptime/100)));	
+					long sleeptime = ValidAP.IntervalLength * 16 * numTriggers; //  16 ns per clock cycle to wait in ns
+					Thread.Sleep(new System.TimeSpan(sleeptime/100));	
 					
 					try
 					{
