@@ -75,7 +75,7 @@ namespace nsNorriRix
 				{
 					if(!validMap)
 						return 3;
-					byte v = (byte)((map[addressMinSRD] & maskMinSRD) >> 4);
+					byte v = (byte)((map[addressMinSRD] & maskMinSRD) >> shiftMinSRD);
 					return 3-v;
 				}
 			}

@@ -372,7 +372,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 					int tempPCBRev = FPGA.BoardRevision;
 					// Revisions above 250 are forced to 0 before being narrowed to the byte
 					// PCBREV.
-					if(tempPCBRev >(int)250)  //If greater than 250 LowerByte(signed) = negitive value, 
+					if(tempPCBRev >250)  //If greater than 250 LowerByte(signed) = negitive value, 
 						tempPCBRev = 0; //Need to set for 0
 					FPGA.PCBREV =(byte) tempPCBRev;
 
@@ -1011,7 +1011,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 		/// Scaling is value = raw * factor - offset; e.g. channel 0 at raw 213 gives 213 * 0.02344
 		/// = 4.99 V.
 		/// </summary>
-		readonly double[] factors = new double[24] 
+		readonly double[] factors = new double[NUM_CHANNELS] 
 			{0.02344, 0.97656, 1.0049, 0.01626, 0.01626, 0.01626,
 				0.02344, 0.01626, 0.05395, 0.01626, 0.00977, 0.00977,
 				0.01626, 0.00977, 0.00977, 0.0585, 0.02934, 0.02344,
@@ -1021,7 +1021,7 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 		/// Temperature channels subtract an offset, e.g. channel 1 at raw 100 gives 100 * 0.97656 -
 		/// 50 = 47.66 deg C.
 		/// </summary>
-		readonly double[] offsets = new double[24] 
+		readonly double[] offsets = new double[NUM_CHANNELS] 
 			{0,  50,  18.25,  0,0,0,0,0,  14.9337,0,
 				0,0,0,0,0,0,  9.01772,0,  18.25,18.25,0,0,0,0 };
 
@@ -1029,12 +1029,12 @@ namespace nsNorriRix.nsHardware.nsAL8XG
 		/// Per channel bounds, which are negative for the negative supplies, e.g. channel 8 from
 		/// -13.2 to -10.8.
 		/// </summary>
-		readonly double[] upper = new double[24]
+		readonly double[] upper = new double[NUM_CHANNELS]
 			{5.5,  50,  105, 3.43,3.43,3.43,5.5,2.55, -10.8,3.43,
 				1.65,1.98, 2.55, 0.99, 0.99, 13.2, -4.8, 4.75,
 				142, 105,   1.34,3.43,3,3};
 
-		readonly double[] lower = new double[24] 
+		readonly double[] lower = new double[NUM_CHANNELS] 
 			{4.5,  10,  10,  3.17,3.17,3.17,4.5,2.45, -13.2,3.17,
 				1.35,1.62,2.45,0.81,0.81, 10.8,	-5.5,4.25,
 				122,    10,   1.14,3.17,1,1};
