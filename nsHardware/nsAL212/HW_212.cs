@@ -176,8 +176,8 @@ namespace nsNorriRix.nsHardware.nsAL212  {
 				pll_set(0x100028L);
                 pll_set(0x03201L);
 
-				// The lock wait stops on lock, when the timer runs out, or after 500000 polls. No
-				// exception is thrown if lock never comes.
+				// The lock wait stops on lock, when the timer runs out, or after 500000 polls. If
+				// lock never comes, exPLLLock is thrown.
 				int c = 0;
 				const int delay = 500000;
 				FPGA.TIMER = 7500000;
@@ -186,6 +186,8 @@ namespace nsNorriRix.nsHardware.nsAL212  {
 					b = (FPGA.PLLSTATUS == 1);
 					c++;
 				}
+				if (!b)
+					throw new exPLLLock();
             } 
             else if ( FPGA.BoardRevision==2) {
                 
@@ -212,7 +214,10 @@ namespace nsNorriRix.nsHardware.nsAL212  {
 					b = (FPGA.PLLSTATUS == 1);
 					c++;
 				}
+				if (!b)
+					throw new exPLLLock();
            }						   
+
 		}   
 
         protected void pll_set_max(long data) {
