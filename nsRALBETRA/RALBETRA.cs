@@ -189,23 +189,21 @@ namespace nsNorriRix.nsRALBETRA
 			}
 			try
 			{
-				// With MultiTriggerCount above zero this widens the root gate of channel 0 in a
-				// copy of ap, and returns how many samples the waveform gate now sits
-				// before the requested start.
-				AcqParams_AL8xGT apc = (AcqParams_AL8xGT)ap.Clone();
-				int GateAdjustment = AdjustGateTreeForAveraging(apc.ChanParams[0].GateTree);
 				// Cleared again on both the success and the exception path, so a failed collection
 				// does not block later calls.
 				mIsCollecting = true;
 				ChanParams_AL8xGT[] cpa = (ChanParams_AL8xGT[])ap.ChanParams;
-				ChanParams_AL8xGT[] cpc = (ChanParams_AL8xGT[])apc.ChanParams;
 				for (int i = 0; i < ap.ChanParams.Length; i++)
 				{
 					// ADOffset is reset to zero on every channel before each single-shot
 					// collection.
 					cpa[i].ADOffset = 0;
-					cpc[i].ADOffset = 0;
 				}
+				// With MultiTriggerCount above zero this widens the root gate of channel 0 in a
+				// copy of ap, and returns how many samples the waveform gate now sits
+				// before the requested start.
+				AcqParams_AL8xGT apc = (AcqParams_AL8xGT)ap.Clone();
+				int GateAdjustment = AdjustGateTreeForAveraging(apc.ChanParams[0].GateTree);
 				Result8MultiChannel res = board.CollectAllChannels_Sync(apc);
 				// Kept so GetGateResults, GetGateResults1 and AcquisitionStart read this shot's
 				// data.
