@@ -140,6 +140,13 @@ namespace nsNorriRix.Tests
 			Assert.Equal(new uint[] { 50, 95, 1, 1 }, new uint[] { f.TGCAPTW, f.TGCAPH, f.TGCTHRES, f.TGCFOLLOW });
 			Assert.Equal(new[] { 1, 5, 1, 0 }, new int[] { f.ENCSDMODE, f.ENCINC, f.ENCLOWDIR, f.ENCHIDIR });
 			Assert.Equal(2, c.GetIOData());
+			c.SetTriggerSource(eTriggerSource.BNC_wSMC_Enable);
+			c.CollectWaveformBuffer(0);
+			Assert.Equal(new[] { 2, 5 }, new int[] { f.TRIGSRC, f.SMCSRC });
+			c.SetTriggerSource(eTriggerSource.Advanced);
+			c.Params.AdvancedTriggerValue = 0x05020A;	// ATC, then the BNC and SMC bridges
+			c.CollectWaveformBuffer(0);
+			Assert.Equal(new[] { 0x0A, 0x02, 0x05 }, new int[] { f.ATC, f.BNCCON, f.SMCCON });
 			c.SetTriggerSource(eTriggerSource.ManualSoftware);
 			c.CollectWaveformBuffer(0);
 			Assert.Equal(AcqParams.eTriggerMode.ManualSoftware, c.Params.TriggerMode);
@@ -271,7 +278,7 @@ namespace nsNorriRix.Tests
 				Assert.True(done.WaitOne(10000));
 				Assert.True(got.PPF("G1"));
 				done.Reset();
-				ap.TriggerMode = AcqParams.eTriggerMode.Advanced;
+				ap.TriggerMode = AcqParams.eTriggerMode.StaticHigh;
 				Api212.Collect_Async(ap);
 				Assert.True(done.WaitOne(10000));
 				Assert.Contains("Invalid Trigger Mode", error);

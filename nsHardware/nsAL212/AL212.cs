@@ -1450,6 +1450,11 @@ namespace nsNorriRix.nsHardware.nsAL212
 						return -20;
 					case eTriggerMode.BNC_QTRIGtoSMC:
 						return -2;
+					// The modes that ProgramAcqParams programs without a correction of their own
+					// get none, as in the AL8XG and AL8xGT tables.
+					case eTriggerMode.BNC_wSMC_Enable:
+					case eTriggerMode.Advanced:
+						return 0;
 					default:
 						throw new exHardware("<AcqOffsetCorrection> Invalid Trigger Mode");
 				}
