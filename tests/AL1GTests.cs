@@ -105,6 +105,9 @@ namespace nsNorriRix.Tests
 			// Offset, gain and threshold DACs (10-bit parts taking the top of a 12-bit code).
 			Assert.Equal(new[] { 2148 >> 2, 2730 >> 2, 3071 >> 2 },
 				SimBoard.Open(3).Parts.OfType<SimDACPort>().Select(p => (int)p.Dacs[0].Output[0]));
+			w.SetOffset(0, 128);	// bit 7 of the offset code is set, and the DAC is not busy
+			w.CollectWaveformBuffer(0);
+			Assert.Equal(0, fpga.DACBUSY);
 			w.SetTriggerSource(COM.eTriggerSource.ManualSoftware);
 			w.CollectWaveformBuffer(0);
 			Assert.Equal(COM.eTriggerSource.ManualSoftware, w.GetTriggerSource());

@@ -1056,9 +1056,8 @@ namespace nsNorriRix.nsHardware.nsAL1G
 				_BNCOUT = new TRegister(P, 0x009F,eREG_SIZE.RBW_BYTE, 0x000030, 4);
 				_BNCPOL = new TRegister(P, 0x009F,eREG_SIZE.RBW_BYTE, 0x000008, 3);
 				_BNCSRC = new TRegister(P, 0x009F,eREG_SIZE.RBW_BYTE, 0x000007, 0);
-			// DACBUSY reads bit 7 of 0x96, the low byte of the first DAC data word, not the flag
-			// bytes at 0x97, 0x99 or 0x9B.
-			_DACBUSY = new TRegister(P, 0x0096, eREG_SIZE.RBW_BYTE, 0x000080, 7);
+			// DACBUSY is the first DAC's busy flag, the bit that RegDac1 polls as ODW.
+			_DACBUSY = new TRegister(P, 0x0097, eREG_SIZE.RBW_BYTE, 0x000080, 7);
 			
 			_SMCCON = new TRegByte(P, 0x00A0);
 				_SMCOUT = new TRegister(P, 0x00A0, eREG_SIZE.RBW_BYTE, 0x000030, 4);
