@@ -181,6 +181,8 @@ namespace nsNorriRix.Tests
 			ap.MultiTriggerCount = 2;
 			int rec = SimBoard.Open(3).Records;
 			b.StartCollection(ap, 2);
+			Assert.Contains("Already Collecting", Assert.Throws<exAPI>(() => b.Collect_Sync(ap)).Message);
+			Assert.Contains("Already Collecting", Assert.Throws<exAPI>(() => b.Collect_Sync(ap)).Message);	// the refusal left the running collection marked
 			sbyte[] avg = ((Result8)b.CollectFreeRunning(1)[0]).Waveform8;
 			b.StopCollection();
 			Assert.Equal(Math.Round(127 * SimBoard.PulseHeight(rec)), avg.Max());
