@@ -78,6 +78,8 @@ namespace nsNorriRix.Tests
 			Assert.Equal(6 * 4, caps.Channels[0].GateCaps[1].Count);
 			Assert.Equal(55, b.board.ADCTemperature);
 			Assert.Equal(55, b.board.FPGATemperature);
+			HW.nsAL8xGT.FPGA_8xGT f = b.board.hardware.FPGA;
+			Assert.Equal(new byte[] { 0, 0, 0 }, new[] { f.FANPWRFAULT, f.BTRIGLOCK, f.ATRIGLOCK });
 
 			HardwareBaseTests.WithBoards("0x20F7/1,sn=42", () =>
 			{

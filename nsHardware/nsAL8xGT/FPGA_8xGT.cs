@@ -1704,7 +1704,9 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
             _DEMUX = new TRegByte(P, 209);
             _MEMORYLOCK = new TRegister(P, 209, eREG_SIZE.RBW_BYTE, 0x80, 7);
             _DEMUXSTATUS = new TRegister(P, 209, eREG_SIZE.RBW_BYTE, 0x60, 5);
+            _BTRIGLOCK = new TRegister(P, 209, eREG_SIZE.RBW_BYTE, 0x10, 4);
             _BDATALOCK = new TRegister(P, 209, eREG_SIZE.RBW_BYTE, 0x08, 3);
+            _ATRIGLOCK = new TRegister(P, 209, eREG_SIZE.RBW_BYTE, 0x04, 2);
             _ADATALOCK = new TRegister(P, 209, eREG_SIZE.RBW_BYTE, 0x02, 1);
 
             // PLLD is a 3-byte register at 212 to 214. Its top byte sits directly below IOPOWER at
@@ -1713,6 +1715,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 
             _IOPOWER = new TRegByte(P, 215);
             _TESTPWRFAULT = new TRegister(P, 215, eREG_SIZE.RBW_BYTE, 0x80, 7);
+            _FANPWRFAULT = new TRegister(P, 215, eREG_SIZE.RBW_BYTE, 0x40, 6);
             _ENCPWRFAULT = new TRegister(P, 215, eREG_SIZE.RBW_BYTE, 0x20, 5);
             _ENCHIDIR2 = new TRegister(P, 215, eREG_SIZE.RBW_BYTE, 0x10, 4);
             _ENCLOWDIR2 = new TRegister(P, 215, eREG_SIZE.RBW_BYTE, 0x08, 3);
